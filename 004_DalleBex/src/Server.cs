@@ -1,0 +1,46 @@
+using System;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using System.ComponentModel;
+
+namespace DalleBex
+{
+    public class Server:INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+        private void NotifyPropertyChanged(String info)
+        {
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs(info));
+            }
+        }
+
+        public void startRemoting(int port)
+        {
+            try
+            {
+                channel = new TcpChannel(port);
+                ChannelServices.RegisterChannel(channel,false);
+                RemotingConfiguration.RegisterWellKnownServiceType(Type.GetType("DalleBex.ServerObject"), "DalleBex",WellKnownObjectMode.Singleton);
+                NotifyPropertyChanged("RemotingStarted");
+            }
+            catch (Exception err)
+            {
+                NotifyPropertyChanged("RemotingErrorOccurred");
+                m_LastError = err.Message;
+            } 
+        }
+        private TcpChannel channel;
+        private string m_LastError;
+        public string getLastError
+        {
+            get { return m_LastError; }
+        }
+        public void Abort()
+        {
+            ChannelServices.UnregisterChannel(channel);
+        }
+    }
+}
