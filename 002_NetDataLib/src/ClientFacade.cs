@@ -325,7 +325,7 @@ namespace NetDataLib
 
         public Transportation.ITransportation AddTransportationLink(String aServerUri, IPAddress aLocalAddress, Transportation.TripleBool useMulticastUDP, Transportation.TripleBool useDirectedUDP, bool useRawUDPRetrieval = false)
         {
-            if ((aServerUri == null) || (0 > aServerUri.Length) || (aLocalAddress == null)) return null;
+            if ((aServerUri == null) || (0 == aServerUri.Length) || (aLocalAddress == null)) return null;
 
             // check if there exist a link
             Transportation.ITransportation aTransportationLink = null;
@@ -679,6 +679,7 @@ namespace NetDataLib
             List<String> returnList = new List<string>();
             //clear internal list
             this.connectionUriList.Clear();
+            this.connectionDataPing.Clear();
             lock (connectionDataUriList)
             {
                 this.connectionDataUriList.Clear();
@@ -751,9 +752,9 @@ namespace NetDataLib
 
             foreach(string activeConnection in activeWCFConnection)
             {
-                // Only active connections whose URI contains "sapsservices" (in any case) produce
-                // list entries.
-                if (activeConnection != null && activeConnection.ToLower().Contains("sapsservices"))
+                // Only active connections whose URI contains "lanviviaservices" (in any case), the
+                // manikin service's address as inserted for the local host above, produce list entries.
+                if (activeConnection != null && activeConnection.ToLower().Contains("lanviviaservices"))
                 {
                     //Extract ip adress from connectionentry
                     string stripIP = activeConnection;
@@ -766,6 +767,14 @@ namespace NetDataLib
                     {
                         stripIP = stripIP.Substring(0, stripIP.IndexOf(":"));
                     }
+                    // Round trip to the host in milliseconds, -1 when it does not answer.
+                    int ping = -1;
+                    try
+                    {
+                        System.Net.NetworkInformation.PingReply reply = new System.Net.NetworkInformation.Ping().Send(stripIP, 500);
+                        if (reply.Status == System.Net.NetworkInformation.IPStatus.Success) ping = (int)reply.RoundtripTime;
+                    }
+                    catch (Exception) { }
 
                     foreach (string availableConnection in allConnections)
                     {
@@ -823,6 +832,7 @@ namespace NetDataLib
                                     }
                                 }
                                 returnList.Add(tmpText);
+                                this.connectionDataPing.Add(ping);
                                 this.connectionUriList.Add(activeConnection);
                         }//end if
                     }//end second foreach loop
@@ -1018,13 +1028,13 @@ namespace NetDataLib
                     return aReceivedSignalStrength;
                 }
 
-                //If no wireless adapters detected return 0
-                return 0;
+                //If no wireless adapters detected the strength is unknown
+                return double.NaN;
             }
             catch (Exception)
             {
                 // Any WMI or parse failure gives -100, which getSignalStrengthDescription reports
-                // as "Very bad connection". When no matching adapter is found the result is 0.
+                // as "Very bad connection". When no matching adapter is found the result is NaN.
                 return -100;
             }
         }
@@ -1107,9 +1117,9 @@ namespace NetDataLib
                 {
                     if ((System.DateTime.Now.Ticks - itw.mTime) < ((long)(maxTime * 10000)))
                     {
-                        // A null host matches everything, and so does an empty string. The host is
-                        // lowercased, but mSender and mIP are compared as stored.
-                        if (hostName == null || itw.mSender.Contains(hostName.ToLower()) || itw.mIP.Contains(hostName.ToLower()))
+                        // A null host matches everything, and so does an empty string. Names are
+                        // compared in lower case.
+                        if (hostName == null || itw.mSender.ToLower().Contains(hostName.ToLower()) || itw.mIP.Contains(hostName.ToLower()))
                         {
                             legalAliveDataList.Add(itw);
                         }
@@ -1151,7 +1161,7 @@ namespace NetDataLib
         public AliveData GetServerAliveInfoByNameOrIp(String aServerNameOrIp)
         {
             // Localhost synonyms become this machine's host name before matching. The sender is
-            // matched against the lowercased value, and the RPC URI against the value as given.
+            // matched in lower case, and the RPC URI against the value as given.
             aServerNameOrIp = HostNameInfo.ReplaceLocalHostSynonymsWith(aServerNameOrIp, Dns.GetHostName(), true);
 
             lock (mAliveDataList)
@@ -1159,7 +1169,7 @@ namespace NetDataLib
                 foreach (AliveData itw in mAliveDataList)
                 {
                     AliveData aAliveData = (AliveData)itw;
-                    if (aAliveData.mSender.Contains(aServerNameOrIp.ToLower())) return aAliveData;
+                    if (aAliveData.mSender.ToLower().Contains(aServerNameOrIp.ToLower())) return aAliveData;
                     if (aAliveData.mRPC.Contains(aServerNameOrIp)) return aAliveData;
                 }
             }

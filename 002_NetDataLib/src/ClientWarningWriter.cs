@@ -482,9 +482,8 @@ namespace NetDataLib
 				else if (f.CreationTime < fileToDelete.CreationTime)
 					fileToDelete = f;
 			}
-			// Name includes ".txt" while fileName does not, so this comparison never matches; the
-			// current log is kept only because it is usually the newest by creation time.
-			if (fileToDelete != null && !fileToDelete.Name.Equals(fileName))
+			// Name includes ".txt" while fileName does not; the current log is never deleted.
+			if (fileToDelete != null && !fileToDelete.Name.Equals(fileName + ".txt"))
 			{
 				try
 				{
