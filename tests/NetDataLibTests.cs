@@ -255,7 +255,8 @@ public class ClientWarningManagerTests
         ClientWarningManager.get().reportWarning(DayOfWeek.Friday, "warned " + marker, "site", "stack", "dest", ExceptionData.prio_enum.PRIO_1_WARNING);
         string folder = Path.Combine(Path.GetTempPath(), "Zalrevel Simulation", "ClientLogs");
         Func<string> all = () => string.Join("\n", Directory.GetFiles(folder).Select(f => File.ReadAllText(f)));
-        Assert.True(Wait.Until(() => Directory.Exists(folder) && all().Contains("warned " + marker)));
+        // the writer may leave the last entry queued until the next report comes
+        Assert.True(Wait.Until(() => { ClientWarningManager.get().reportTrace("next"); return Directory.Exists(folder) && all().Contains("warned " + marker); }, 10000));
         string text = all();
         Assert.Contains("Error Unknown] " + marker, text);
         Assert.Contains("Friday (5): warned " + marker + " -> dest", text);

@@ -28,8 +28,8 @@ namespace DalleBex
             }
             catch (Exception err)
             {
-                NotifyPropertyChanged("RemotingErrorOccurred");
                 m_LastError = err.Message;
+                NotifyPropertyChanged("RemotingErrorOccurred");
             } 
         }
         private TcpChannel channel;

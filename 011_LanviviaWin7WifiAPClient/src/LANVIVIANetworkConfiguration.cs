@@ -76,6 +76,7 @@ namespace LanviviaWin7WifiAPClient
 
         public void CommitAndReboot()
         {
+            remClient.CommitAndReboot();
         }
 
         public uint[] GetLegalChannels(uint currentChannel)

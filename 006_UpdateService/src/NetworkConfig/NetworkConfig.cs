@@ -627,6 +627,10 @@ namespace NetworkConfig{
                             }
                             r.ReadEndElement();
                             break;
+
+                        default:
+                            r.Skip();
+                            break;
                     }
                 }
                 r.ReadEndElement();

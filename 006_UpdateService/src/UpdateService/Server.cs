@@ -44,8 +44,8 @@ namespace UpdateService
             }
             catch (Exception e)
             {
-                NotifyPropertyChanged("RemotingErrorOccurred");
                 m_LastError = e.Message;
+                NotifyPropertyChanged("RemotingErrorOccurred");
             }
         }
 
@@ -103,11 +103,13 @@ namespace UpdateService
                 }
                 System.Threading.Thread.Sleep(50);
             }
+            // Abort has closed udpClient to end the receive: the goodbyes go out on a socket of their own.
+            using (UdpClient removeClient = new UdpClient())
             foreach (IPAddress ipaddr in ipaddresses)
             {
                 byte[] message = Encoding.ASCII.GetBytes(Dns.GetHostName() + ":REMOVE");
                 IPEndPoint returnEp = new IPEndPoint(ipaddr, Convert.ToInt32(ConfigurationManager.AppSettings.Get("BroadCastResponsePort")));
-                udpClient.Send(message, message.Length, returnEp);
+                removeClient.Send(message, message.Length, returnEp);
             }
 
             udpClient.Close();

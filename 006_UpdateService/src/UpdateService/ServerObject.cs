@@ -408,7 +408,7 @@ namespace UpdateService
             foreach (var filename in Directory.GetFiles(GetNetworkCofigurationPresetDirectory()))
             {
                 var file = Path.GetFileNameWithoutExtension(filename);
-                if (!modifiedPresetList.Contains(file) && file != preset)
+                if (!modifiedPresetList.Contains(file) && file != Path.GetFileNameWithoutExtension(GetNetworkCofigurationPresetPath(preset)))
                 {
                     File.Delete(filename);
                 }
@@ -424,7 +424,7 @@ namespace UpdateService
             foreach (var filename in Directory.GetFiles(GetNetworkCofigurationPresetDirectory()))
             {
                 var file = Path.GetFileNameWithoutExtension(filename);
-                if (!modifiedPresetList.Contains(file) && file != preset)
+                if (!modifiedPresetList.Contains(file) && file != Path.GetFileNameWithoutExtension(GetNetworkCofigurationPresetPath(preset)))
                 {
                     File.Delete(filename);
                 }
