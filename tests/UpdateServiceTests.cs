@@ -21,43 +21,31 @@ using Xunit;
 /// </summary>
 public class UpdateServiceProcess : IDisposable
 {
-    public static readonly string Bin = Path.GetDirectoryName(typeof(ServerObject).Assembly.Location);
+    public static readonly string Bin = ProgramRun.Bin;
     public readonly string Folder = Path.Combine(Path.GetTempPath(), "updateservice-" + Guid.NewGuid().ToString("N"));
-    public Process Process;
-    public readonly List<string> Output = new List<string>();
+    ProgramRun run;
 
     public UpdateServiceProcess()
     {
         Directory.CreateDirectory(Folder);
     }
 
-    public Process Start(string exe = "UpdateService.exe", string args = "-cl", string waitFor = "RemotingStarted")
+    public Process Process => run?.Process;
+    public List<string> Output => run.Output;
+
+    public ProgramRun Start(string waitFor = "RemotingStarted")
     {
-        ProcessStartInfo info = new ProcessStartInfo("mono", exe + " " + args) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Folder };
-        info.FileName = "mono";
-        info.Arguments = Path.Combine(Bin, exe) + " " + args;
-        info.EnvironmentVariables["PATH"] = Path.Combine(Bin, "..", "..", "..", "..", "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
-        info.EnvironmentVariables["EWFMGR_STATE"] = Path.Combine(Folder, "ewf");
-        info.EnvironmentVariables["STANDIN_TOOL_LOG"] = Path.Combine(Folder, "tools.log");
-        Process process = Process.Start(info);
-        process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Output) Output.Add(e.Data); };
-        process.BeginOutputReadLine();
-        Assert.True(Wait.Until(() => Printed(waitFor), 15000), "not started: " + string.Join("\n", Output));
-        return process;
+        ProgramRun started = new ProgramRun(Path.Combine(Bin, "UpdateService.exe") + " -cl", Folder, "EWFMGR_STATE", Path.Combine(Folder, "ewf"), "STANDIN_TOOL_LOG", Path.Combine(Folder, "tools.log"));
+        Assert.True(started.WaitFor(waitFor), "not started: " + string.Join("\n", started.Output));
+        return started;
     }
 
-    public bool Printed(string text)
-    {
-        lock (Output) return Output.Any(line => line.Contains(text));
-    }
+    public bool Printed(string text) => run.Printed(text);
 
     public ServerObject Server()
     {
-        if (Process == null || Process.HasExited)
-        {
-            lock (Output) Output.Clear();
-            Process = Start();
-        }
+        if (run == null || run.Process.HasExited)
+            run = Start();
         if (ChannelServices.GetChannel("tcp") == null)
             ChannelServices.RegisterChannel(new TcpClientChannel(), false);
         return (ServerObject)Activator.GetObject(typeof(ServerObject), "tcp://127.0.0.1:8086/UpdateService");
@@ -67,8 +55,7 @@ public class UpdateServiceProcess : IDisposable
 
     public void Dispose()
     {
-        if (Process != null && !Process.HasExited)
-            Process.Kill();
+        run?.Dispose();
     }
 }
 
@@ -258,13 +245,8 @@ public class UpdateServiceTests
     [Fact]
     public void ASecondInstanceReportsTheRemotingErrorWithItsMessage()
     {
-        using (Process second = service.Start(waitFor: "RemotingErrorOccurred"))
-        {
-            Assert.True(service.Printed("RemotingErrorOccurred ") && !service.Printed("RemotingErrorOccurred \n"));
-            Assert.DoesNotContain(service.Output, l => l.Trim() == "RemotingErrorOccurred");
-            if (!second.HasExited)
-                second.Kill();
-        }
+        using (ProgramRun second = service.Start(waitFor: "RemotingErrorOccurred"))
+            Assert.DoesNotContain(second.Output, l => l.Trim() == "RemotingErrorOccurred"); // the message is stored before the event
     }
 
     [Fact]
