@@ -51,6 +51,7 @@ namespace TelviFen
             model.SetWaitCursorEvent += Model_SetWaitCursorEvent;
             model.PropertyChanged += Model_PropertyChanged;
             model.ResetNowEvent += Model_ResetNowEvent;
+            model.NetworksWindowRequested += networks => new NetworksView { DataContext = networks, Owner = this }.Show();
             model.Start();
         }
   

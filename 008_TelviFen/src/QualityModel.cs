@@ -69,25 +69,17 @@ namespace TelviFen
         }
 
         /// <summary>
-        /// Stops and removes only the first measurement found for this connection. Others for the
-        /// same connection keep running.
+        /// Stops and removes every measurement of this connection.
         /// </summary>
         public void RemoveMeasurement(ConnectionServiceClient connection)
         {
-            Measurement removeThis = null;
-            foreach (var m in measurements)
+            lock (measurements)
             {
-                if (m.Connection == connection)
+                foreach (var m in measurements.FindAll(m => m.Connection == connection))
                 {
-                    removeThis = m;
-                    break;
+                    Tools.ActionThreadManager.StopPeriodicAction(m.TaskId);
+                    measurements.Remove(m);
                 }
-            }
-
-            if (removeThis != null)
-            {
-                Tools.ActionThreadManager.StopPeriodicAction(removeThis.TaskId);
-                measurements.Remove(removeThis);
             }
         }
 
@@ -191,7 +183,7 @@ namespace TelviFen
                 // Counter ticks become milliseconds. For example, freq 10000000 and a difference
                 // of 2500000 give 250 ms. A roundtrip under 1 ms gives 0, and the kbps read below
                 // then throws into the catch.
-                m.Duration = (int)((t2 - t1) * 1000 / freq);
+                m.Duration = Math.Max(1, (int)((t2 - t1) * 1000 / freq)); // under 1 ms on a fast link
 
                 double Mbps = (double)m.kbps / 1000.0;
                 unformattedSpeed = SpeedFormat((double)Mbps, "Mbps");

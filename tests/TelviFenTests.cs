@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Inssider;
+using TelviFen;
+using UpdateService;
+using Xunit;
+using ZalrevelConnectionLib;
+
+// TelviFen's model as its window joins it, against UpdateService (the access point's channel side)
+// and ZalneTra on this machine; the Wi-Fi radio is the stand-in of stubs/Inssider.cs.
+[Collection("UpdateService")]
+public class TelviFenTests : IDisposable
+{
+    readonly UpdateServiceProcess service;
+    readonly ServerObject server;
+    readonly MainViewModel model = new MainViewModel();
+    readonly WifiAdapter adapter = WifiAdapter.All()[0];
+
+    public TelviFenTests(UpdateServiceProcess service)
+    {
+        this.service = service;
+        server = service.Server();
+        server.SetChannel(6, 6, 60000);
+        server.ConfirmChannelChange(6);
+        model.SelectedAdapter = model.AdapterList[0];
+        model.Start();
+        Assert.True(Wait.Until(() => adapter.Channel == 6));
+    }
+
+    public void Dispose()
+    {
+        model.Dispose();
+        WifiAdapter.SupportedChannels.UnionWith(Enumerable.Range(1, 13).Select(c => (uint)c));
+        lock (Scanner.VisibleNetworks) Scanner.VisibleNetworks.Clear();
+    }
+
+    string Run(System.Windows.Input.ICommand command)
+    {
+        command.Execute(null);
+        Assert.True(Wait.Until(() => model.Result != "", 30000), "no result; status " + model.ChannelStatus);
+        return model.Result;
+    }
+
+    string SetChannel(uint channel)
+    {
+        model.ChannelText = channel.ToString();
+        return Run(model.SetChannelCommand);
+    }
+
+    static WirelessDetails Network(byte id, uint channel)
+    {
+        return new WirelessDetails { MacAddress = new MacAddress(new byte[] { 2, 0, 0, 0, 0, id }), Ssid = "other" + id, Channel = channel, Rssi = -70, Rates = new List<double> { 1, 2, 5.5, 11 } };
+    }
+
+    [Fact]
+    public void SetChannelSucceeds()
+    {
+        Assert.Equal("Success: channel 3", SetChannel(3));
+        Assert.Equal(3u, server.GetChannel());
+        Thread.Sleep(2000); // confirmed: no fallback
+        Assert.Equal(3u, server.GetChannel());
+    }
+
+    [Fact]
+    public void SetChannelCouldNotBeChangedWhenTheAccessPointDoesNotAnswer()
+    {
+        service.Process.Kill();
+        service.Process.WaitForExit();
+        Assert.Equal("ChannelCouldNotBeChanged", SetChannel(3));
+    }
+
+    [Fact]
+    public void SetChannelFallsBackWhenTheAdapterCannotFollow()
+    {
+        WifiAdapter.SupportedChannels.Remove(9);
+        Assert.Equal("ChannelCouldNotBeChanged", SetChannel(9));
+        Assert.Equal(6u, server.GetChannel());
+        Assert.Equal(6u, adapter.Channel);
+    }
+
+    [Fact]
+    public void SetChannelLosesTheConnectionWhenTheAdapterFindsNoChannel()
+    {
+        WifiAdapter.SupportedChannels.Clear();
+        Assert.Equal("LostConnection", SetChannel(9));
+    }
+
+    [Fact]
+    public void QuickAnalysisMovesAwayFromInterferingNetworks()
+    {
+        Assert.Equal("ChannelCouldNotBeChanged", Run(model.QuickAnalysisCommand)); // nothing interferes
+        Assert.Equal("Not changed: no network interferes with the current channel.", model.ChannelStatus);
+        lock (Scanner.VisibleNetworks) Scanner.VisibleNetworks.AddRange(new[] { Network(1, 6), Network(2, 4), Network(3, 1) });
+        string result = Run(model.QuickAnalysisCommand);
+        Assert.Equal("Success: channel 11", result);
+        Assert.Equal(11u, server.GetChannel());
+    }
+
+    [Fact]
+    public void ThoroughAnalysisTestsTheChannelsAndSetsTheFastest()
+    {
+        string result = Run(model.ThoroughAnalysisCommand);
+        Assert.StartsWith("Success: channel ", result);
+        Assert.Equal(uint.Parse(result.Substring("Success: channel ".Length)), server.GetChannel());
+    }
+
+    [Fact]
+    public void CancelReturnsTheAccessPointToItsChannel()
+    {
+        WifiAdapter.SupportedChannels.Remove(9);
+        model.ChannelText = "9";
+        model.SetChannelCommand.Execute(null);
+        Assert.True(Wait.Until(() => model.ChannelStatus == "Reconnecting on channel 9..."));
+        Assert.Equal("Interrupted", Run(model.CancelCommand));
+        Assert.Equal(6u, server.GetChannel());
+    }
+
+    [Fact]
+    public void VisibleNetworksAreListedWithTheirInterferenceMarks()
+    {
+        lock (Scanner.VisibleNetworks) Scanner.VisibleNetworks.AddRange(new[] { Network(1, 8), Network(2, 36) });
+        Assert.True(Wait.Until(() => model.Networks.CompetingChannel == 6));
+        NetworksViewModel shown = null;
+        model.NetworksWindowRequested += networks => shown = networks;
+        model.ShowNetworksCommand.Execute(null);
+        Assert.True(Wait.Until(() => shown.NetworksList.Count == 3));
+        Assert.Equal("Yes", shown.NetworksList.Single(n => n.Ssid == "other1").InterferingText);
+        Assert.Equal("", shown.NetworksList.Single(n => n.Ssid == "other2").InterferingText);
+        Assert.Equal("Current", shown.NetworksList.Single(n => n.Ssid == "Manikin").InterferingText);
+        Assert.Equal("b", shown.NetworksList.Single(n => n.Ssid == "other1").Protocols);
+    }
+
+    [Fact]
+    public void ZalneTraIsFoundAndMeasured()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "telvifen-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        using (new ProgramRun(Path.Combine(ProgramRun.Bin, "ZalneTra.exe") + " -cl", folder))
+        {
+            Assert.True(Wait.Until(() => model.DeviceList.Count == 1, 15000));
+            DeviceData device = model.DeviceList[0];
+            Assert.Equal(Dns.GetHostName(), device.HostName);
+            Assert.True(Wait.Until(() => device.TransferQuality != null && device.PingQuality != null && device.LargePingQuality != null && device.Type == DeviceType.Computer, 20000),
+                device.TransferQuality + "|" + device.PingQuality + "|" + device.LargePingQuality + "|" + device.Type);
+            Assert.True(device.TransferQuality.Performance > 0, device.TransferQuality.ToString());
+            Assert.True(device.PingStat.Count >= 1);
+        }
+    }
+}
+
+public class QualityModelTests
+{
+    [Fact]
+    public void RemovedConnectionIsNoLongerMeasured()
+    {
+        ConnectionServiceServerManager server = new ConnectionServiceServerManager();
+        server.StartServer();
+        try
+        {
+            ConnectionServiceClient client = new ConnectionServiceClient(IPAddress.Loopback);
+            Assert.True(client.Connect());
+            QualityModel quality = new QualityModel();
+            int results = 0;
+            quality.QualityChanged += (address, value, performance, type, name) => Interlocked.Increment(ref results);
+            quality.AddMeasurement(client, QualityModel.MeasurementType.Transfer, "Transfer", 1024, 10);
+            quality.AddMeasurement(client, QualityModel.MeasurementType.TypeCheck, "TypeCheck", 0, 10);
+            quality.AddMeasurement(client, QualityModel.MeasurementType.Ping, "Ping", 1, 10);
+            Assert.True(Wait.Until(() => results > 5));
+            quality.RemoveMeasurement(client);
+            Thread.Sleep(200);
+            int after = results;
+            Thread.Sleep(500);
+            Assert.Equal(after, results);
+        }
+        finally
+        {
+            server.StopServer();
+        }
+    }
+}
