@@ -28,7 +28,7 @@ public class ProgramRun : System.IDisposable
     /// <summary>Starts mono with the arguments in the folder, the stand-ins' tools first on PATH.</summary>
     public ProgramRun(string arguments, string folder, params string[] environment)
     {
-        var info = new System.Diagnostics.ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = folder };
+        var info = new System.Diagnostics.ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = folder };
         info.EnvironmentVariables["PATH"] = StubsBin + ":" + System.Environment.GetEnvironmentVariable("PATH");
         for (int i = 0; i + 1 < environment.Length; i += 2)
             info.EnvironmentVariables[environment[i]] = environment[i + 1];
@@ -40,6 +40,13 @@ public class ProgramRun : System.IDisposable
     public bool Printed(string text)
     {
         lock (Output) return System.Linq.Enumerable.Any(Output, line => line.Contains(text));
+    }
+
+    /// <summary>Types a line at the program's console.</summary>
+    public void Type(string line)
+    {
+        Process.StandardInput.WriteLine(line);
+        Process.StandardInput.Flush();
     }
 
     public bool WaitFor(string text, int milliseconds = 15000)

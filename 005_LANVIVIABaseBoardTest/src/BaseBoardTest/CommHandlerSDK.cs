@@ -1,5 +1,6 @@
 using System;
 using ZalrevelSimulatorAPI;
+using Zalrevel.SimManSettings.Classes.Communication.Host;
 using System.Windows.Forms;
 using System.Net.Sockets;
 using BaseboardState = ZalrevelSimulatorAPI.Baseboard.BaseboardState;
@@ -19,6 +20,11 @@ namespace BaseBoardTest
         private bool connected;
 
         private ManikinController manikinController;
+
+        public ManikinController ManikinController
+        {
+            get { return manikinController; }
+        }
 
         public CommHandlerSDK(ManikinController manikinController)
 		{

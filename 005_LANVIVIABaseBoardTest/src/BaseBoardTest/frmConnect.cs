@@ -131,7 +131,8 @@ namespace BaseBoardTest
                 // LastUsed is written last and restores the edit text on the next start.
                 Key.SetValue("LastUsed", temp, RegistryValueKind.String);
 
-                // Close the dialog
+                // Close the dialog, telling Login that the connection is made
+                DialogResult = DialogResult.OK;
                 Close();
             }
         }

@@ -40,6 +40,7 @@ namespace LANVIVIA_BaseBoard_Test
             this.btnCancel.TabIndex = 0;
             this.btnCancel.Text = "Cancel";
             this.btnCancel.UseVisualStyleBackColor = true;
+            this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             // 
             // btnCalibrate
             // 

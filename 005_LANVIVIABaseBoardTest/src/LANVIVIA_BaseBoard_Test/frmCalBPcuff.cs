@@ -35,6 +35,11 @@ namespace LANVIVIA_BaseBoard_Test
             m_calibrateBtn = true;
         }
 
+        private void btnCancel_Click(object sender, EventArgs e)
+        {
+            m_cancelBtn = true;
+        }
+
         private void frmCalBPcuff_Load(object sender, EventArgs e)
         {
 

@@ -377,11 +377,11 @@ namespace ManikinFunctions
                 manFuncsValveBoard.hasPneumothorax = data[34];
                 manFuncsValveBoard.hasChestRise = data[35];
                 manFuncsValveBoard.hasVentVolume = data[36];
-                manFuncsLegBoard.hasRightPoplitealPulses = data[37];
-                manFuncsLegBoard.hasRightDorsalisPulses = data[38];
-                manFuncsLegBoard.hasRightPostibPulses = data[39];
-                manFuncsLegBoard.hasCompressor = data[40];
-                manFuncsValveBoard.hasFourPosResistance = data[41];
+                manFuncsValveBoard.hasFourPosResistance = data[37];
+                manFuncsLegBoard.hasRightPoplitealPulses = data[38];
+                manFuncsLegBoard.hasRightDorsalisPulses = data[39];
+                manFuncsLegBoard.hasRightPostibPulses = data[40];
+                manFuncsLegBoard.hasCompressor = data[41];
                 return (this);
             }
             // On a length mismatch no field has been touched, so the previous flags stay in place

@@ -176,7 +176,7 @@ namespace ManikinUpdateClient
             m = 4;
             for (j = i; j < (i + 16); j++)
             {
-                if (4 == getRecTypeFromHexLine(fileData[i]))
+                if (fileData[j] != null && 4 == getRecTypeFromHexLine(fileData[j]))
                 {
                     err = true;
                     break;
@@ -187,7 +187,7 @@ namespace ManikinUpdateClient
                 {
                     hexData = getDataFromHexLine(fileData[j]);
                     addr = addH;
-                    addr += getAddrFromHexLine(fileData[i]);
+                    addr += getAddrFromHexLine(fileData[j]);
                     if (addr > UserProgEndAddrRow)
                     {
                         for (uint k = 0; k < 16; k++)
@@ -386,8 +386,10 @@ namespace ManikinUpdateClient
                             j++;
                             addr += getAddrFromHexLine(fileData[j]);
                             break;
-                        case RECTYPE_EXTSTARTLINADDR: //Not implemented
-                            break;
+                        case RECTYPE_STARTSEGMADDR:
+                        case RECTYPE_EXTSTARTLINADDR: // a start address: nothing to flash
+                            if (++j >= totLines) return PageData;
+                            continue;
                         default:
                             PageData.Clear();
                             err = true;
@@ -445,6 +447,10 @@ namespace ManikinUpdateClient
                         RowData = new byte[dataLen + 4];//row buffer
                         RowData.Initialize();
                         newRow = true;
+                        j--; // the new row starts by reading this address record
+                        break;
+                    case RECTYPE_STARTSEGMADDR:
+                    case RECTYPE_EXTSTARTLINADDR: // a start address: nothing to flash
                         break;
                     default:
                         PageData.Clear();
