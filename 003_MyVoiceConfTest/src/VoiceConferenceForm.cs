@@ -595,8 +595,7 @@ namespace MyVoiceConfTest
         }
         /// <summary>
         /// Every message is answered with an Ack, a Nack or an Error on the server it came in on.
-        /// The exceptions are a Setup with an empty mode, which gets no reply at all, and
-        /// OpenMicToSpeaker's missing-value Nack, which always goes out on the file pipe.
+        /// The exception is a Setup with an empty mode, which gets no reply at all.
         /// </summary>
         private void PipeMessageHandler(MessagePipe server, MessagePipe.Client client, PipeMessagePacket msg)
         {
@@ -614,7 +613,7 @@ namespace MyVoiceConfTest
                     }
                     else
                     {
-                        filePipeServer.SendNack(msg.Id, "Missing value.");
+                        server.SendNack(msg.Id, "Missing value.");
                     }
                     break;
 
@@ -919,6 +918,8 @@ namespace MyVoiceConfTest
         /// </summary>
         private void checkLinkBoxConnectionTimer_Tick(object sender, EventArgs e)
         {
+            lock (linkBoxPacketReceived) // filled from the VoiceManager's thread
+            {
             if (linkBoxChannel != null)
             {
                 Dictionary<string, bool> statesChangedOnIps = linkBoxChannel.updateLinkBoxConnectionStatuses(this.linkBoxPacketReceived);
@@ -936,6 +937,7 @@ namespace MyVoiceConfTest
             // Cleared on every tick, so an IP counts as offline if no packet arrived within the
             // last 2 seconds.
             linkBoxPacketReceived.Clear();
+            }
         }
 
         /// <summary>
@@ -1075,9 +1077,12 @@ namespace MyVoiceConfTest
         private void listenForLinkBoxPackets(string ip)
         {
             //adds the received packeted packet from the ip
-            if (linkBoxChannel != null && !linkBoxPacketReceived.ContainsKey(ip))
+            lock (linkBoxPacketReceived) // the window's timer reads and clears it
             {
-                linkBoxPacketReceived.Add(ip, true);
+                if (linkBoxChannel != null && !linkBoxPacketReceived.ContainsKey(ip))
+                {
+                    linkBoxPacketReceived.Add(ip, true);
+                }
             }
         }
 
@@ -1558,7 +1563,7 @@ namespace MyVoiceConfTest
                         int newChannelNumber = chform.channelNumber;
 
                         //update the name containing the channel number.
-                        chform.channelFormChannelNumberLabel.Text = Translator.resTranslate("ChannelNumber") + (newChannelNumber + 1).ToString();
+                        chform.channelFormChannelNumberLabel.Text = Translator.resTranslate("ChannelNumber") + " " + (newChannelNumber + 1).ToString();
                         // The hotkey comes from the window's own channelNumber, not from its
                         // position in the stack, so numbers and keys follow the channel and not
                         // the order.
@@ -2036,8 +2041,14 @@ namespace MyVoiceConfTest
         /// teardown. Then discovery, pipes, channel windows, statistics and VoiceManager are shut
         /// down, and the application exits. Each step is traced with an increasing step number.
         /// </summary>
+        private bool closing;
+
         private void VoiceConferenceForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            // Application.Exit below closes this form again: under Mono that raises FormClosing anew.
+            if (closing)
+                return;
+            closing = true;
             int s = 0;
             ClientWarningManager.get().reportTrace("VoiceConferenceForm_FormClosing, Step " + s);
             s++;

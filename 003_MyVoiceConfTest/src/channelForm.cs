@@ -160,6 +160,7 @@ namespace MyVoiceConfTest
                 speakOnOffThread.Start();
             }
             KeyboardListener.s_KeyEventHandler += new EventHandler(hotKeyEventHandler);
+            FormClosed += (sender, e) => KeyboardListener.s_KeyEventHandler -= new EventHandler(hotKeyEventHandler);
         }
 
         ~ChannelForm()
@@ -809,6 +810,8 @@ namespace MyVoiceConfTest
                 Font boldFont = new Font(item.Font, FontStyle.Bold);
                 item.Font = boldFont;
             }
+            // The name is the key of the duplicate check in addAttendeeListView.
+            item.SubItems[0].Tag = item.Text;
             channelFormAttendeesListView.Items.Add(item);
         }
 
