@@ -18,11 +18,17 @@ export MONO_REGISTRY_PATH=$work/registry MONO_IOMAP=all ROOT=$root
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 cd "$work"
 set +e
+# The two window programs tested in this process (005's and 003's) each run their own window thread:
+# each gets a test process of its own, as Mono's Windows Forms keeps one display connection per process.
 unshare -rn sh -c '
   ip link set lo up
   ip route add 224.0.0.0/4 dev lo src 127.0.0.1
   ip route add 255.255.255.255/32 dev lo src 127.0.0.1
-  xvfb-run -a mono "$0" "$ROOT/tests/bin/Release/net48/Tests.dll" -noshadow -parallel none' "$runner" 2>&1 | tee "$work/out.txt"
+  status=0
+  for part in "-noclass BaseBoardTests -noclass VoiceConfTests" "-class BaseBoardTests" "-class VoiceConfTests"; do
+    xvfb-run -a mono "$0" "$ROOT/tests/bin/Release/net48/Tests.dll" -noshadow -parallel none $part || status=1
+  done
+  exit $status' "$runner" 2>&1 | tee "$work/out.txt"
 status=${PIPESTATUS[0]}
-awk '/Total:/ {gsub(/[^0-9 ]/, " "); t=$1; e=$2; f=$3; k=$4; print "Tests: " t-e-f-k " passed, " e+f " failed, " k " skipped"}' "$work/out.txt"
+awk '/Total:/ {gsub(/[^0-9 ]/, " "); t+=$1; e+=$2; f+=$3; k+=$4; n++} END {print "Tests: " t-e-f-k " passed, " e+f " failed, " k " skipped"; if (n < 3) exit 1}' "$work/out.txt" || status=1
 exit $status

@@ -107,6 +107,12 @@ namespace Inssider
         /// <summary>Connects again to the access point; returns its channel, or 0 when the deadline passed first.</summary>
         public uint Reconnect(DateTime deadline)
         {
+            lock (this) // one reconnect at a time: the scan's and a channel operation's
+                return Connect(deadline);
+        }
+
+        private uint Connect(DateTime deadline)
+        {
             Channel = 0;
             do
             {

@@ -1,7 +1,8 @@
 // Stand-in for the Bonjour/mDNS service discovery of the voice-conference program (mDNSForVCA): each
 // instance announces itself every second and hears the others' announcements over UDP multicast on
 // this machine (group 239.255.42.99, port 15310, not leaving loopback: run it in a loopback-only
-// network namespace), in place of mDNS records. An announcement not heard for 5 s is dropped.
+// network namespace), in place of mDNS records. An announcement not heard for 5 s is dropped; the
+// list is reported to the program when it changes and every 5 s.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,6 +40,7 @@ namespace VoiceConf
         private readonly Dictionary<string, VcaServiceItem> services = new Dictionary<string, VcaServiceItem>();
         private UdpClient socket;
         private Timer timer;
+        private int ticks;
 
         public event Action<string> TraceAdded;
         public event Action ServiceListUpdated;
@@ -90,13 +92,14 @@ namespace VoiceConf
                 byte[] data = Encoding.UTF8.GetBytes("VCA\n" + local.Sender + "\n" + local.SenderIp + "\n" + local.Port + "\n" + local.VcaType);
                 try { socket.Send(data, data.Length, Group); } catch (Exception e) { Trace("announce failed: " + e.Message); }
             }
-            bool expired;
+            // like a browser's refresh, the list is reported again every 5 s
+            bool expired = ++ticks % 5 == 0;
             lock (services)
             {
                 string[] old = services.Where(s => DateTime.Now - s.Value.Seen > TimeSpan.FromSeconds(5)).Select(s => s.Key).ToArray();
                 foreach (string key in old)
                     services.Remove(key);
-                expired = old.Length > 0;
+                expired |= old.Length > 0;
             }
             if (expired)
                 Updated();
@@ -123,7 +126,8 @@ namespace VoiceConf
                 bool isNew;
                 lock (services)
                 {
-                    isNew = !services.ContainsKey(item.Sender);
+                    VcaServiceItem old;
+                    isNew = !services.TryGetValue(item.Sender, out old) || old.VcaType != item.VcaType || old.SenderIp != item.SenderIp || old.Port != item.Port;
                     services[item.Sender] = item;
                 }
                 if (isNew)

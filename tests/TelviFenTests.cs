@@ -77,7 +77,12 @@ public class TelviFenTests : IDisposable
     public void SetChannelFallsBackWhenTheAdapterCannotFollow()
     {
         WifiAdapter.SupportedChannels.Remove(9);
-        Assert.Equal("ChannelCouldNotBeChanged", SetChannel(9));
+        List<string> trace = new List<string>();
+        Action<string> tracer = text => { lock (trace) trace.Add(DateTime.Now.ToString("ss.fff") + " " + text + " ap=" + server.GetChannel() + " ad=" + adapter.Channel); };
+        ChannelStateBase.StatusChanged += tracer;
+        string result = SetChannel(9);
+        ChannelStateBase.StatusChanged -= tracer;
+        Assert.True(result == "ChannelCouldNotBeChanged", result + "\n" + string.Join("\n", trace));
         Assert.Equal(6u, server.GetChannel());
         Assert.Equal(6u, adapter.Channel);
     }

@@ -25,8 +25,8 @@ namespace VoiceConf
     }
 
     /// <summary>
-    /// The named-pipe command channel of the program. The server takes one controller at a time and
-    /// starts listening again when it leaves. Pipes run in byte mode here, so each packet is framed: a
+    /// The named-pipe command channel of the program. The server takes any number of controllers; what it
+    /// sends goes to the one that spoke last. Pipes run in byte mode here, so each packet is framed: a
     /// 4-byte big-endian length, then the packet's XML in UTF-8.
     /// </summary>
     public class MessagePipe
@@ -62,6 +62,7 @@ namespace VoiceConf
             }
         }
 
+        /// <summary>Takes controllers as they come, each read on a thread of its own.</summary>
         private void Serve()
         {
             while (!stopped)
@@ -69,7 +70,7 @@ namespace VoiceConf
                 NamedPipeServerStream stream;
                 try
                 {
-                    stream = new NamedPipeServerStream(name, PipeDirection.InOut, 1, PipeTransmissionMode.Byte);
+                    stream = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte);
                     stream.WaitForConnection();
                 }
                 catch (Exception e)
@@ -80,8 +81,14 @@ namespace VoiceConf
                 }
                 Client client = new Client { Stream = stream };
                 current = client;
-                Read(client);
-                stream.Dispose();
+                new Thread(() =>
+                {
+                    Read(client);
+                    if (current == client)
+                        current = null;
+                    lock (client)
+                        stream.Dispose();
+                }) { IsBackground = true, Name = "Pipe client " + name }.Start();
             }
         }
 
@@ -98,6 +105,7 @@ namespace VoiceConf
                     if (body == null)
                         return;
                     PipeMessagePacket message = (PipeMessagePacket)serializer.Deserialize(new MemoryStream(body));
+                    current = client; // the answers go to the controller that asked
                     MessageReceivedHandler handler = MessageReceived;
                     if (handler != null)
                         handler(this, client, message);
@@ -146,7 +154,7 @@ namespace VoiceConf
                     client.Stream.Flush();
                 }
             }
-            catch (IOException e)
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
             {
                 NetDataLib.ClientWarningManager.get().reportTrace("Pipe " + name + " send failed: " + e.Message);
             }

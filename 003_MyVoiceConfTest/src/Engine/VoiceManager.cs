@@ -217,7 +217,8 @@ namespace VoiceConf
                     lock (sync)
                         connectBack[head[1]] = from.Address.ToString();
                     Send(new IPEndPoint(from.Address, int.Parse(head[3])), "WELCOME|" + localMachineName + "|" + (mIsManikin ? VcaType.Manikin : VcaType.Instructor) + "|" + port);
-                    Call(reEvaluateDelegate == null ? null : new DisplayNewConnectionsCallback(() => reEvaluateDelegate()));
+                    if (reEvaluateDelegate != null)
+                        reEvaluateDelegate();
                     break;
                 case "WELCOME":
                     AddPeer(head[1], new IPEndPoint(from.Address, int.Parse(head[3])), (VcaType)Enum.Parse(typeof(VcaType), head[2]));
@@ -252,7 +253,8 @@ namespace VoiceConf
                 Peer old;
                 changed = !peers.TryGetValue(name, out old) || !old.EndPoint.Equals(endPoint) || old.Type != type;
                 peers[name] = new Peer { Name = name, EndPoint = endPoint, Type = type };
-                if (type == VcaType.Manikin && !mIsManikin && (AcceptRandomClients || wantedClients.Count == 0 || wantedClients.Contains(name)))
+                // while this station speaks for a virtual manikin or a link box, it connects no manikin
+                if (type == VcaType.Manikin && !mIsManikin && !senderFlags[1] && !senderFlags[2] && (AcceptRandomClients || wantedClients.Count == 0 || wantedClients.Contains(name)))
                     changed |= connectedManikins.Add(name);
             }
             if (changed)
@@ -270,10 +272,11 @@ namespace VoiceConf
             AddPeer(item.Sender, new IPEndPoint(IPAddress.Parse(item.SenderIp), item.Port == 0 ? ConfigManager.Number("VoicePort", 15300) : item.Port), item.VcaType);
         }
 
-        /// <summary>Asks the station at the address (port setting PeerPort, else VoicePort) to connect.</summary>
+        /// <summary>Asks the station at the address ("ip" or "ip:port"; the port otherwise the setting VoicePort) to connect.</summary>
         public void RequestManualConnection(string ip, Action<string, string> onCreated)
         {
-            IPEndPoint target = new IPEndPoint(IPAddress.Parse(ip), ConfigManager.Number("PeerPort", ConfigManager.Number("VoicePort", 15300)));
+            string[] address = ip.Split(':');
+            IPEndPoint target = new IPEndPoint(IPAddress.Parse(address[0]), address.Length > 1 ? int.Parse(address[1]) : ConfigManager.Number("VoicePort", 15300));
             lock (sync)
                 manualRequests[target] = onCreated;
             Send(target, "HELLO|" + localMachineName + "|" + (mIsManikin ? VcaType.Manikin : VcaType.Instructor) + "|" + port);
@@ -317,6 +320,7 @@ namespace VoiceConf
         {
             lock (sync)
                 connectedManikins.Clear();
+            Call(manikinDelegate);
         }
 
         public void forceDisplayManikinConnections() { Call(manikinDelegate); }
@@ -406,9 +410,9 @@ namespace VoiceConf
             lock (sync)
             {
                 Dictionary<string, Attendee> attendees;
-                if (!channels.TryGetValue(channel, out attendees))
-                    return new Peer[0];
-                return attendees.Keys.Where(n => peers.ContainsKey(n)).Select(n => peers[n]).ToList();
+                // a manikin's channel is named after the manikin: the manikin is in it
+                IEnumerable<string> names = channels.TryGetValue(channel, out attendees) ? attendees.Keys.Concat(new[] { channel }) : new[] { channel };
+                return names.Where(n => peers.ContainsKey(n)).Select(n => peers[n]).Distinct().ToList();
             }
         }
 
@@ -442,6 +446,7 @@ namespace VoiceConf
                     attendees[parts[0]] = new Attendee(parts[0], status, parts[1], parts[2]);
                 }
             }
+            ClientWarningManager.get().reportTrace("channel " + channel + " from " + sender + ": " + (senderStatus == 1 ? "on" : "off") + ", members " + members);
             if (changed)
             {
                 Call(channelDelegate);
@@ -567,8 +572,16 @@ namespace VoiceConf
                 if (!channelVolume.TryGetValue(channel, out volume))
                     volume = 1;
             }
-            volumeMeter.Set(channel, masterSpeaker.Play(frame, volume));
+            int level = masterSpeaker.Play(frame, volume);
+            volumeMeter.Set(channel, level);
+            if (DateTime.Now - lastHeardTrace > TimeSpan.FromSeconds(1))
+            {
+                lastHeardTrace = DateTime.Now;
+                ClientWarningManager.get().reportTrace("heard on channel " + channel + " at level " + level);
+            }
         }
+
+        private DateTime lastHeardTrace;
 
         public void setShouldSendWhenNotSpeaking(bool send) { sendWhenNotSpeaking = send; }
         public bool isSpeakerMuted() { return masterSpeaker.IsMuted; }
