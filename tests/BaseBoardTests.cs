@@ -332,20 +332,20 @@ public class BaseBoardTests
         Assert.Contains("BP cuff calibration: cancelled", rig.OnWindowThread(() => rig.Main.Controls.OfType<ListBox>().First().Items.Cast<string>().Last()));
     }
 
-    static string HexFile(params string[] lines)
+    internal static string HexFile(params string[] lines)
     {
         string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".hex");
         File.WriteAllLines(path, lines);
         return path;
     }
 
-    static string Record(int address, int type, params byte[] data)
+    internal static string Record(int address, int type, params byte[] data)
     {
         byte[] all = new[] { (byte)data.Length, (byte)(address >> 8), (byte)address, (byte)type }.Concat(data).ToArray();
         return ":" + string.Concat(all.Select(b => b.ToString("X2"))) + ((byte)(256 - all.Sum(b => b) % 256)).ToString("X2");
     }
 
-    static string[] Pic24Image(int lines)
+    internal static string[] Pic24Image(int lines)
     {
         return new[] { Record(0, 4, 0, 0) }.Concat(Enumerable.Range(0, lines).Select(i => Record(0x4000 + 16 * i, 0, Enumerable.Range(0, 16).Select(b => (byte)(i + b)).ToArray()))).Concat(new[] { Record(0, 1) }).ToArray();
     }

@@ -104,12 +104,14 @@ public class UpdateServiceTests
         Assert.True(server.SetModule("Headboard"));
         string before = server.GetVersion();
         Assert.Equal("1.0", server.GetBootLoaderVer());
-        byte[] image = Encoding.ASCII.GetBytes("123456789");
+        // the rows and the CRC as the base-board program's hex converter makes them
+        ManikinUpdateClient.iHexConv hex = new ManikinUpdateClient.iHexConv(BaseBoardTests.HexFile(BaseBoardTests.Pic24Image(24)));
+        System.Collections.ArrayList rows = hex.makePIC24Hrows();
         Assert.True(server.InitializeUpdate());
-        Assert.True(server.TransferData(image.Take(4).ToArray()));
-        Assert.True(server.TransferData(image.Skip(4).ToArray()));
-        Assert.False(server.EndUpdate(0x1234));   // wrong CRC
-        Assert.True(server.EndUpdate(0x29B1));    // CRC-16/CCITT of "123456789"
+        foreach (byte[] row in rows)
+            Assert.True(server.TransferData(row));
+        Assert.False(server.EndUpdate((ushort)(hex.getDataCRC() + 1)));   // wrong CRC
+        Assert.True(server.EndUpdate(hex.getDataCRC()));
         Assert.NotEqual(before, server.GetVersion());
 
         Assert.True(server.SetModule("Baseboard"));

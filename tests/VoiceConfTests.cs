@@ -399,4 +399,27 @@ public class VoiceConfTests
         Assert.NotNull(live.WaitFor(m => m.Id == "MicOpenStatus" && m.Value.EndsWith("=False")));
         rig.On(() => rig.Main.removeChannel(channel.getChannelName()));
     }
+
+    [Fact]
+    public void SoundQualityAndDevicesAreChosenInTheirDialogs()
+    {
+        ComboBox quality = rig.On(() => (ComboBox)rig.Main.configForm.Controls["soundQuality"]);
+        rig.On(() => quality.SelectedIndex = 0);
+        Assert.Equal(0, ConfigManager.sGet().SoundQualitySetting);
+        rig.On(() => quality.SelectedIndex = 2);
+
+        rig.FormOperator = form =>
+        {
+            if (!(form is DeviceConfigurationForm))
+                return false;
+            form.BeginInvoke(new Action(() =>
+            {
+                ((CheckBox)form.Controls["audioRouting"]).Checked = true;
+                form.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            }));
+            return true;
+        };
+        rig.On(() => Menu(rig.Main, "selectDeviceToolStripMenuItem").PerformClick());
+        Assert.True(Wait.Until(() => rig.Channel(VoiceManager.sGet().getAudioRoutingChannelName()) != null));
+    }
 }

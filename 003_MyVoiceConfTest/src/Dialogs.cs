@@ -86,7 +86,7 @@ namespace MyVoiceConfTest
             InstructorMicVolumeTB.Scroll += main.trkMicVolume_Scroll;
             InstructorSpeakerMuteCheckBox.Click += (sender, e) => main.InstructorSpeakerMute(InstructorSpeakerMuteCheckBox.Checked);
             InstructorMicMuteCheckBox.Click += (sender, e) => main.muteMicrophoneCheckBox_CheckedChanged();
-            soundQuality.SelectionChangeCommitted += (sender, e) => ConfigManager.sGet().SoundQualitySetting = soundQuality.SelectedIndex;
+            soundQuality.SelectedIndexChanged += (sender, e) => ConfigManager.sGet().SoundQualitySetting = soundQuality.SelectedIndex;
             HideOnClose();
         }
 
