@@ -27,8 +27,10 @@ public class TelviFenTests : IDisposable
         server.SetChannel(6, 6, 60000);
         server.ConfirmChannelChange(6);
         model.SelectedAdapter = model.AdapterList[0];
+        bool scanned = false; // the first scan reconnects the radio, which leaves no channel for a moment
+        model.PropertyChanged += (sender, e) => scanned |= e.PropertyName == "AdapterList";
         model.Start();
-        Assert.True(Wait.Until(() => adapter.Channel == 6));
+        Assert.True(Wait.Until(() => scanned && adapter.Channel == 6));
     }
 
     public void Dispose()
