@@ -72,16 +72,8 @@ namespace ZalrevelSimulatorAPI.Baseboard
 
         private static byte[] ReadExactly(Stream stream, int count)
         {
-            byte[] buffer = new byte[count];
-            int read = 0;
-            while (read < count)
-            {
-                int n = stream.Read(buffer, read, count - read);
-                if (n <= 0)
-                    return null;
-                read += n;
-            }
-            return buffer;
+            byte[] buffer = new BinaryReader(stream).ReadBytes(count); // fewer bytes only when the stream ended
+            return buffer.Length == count ? buffer : null;
         }
     }
 }

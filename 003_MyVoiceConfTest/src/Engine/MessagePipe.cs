@@ -120,16 +120,8 @@ namespace VoiceConf
 
         private static byte[] ReadExactly(Stream stream, int count)
         {
-            byte[] buffer = new byte[count];
-            int read = 0;
-            while (read < count)
-            {
-                int n = stream.Read(buffer, read, count - read);
-                if (n <= 0)
-                    return null;
-                read += n;
-            }
-            return buffer;
+            byte[] buffer = new BinaryReader(stream).ReadBytes(count); // fewer bytes only when the stream ended
+            return buffer.Length == count ? buffer : null;
         }
 
         /// <summary>Sends to the connected controller (or server); nothing when none is connected.</summary>
