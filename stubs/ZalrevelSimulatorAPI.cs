@@ -62,7 +62,6 @@ namespace ZalrevelSimulatorAPI
     {
         private readonly List<BaseboardPacket> received = new List<BaseboardPacket>();
         private TcpClient client;
-        private BaseboardState state;
 
         public event ExceptionReceivedDelegate ExceptionReceived;
 
@@ -125,7 +124,7 @@ namespace ZalrevelSimulatorAPI
 
         public void BaseboardSetState(BaseboardState state, bool enable)
         {
-            this.state = enable ? this.state | state : this.state & ~state;
+            // The server's link states (fail-over) do not exist here: one direct link to the board stand-in.
         }
 
         public void Disconnect()

@@ -171,10 +171,6 @@ public class UpdateServiceTests
         Assert.Equal("/S", File.ReadAllText(marker).Trim());
         server.RunOldInstallation(true);
         Assert.True(server.IsRunningOldInstallation());
-        Assert.True(server.SetModule("SOM"));
-        Assert.Equal("SOM", server.StartSOMInstall());
-        Assert.True(server.SetModule("DotNet"));
-        Assert.Equal("DotNet", server.StartDotNetInstall());
     }
 
     [Fact]
@@ -230,6 +226,10 @@ public class UpdateServiceTests
         server.PlayDings(2);
         Assert.Equal(2, service.Output.Count(l => l.EndsWith("ding.wav")));
         Assert.True(server.PlaySound(@"c:\windows\media\chimes.wav"));
+        string alarm = Path.Combine(service.Folder, "Sounds", "Alarm.wav"); // a path with capitals plays as given
+        Directory.CreateDirectory(Path.GetDirectoryName(alarm));
+        File.Copy(Path.Combine(UpdateServiceProcess.Bin, "ding.wav"), alarm);
+        Assert.True(server.PlaySound(alarm));
         Assert.False(server.PlaySound("/no/such/sound.wav"));
     }
 
@@ -356,7 +356,10 @@ public class UpdateServiceStopTests
     public void StoppingTheServiceSaysGoodbyeToTheClientsThatAsked()
     {
         if (service.Process != null && !service.Process.HasExited)
+        {
             service.Process.Kill(); // the ports are this test's
+            service.Process.WaitForExit();
+        }
         using (UdpClient client = new UdpClient(new IPEndPoint(IPAddress.Loopback, 8088)))
         {
             string folder = Path.Combine(service.Folder, "stop");

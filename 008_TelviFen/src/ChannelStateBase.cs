@@ -138,22 +138,6 @@ namespace TelviFen
          }
       }
 
-      /// <summary>True while no operation runs.</summary>
-      public static bool IsIdle
-      {
-         get { lock (sync) return current.GetType() == typeof(ChannelState<Type>); }
-      }
-
-      /// <summary>How far the current step is towards its deadline, 0 to 1.</summary>
-      public static double Progress
-      {
-         get
-         {
-            double total = (timeout - timerStart).TotalMilliseconds;
-            return total <= 0 ? 0 : Math.Max(0, Math.Min(1, (DateTime.Now - timerStart).TotalMilliseconds / total));
-         }
-      }
-
       protected static void InitializeProgress(DateTime start, DateTime end)
       {
          timerStart = start;

@@ -21,7 +21,7 @@ class Program : ILanviviaClientCallback
         service.SetParameterValue("HR", 0, args.Length > 0 ? args[0] : "72");
         Console.WriteLine("HR read back: " + service.GetParameterValue("HR", 0));
         Thread.Sleep(500);
-        ((IClientChannel)service).Close();
+        ((IClientChannel)service).Abort(); // Mono's duplex Close waits for a reply that never comes
         host.Close();
         return 0;
     }

@@ -1,48 +1,20 @@
 using System;
 
-// The data and fault types that the manikin service contract (NetRpcLib.Wcf) carries. The contract
-// uses none of their members; they are plain data contracts for the service to fill.
+// The data and fault types that the manikin service contract (NetRpcLib.Wcf) carries. Neither the contract
+// nor any caller uses a member of them, so they have none here.
 namespace NetCommonLib
 {
-    public class BaseboardPacket
-    {
-        public byte ClassId;
-        public byte MsgId;
-        public byte[] Data;
-    }
+    public class BaseboardPacket { }
 
-    public class ClientInfo
-    {
-        public string mName;
-        public string mIP;
-        public string mApplication;
-    }
+    public class ClientInfo { }
 
-    public class VariantData
-    {
-        public string mName;
-        public int mType;
-        public string mValue;
-    }
+    public class VariantData { }
 
-    public class ParameterListEntry
-    {
-        public string mName;
-        public int mType;
-    }
+    public class ParameterListEntry { }
 
-    public class CompressedDataPacket
-    {
-        public byte[] mData;
-    }
+    public class CompressedDataPacket { }
 
-    public class DayLightInfo
-    {
-        public int mMonth;
-        public int mWeek;
-        public int mDayOfWeek;
-        public int mHour;
-    }
+    public class DayLightInfo { }
 
     public class MediaAction
     {
@@ -53,88 +25,35 @@ namespace NetCommonLib
             Sound,
             Document
         }
-
-        public string mName;
-        public MediaType mType;
     }
 
-    public class MediaActionUpdate
-    {
-        public string mName;
-        public int mDelay;
-    }
+    public class MediaActionUpdate { }
 
-    public class PendingRFID
-    {
-        public string mTag;
-    }
+    public class PendingRFID { }
 
-    public class EcgAction
-    {
-        public string mRhythm;
-    }
+    public class EcgAction { }
 
-    public class PatientDescription
-    {
-        public string mName;
-    }
+    public class PatientDescription { }
 
-    public class ModelControlVariable
-    {
-        public string mName;
-        public double mValue;
-    }
+    public class ModelControlVariable { }
 
-    public class DrugAdminInfo
-    {
-        public string mName;
-    }
+    public class DrugAdminInfo { }
 
-    public class DrugAdministration
-    {
-        public string mName;
-        public double mDose;
-    }
+    public class DrugAdministration { }
 
-    public class InfusionInfo
-    {
-        public int mIndexKey;
-        public string mName;
-        public double mRate;
-    }
+    public class InfusionInfo { }
 
-    public class NebulizerInfo
-    {
-        public int mIndexKey;
-        public string mName;
-    }
+    public class NebulizerInfo { }
 
-    public class DermalInfo
-    {
-        public int mIndexKey;
-        public string mName;
-    }
+    public class DermalInfo { }
 
-    public class ProbableEvent
-    {
-        public string mName;
-    }
+    public class ProbableEvent { }
 
-    public class EventRegistrationDataSet
-    {
-        public string mName;
-        public string mData;
-    }
+    public class EventRegistrationDataSet { }
 
     /// <summary>The server cannot do this now and the call should not be repeated.</summary>
-    public class InvalidStateForgetException
-    {
-        public string mReason;
-    }
+    public class InvalidStateForgetException { }
 
     /// <summary>The server cannot do this now; the call may be repeated later.</summary>
-    public class InvalidStateRetryException
-    {
-        public string mReason;
-    }
+    public class InvalidStateRetryException { }
 }

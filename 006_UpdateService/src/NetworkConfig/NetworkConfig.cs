@@ -166,7 +166,7 @@ namespace NetworkConfig{
 
         /// <summary>
         /// The two fixed Windows media paths are redirected to copies next to the executable. Any
-        /// other path is returned lowercased.
+        /// other path is returned as given.
         /// </summary>
         private static string TranslateSoundPath(string _path)
 		{
@@ -175,12 +175,13 @@ namespace NetworkConfig{
                 exepath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             }
 
-			string newpath = _path.ToLowerInvariant();
-			if (newpath == ChimesPath)
+			string newpath = _path;
+			string lowerpath = _path.ToLowerInvariant();
+			if (lowerpath == ChimesPath)
 			{
 				newpath = exepath + Path.DirectorySeparatorChar + "chimes.wav";
 			}
-            else if (newpath == DingPath)
+            else if (lowerpath == DingPath)
             {
                 newpath = exepath + Path.DirectorySeparatorChar + "ding.wav";
             }
