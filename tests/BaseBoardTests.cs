@@ -29,6 +29,8 @@ public class BaseBoardRig : IDisposable
     /// <summary>The operator: given a prompt's caption and text, does what it asks (typing at the board) and names the button.</summary>
     public Func<string, string, string> Operator = (caption, text) => text.Contains("Did test pass") ? "Yes" : "OK";
     public Func<Form, bool> FormOperator = form => false;
+    /// <summary>The button the operator presses in the connect dialog (after typing 127.0.0.1).</summary>
+    public string ConnectWith = "btnConnect";
 
     public BaseBoardRig()
     {
@@ -47,20 +49,28 @@ public class BaseBoardRig : IDisposable
     {
         if (mode == startMode && ui.IsAlive)
             return Main;
+        FrmMain before = FrmMain.Instance;
+        Launch(startMode);
+        Assert.True(Wait.Until(() => FrmMain.Instance != before && FrmMain.Instance.IsHandleCreated && FrmMain.Instance.Visible && FrmMain.Instance.Text != "", 20000));
+        return Main;
+    }
+
+    /// <summary>Starts the program as Program.Main does (after closing one that runs), on a window thread that ends when the program does.</summary>
+    public Thread Launch(string startMode)
+    {
         if (ui != null && ui.IsAlive)
         {
             FrmMain old = Main;
             old.Invoke(new Action(old.Close));
             ui.Join(5000);
+            old.CommHandler.Disconnect(); // as the program's end would: nothing is left on its link to the board
         }
         mode = startMode;
         CommHandlerFactory.CreateCommHandlerConfiguration = startMode == "-som" ? CommHandlerFactory.Configuration.ForceRunningOnSOM : CommHandlerFactory.Configuration.ForceRunningOnSDK;
-        FrmMain before = FrmMain.Instance;
         ui = new Thread(() => Application.Run(new FrmMain()));
         ui.SetApartmentState(ApartmentState.STA);
         ui.Start();
-        Assert.True(Wait.Until(() => FrmMain.Instance != before && FrmMain.Instance.IsHandleCreated && FrmMain.Instance.Visible, 20000));
-        return Main;
+        return ui;
     }
 
     /// <summary>The next Use starts the program anew.</summary>
@@ -94,7 +104,8 @@ public class BaseBoardRig : IDisposable
                 if (form is frmConnect)
                 {
                     handled.Add(form);
-                    form.BeginInvoke(new Action(() => { form.Controls["cboIPaddress"].Text = "127.0.0.1"; ((Button)form.Controls["btnConnect"]).PerformClick(); }));
+                    string button = ConnectWith;
+                    form.BeginInvoke(new Action(() => { form.Controls["cboIPaddress"].Text = "127.0.0.1"; ((Button)form.Controls[button]).PerformClick(); }));
                 }
                 else if (form.GetType().Name == "MessageBoxForm")
                 {
@@ -178,7 +189,13 @@ public class BaseBoardTests
     public void SomLoginReportsTheConnectionMade()
     {
         rig.Use("-som");
-        Assert.True(rig.OnWindowThread(() => new CommHandlerSOM().Login()));
+        Assert.True(rig.OnWindowThread(() =>
+        {
+            CommHandlerSOM second = new CommHandlerSOM();
+            bool loggedIn = second.Login();
+            second.Disconnect();
+            return loggedIn;
+        }));
     }
 
     [Fact]
@@ -303,6 +320,7 @@ public class BaseBoardTests
     [Fact]
     public void FlowMeterMeasuresTheInjection()
     {
+        rig.Restart(); // a link an earlier test left dead would take the meter's restart command (the SOM handler drops it and reconnects)
         Script("Yes", "Inject 20ml|>inject 20");
         Passes("Flow meter");
         Script("Yes", "Inject 20ml|>inject 15");
@@ -377,8 +395,10 @@ public class BaseBoardTests
         Assert.Equal(new byte[] { 0x08, 0x01, 0x00, 0x10, 5, 6 }, (byte[])rows[1]);
     }
 
+    Button MainButton(string text) => rig.Main.Controls.OfType<FlowLayoutPanel>().First().Controls.OfType<Button>().First(b => b.Text == text);
+
     [Fact]
-    public void ManikinFunctionsRoundTripAndComeFromTheBoard()
+    public void ManikinFunctionsAreReadFromTheBoardAndSet()
     {
         cManFuncs functions = new cManFuncs();
         functions.manFuncsValveBoard.hasFourPosResistance = 1;
@@ -389,19 +409,64 @@ public class BaseBoardTests
         Assert.Equal(0, copy.manFuncsLegBoard.hasRightPoplitealPulses);
 
         rig.Use("-som");
-        cManFuncs board = rig.OnWindowThread(() => rig.Main.ShowManikinFunctions());
-        Assert.Equal(1, board.manFuncsHeadBoard.hasJawSensor);
+        Func<Form> open = () => rig.OnWindowThread(() => { MainButton("Manikin functions").PerformClick(); return Application.OpenForms.Cast<Form>().Last(f => f.Text == "Manikin functions"); });
+        Func<Form, string, CheckBox> box = (window, name) => window.Controls.Find(name, true).OfType<CheckBox>().Single();
+        Form shown = open();
+        rig.OnWindowThread(() =>
+        {
+            Assert.True(box(shown, "hasJawSensor").Checked);
+            box(shown, "hasFourPosResistance").Checked = false; // byte 37
+            box(shown, "hasCompressor").Checked = false; // byte 41
+            shown.Controls.OfType<Button>().Single(b => b.Text == "Set").PerformClick();
+            shown.Close();
+            return 0;
+        });
+        string set = string.Join("-", Enumerable.Range(0, 42).Select(i => i == 37 || i == 41 ? "00" : "01"));
+        Assert.True(rig.Board.WaitFor("manikin functions set: " + set));
+        rig.Board.Type("status");
+        Assert.True(rig.Board.WaitFor("manikin functions " + set));
+        Form again = open();
+        Assert.False(rig.OnWindowThread(() => box(again, "hasCompressor").Checked));
+        Assert.True(rig.OnWindowThread(() => box(again, "hasRightPostibPulses").Checked));
+        rig.OnWindowThread(() => { again.Close(); return 0; });
     }
 
     [Fact]
-    public void SdkMessagesWindowShowsALostConnection()
+    public void EveryButtonShowsInTheWindow()
+    {
+        FrmMain main = rig.Use("-som");
+        Button[] hidden = rig.OnWindowThread(() => MainButton("ECG").Parent.Controls.OfType<Button>()
+            .Where(b => !main.ClientRectangle.Contains(main.RectangleToClient(b.Parent.RectangleToScreen(b.Bounds)))).ToArray());
+        Assert.Empty(hidden);
+    }
+
+    [Fact]
+    public void CancelInTheConnectDialogEndsTheProgram()
+    {
+        rig.ConnectWith = "btnCancel";
+        try
+        {
+            Assert.True(rig.Launch("-som").Join(20000));
+        }
+        finally
+        {
+            rig.ConnectWith = "btnConnect";
+            rig.Restart();
+        }
+    }
+
+    [Fact]
+    public void LostSdkLinkShowsTheMessagesAndTheTestsRunAgain()
     {
         rig.Use("-sdk");
-        rig.OnWindowThread(() => { rig.Main.ShowSdkMessages(); return 0; });
-        Assert.True(Wait.Until(() => Application.OpenForms.Cast<Form>().Any(f => f is Common.View.MessagesForm)));
         rig.Board.Type("unplug");
         Func<ListBox> messages = () => (ListBox)Application.OpenForms.Cast<Form>().First(f => f is Common.View.MessagesForm).Controls["messages"];
+        Assert.True(Wait.Until(() => Application.OpenForms.Cast<Form>().Any(f => f is Common.View.MessagesForm)));
         Assert.True(Wait.Until(() => rig.OnWindowThread(() => messages().Items.Cast<string>().Any(m => m.Contains("The connection to the manikin was lost.")))));
+        Assert.True(Wait.Until(() => rig.Main.CommHandler.Connected)); // the program logs in again
+        Script("Yes", "Inject 20ml|>inject 20");
+        lock (rig.Prompts) rig.Prompts.Clear();
+        Assert.True(Test("Flow meter", "-sdk") == DialogResult.Yes, string.Join("\n", rig.Prompts));
         rig.Restart();
     }
 }

@@ -22,6 +22,7 @@ static class Program
     static short current1, current2;
     static readonly Dictionary<byte, byte> restriction = new Dictionary<byte, byte> { { 0, 0 }, { 1, 0 } };
     static readonly List<byte> flashed = new List<byte>();
+    static byte[] functions = Enumerable.Repeat((byte)1, 42).ToArray(); // the manikin's functions: it starts with all of them
     static bool inBoot;
 
     static readonly Dictionary<byte, string> versions = new Dictionary<byte, string>
@@ -162,7 +163,8 @@ static class Program
                 case 0x120F: Send(host, 0x12, 0x10, new[] { d[0] }.Concat(Word(d[0] == 0 ? current1 : current2)).ToArray()); return;
                 case 0x0404: pacingThreshold = (d[0] << 8) | d[1]; break;
                 case 0x1001: restriction[d[0]] = d[1]; break;
-                case 0x1801: Send(host, 0x18, 0x02, Enumerable.Repeat((byte)1, 42).ToArray()); return;
+                case 0x1801: Send(host, 0x18, 0x02, functions); return;
+                case 0x1812: functions = d; Console.WriteLine("manikin functions set: " + BitConverter.ToString(d)); return;
                 case 0x060F: Console.WriteLine("board reset"); return;
             }
             if (p.ClassId == 0x01 && versions.ContainsKey((byte)(p.MsgId + 1)))
@@ -237,6 +239,7 @@ static class Program
                 case "current": current1 = short.Parse(a[1]); current2 = short.Parse(a[2]); break;
                 case "status":
                     Console.WriteLine("cuff " + cuff + ", neck " + neck + ", jaw " + jaw + ", light " + lightLeft + "/" + lightRight + ", tags arm " + armTags + " head " + headTags + ", volume " + volume + " uL, battery " + BitConverter.ToString(battery) + ", currents " + current1 + "/" + current2);
+                    Console.WriteLine("manikin functions " + BitConverter.ToString(functions));
                     foreach (KeyValuePair<string, string> setting in hostSettings)
                         Console.WriteLine("  " + setting.Key + " = " + setting.Value);
                     return;

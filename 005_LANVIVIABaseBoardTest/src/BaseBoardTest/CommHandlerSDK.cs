@@ -21,11 +21,6 @@ namespace BaseBoardTest
 
         private ManikinController manikinController;
 
-        public ManikinController ManikinController
-        {
-            get { return manikinController; }
-        }
-
         public CommHandlerSDK(ManikinController manikinController)
 		{
             this.manikinController = manikinController;

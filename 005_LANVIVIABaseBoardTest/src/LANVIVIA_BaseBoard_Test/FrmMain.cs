@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -24,7 +25,7 @@ namespace LANVIVIA_BaseBoard_Test
     /// <summary>
     /// The main window: it connects to the base board, reads it on a background thread into the values
     /// the tests read, and runs each hardware test, the BP cuff calibration, the board reboot and hex
-    /// upload, the manikin functions and the SDK messages window.
+    /// upload and the manikin functions.
     /// </summary>
     public class FrmMain : Form
     {
@@ -33,14 +34,15 @@ namespace LANVIVIA_BaseBoard_Test
         public enum EYELID_ISC { REQ_SET_EYELID = T_EYE_TYPES.M_SET_EYELID_POSITION, REQ_SET_BLINK = T_EYE_TYPES.M_DO_EYELID_BLINK }
 
         private const int RequestInterval = 200;
+        private const int ReconnectInterval = 1000;
 
         public static FrmMain Instance { get; private set; }
         public ICommHandler CommHandler { get; private set; }
 
         private readonly Dictionary<string, Func<DialogResult>> tests = new Dictionary<string, Func<DialogResult>>();
         private readonly ListBox resultList = new ListBox { Dock = DockStyle.Fill };
-        private readonly Thread reader;
         private volatile bool closing;
+        private bool loggingIn, exitAsked;
         private volatile bool readerPaused;
         private readonly object bootLock = new object();
         private readonly Queue<BaseboardPacket> bootAnswers = new Queue<BaseboardPacket>();
@@ -80,11 +82,26 @@ namespace LANVIVIA_BaseBoard_Test
             InitializeComponent();
 
             CommHandler = CommHandlerFactory.CreateCommHandler(this);
+        }
+
+        /// <summary>
+        /// Logs in once this window is shown, so that the connect dialog's Cancel (Application.Exit) ends the
+        /// program.
+        /// </summary>
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            loggingIn = true;
             bool loggedIn = CommHandler.Login();
+            loggingIn = false;
+            if (exitAsked)
+            {
+                Close();
+                return;
+            }
             Text = "LANVIVIA BaseBoard Test - " + (loggedIn || CommHandler.Connected ? CommHandler.ConnectionTitle : "not connected");
 
-            reader = new Thread(ReadBoard) { IsBackground = true, Name = "Board reader" };
-            reader.Start();
+            new Thread(ReadBoard) { IsBackground = true, Name = "Board reader" }.Start();
         }
 
         private void AddTests()
@@ -111,7 +128,7 @@ namespace LANVIVIA_BaseBoard_Test
 
         private void InitializeComponent()
         {
-            FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Left, Width = 280, FlowDirection = FlowDirection.TopDown, AutoScroll = true };
+            FlowLayoutPanel buttons = new FlowLayoutPanel { Dock = DockStyle.Top, FlowDirection = FlowDirection.LeftToRight };
             foreach (string name in tests.Keys)
             {
                 string test = name;
@@ -128,10 +145,11 @@ namespace LANVIVIA_BaseBoard_Test
                 }
             }));
             buttons.Controls.Add(NewButton("Manikin functions", () => ShowManikinFunctions()));
-            buttons.Controls.Add(NewButton("SDK messages", () => ShowSdkMessages()));
+            // three buttons a row, each 250 wide and 26 high with a margin of 3 around it
+            buttons.Height = (buttons.Controls.Count + 2) / 3 * 32 + 6;
             Controls.Add(resultList);
             Controls.Add(buttons);
-            ClientSize = new Size(640, 600);
+            ClientSize = new Size(800, 640);
             StartPosition = FormStartPosition.CenterScreen;
         }
 
@@ -144,6 +162,16 @@ namespace LANVIVIA_BaseBoard_Test
 
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
+            if (loggingIn && e.CloseReason == CloseReason.ApplicationExitCall)
+            {
+                // The connect dialog's Cancel. Under Mono the quit would go to the dialog's loop and this window
+                // would be gone with no loop left to end, so the dialog closes now and this window once the login
+                // has returned.
+                e.Cancel = exitAsked = true;
+                foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(form => form != this && !form.InvokeRequired).ToArray())
+                    dialog.Close();
+                return;
+            }
             closing = true;
             base.OnFormClosing(e);
         }
@@ -169,11 +197,6 @@ namespace LANVIVIA_BaseBoard_Test
             }
             Log(name + ": " + (result == DialogResult.Yes ? "PASS" : "FAIL"));
             return result;
-        }
-
-        public IEnumerable<string> TestNames
-        {
-            get { return tests.Keys; }
         }
 
         #region commands
@@ -233,9 +256,15 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 try
                 {
-                    if (readerPaused || !CommHandler.Connected)
+                    if (readerPaused)
                     {
                         Thread.Sleep(RequestInterval);
+                        continue;
+                    }
+                    if (!CommHandler.Connected)
+                    {
+                        // the SOM handler says yes at once: it reconnects in SendData instead
+                        Thread.Sleep(CommHandler.Reconnect() ? RequestInterval : ReconnectInterval);
                         continue;
                     }
                     foreach (BaseboardPacket packet in CommHandler.GetData())
@@ -552,9 +581,12 @@ namespace LANVIVIA_BaseBoard_Test
         }
         #endregion
 
-        #region manikin functions and SDK messages
-        /// <summary>Asks the board which functions the manikin has and shows them.</summary>
-        public cManFuncs ShowManikinFunctions()
+        #region manikin functions
+        /// <summary>
+        /// Asks the board which functions the manikin has and shows them as check boxes, one column a board;
+        /// Set sends the checked functions to the board.
+        /// </summary>
+        public Form ShowManikinFunctions()
         {
             ManikinFunctions = null;
             Request(T_SIGNAL.C_MANIKIN_FUNCTIONS, (byte)T_MANIKIN_FUNCTIONS.M_GET_MANIKIN_FUNCTIONS);
@@ -567,26 +599,37 @@ namespace LANVIVIA_BaseBoard_Test
                 Log("Manikin functions: no answer");
                 return null;
             }
-            StringBuilder text = new StringBuilder();
+            Form window = new Form { Text = "Manikin functions", ClientSize = new Size(760, 460), StartPosition = FormStartPosition.CenterParent };
+            FlowLayoutPanel columns = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
+            List<Action> take = new List<Action>();
             foreach (object board in new object[] { functions.manFuncsBaseBoard, functions.manFuncsHeadBoard, functions.manFuncsIVBoard, functions.manFuncsValveBoard, functions.manFuncsLegBoard })
             {
+                FlowLayoutPanel column = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true };
+                column.Controls.Add(new Label { Text = board.GetType().Name.Substring("cManFuncs".Length), AutoSize = true, Font = new Font(Font, FontStyle.Bold) });
                 foreach (System.Reflection.FieldInfo field in board.GetType().GetFields())
                 {
-                    if (field.FieldType == typeof(byte) && (byte)field.GetValue(board) != 0)
-                        text.Append(field.Name + " ");
+                    // the has... flags; another byte (the left popliteal pulse's configuration) is sent back as read
+                    if (field.FieldType != typeof(byte) || !field.Name.StartsWith("has"))
+                        continue;
+                    System.Reflection.FieldInfo flag = field;
+                    object owner = board;
+                    CheckBox box = new CheckBox { Name = flag.Name, Text = flag.Name.Substring(3), AutoSize = true, Checked = (byte)flag.GetValue(owner) != 0 };
+                    take.Add(() => flag.SetValue(owner, (byte)(box.Checked ? 1 : 0)));
+                    column.Controls.Add(box);
                 }
+                columns.Controls.Add(column);
             }
-            Log("Manikin functions: " + text);
-            return functions;
-        }
-
-        public void ShowSdkMessages()
-        {
-            CommHandlerSDK sdk = CommHandler as CommHandlerSDK;
-            if (sdk == null)
-                MessageBox.Show("The SDK messages are there only when connected through the manikin server application (-sdk).", "SDK messages");
-            else
-                sdk.ManikinController.ShowMessagesViewer();
+            Button set = new Button { Text = "Set", Dock = DockStyle.Bottom };
+            set.Click += (sender, e) =>
+            {
+                take.ForEach(action => action());
+                Request(T_SIGNAL.C_MANIKIN_FUNCTIONS, (byte)T_MANIKIN_FUNCTIONS.M_SET_MANIKIN_FUNCTIONS, functions.Serialize());
+                Log("Manikin functions set");
+            };
+            window.Controls.Add(columns);
+            window.Controls.Add(set);
+            window.Show(this);
+            return window;
         }
         #endregion
     }
