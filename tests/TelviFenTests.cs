@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml.Linq;
 using Inssider;
 using TelviFen;
 using UpdateService;
@@ -19,6 +21,8 @@ public class TelviFenTests : IDisposable
     readonly ServerObject server;
     readonly MainViewModel model = new MainViewModel();
     readonly WifiAdapter adapter = WifiAdapter.All()[0];
+    readonly Timer user; // the user at the window: a click now and then, unless a test leaves the program idle
+    volatile bool idle;
 
     public TelviFenTests(UpdateServiceProcess service)
     {
@@ -30,11 +34,13 @@ public class TelviFenTests : IDisposable
         bool scanned = false; // the first scan reconnects the radio, which leaves no channel for a moment
         model.PropertyChanged += (sender, e) => scanned |= e.PropertyName == "AdapterList";
         model.Start();
+        user = new Timer(state => { if (!idle) model.NotifyUserAction(); }, null, 0, 200);
         Assert.True(Wait.Until(() => scanned && adapter.Channel == 6));
     }
 
     public void Dispose()
     {
+        user.Dispose();
         model.Dispose();
         WifiAdapter.SupportedChannels.UnionWith(Enumerable.Range(1, 13).Select(c => (uint)c));
         lock (Scanner.VisibleNetworks) Scanner.VisibleNetworks.Clear();
@@ -139,22 +145,81 @@ public class TelviFenTests : IDisposable
         Assert.Equal("", shown.NetworksList.Single(n => n.Ssid == "other2").InterferingText);
         Assert.Equal("Current", shown.NetworksList.Single(n => n.Ssid == "Manikin").InterferingText);
         Assert.Equal("b", shown.NetworksList.Single(n => n.Ssid == "other1").Protocols);
+
+        // the open window follows a channel change: the networks in view, marked against the new channel
+        Assert.Equal("Success: channel 1", SetChannel(1));
+        lock (Scanner.VisibleNetworks) Scanner.VisibleNetworks.Add(Network(3, 3));
+        Assert.True(Wait.Until(() => shown.CompetingChannel == 1 && shown.NetworksList.Count == 4));
+        Assert.Equal("", shown.NetworksList.Single(n => n.Ssid == "other1").InterferingText);
+        Assert.Equal("Yes", shown.NetworksList.Single(n => n.Ssid == "other3").InterferingText);
     }
 
-    [Fact]
-    public void ZalneTraIsFoundAndMeasured()
+    static ProgramRun ZalneTra()
     {
         string folder = Path.Combine(Path.GetTempPath(), "telvifen-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
-        using (new ProgramRun(Path.Combine(ProgramRun.Bin, "ZalneTra.exe") + " -cl", folder))
+        return new ProgramRun(Path.Combine(ProgramRun.Bin, "ZalneTra.exe") + " -cl", folder);
+    }
+
+    /// <summary>What the device list's bars (MainView.xaml) show of a device: each binding's path read from it.</summary>
+    static List<object> Bars(DeviceData device)
+    {
+        XDocument view = XDocument.Load(Path.Combine(ProgramRun.Bin, "..", "..", "..", "..", "008_TelviFen", "src", "MainView.xaml"));
+        List<object> shown = new List<object>();
+        foreach (XElement bar in view.Descendants().Where(e => e.Name.LocalName == "PerformanceBar"))
+        {
+            foreach (string property in new[] { "Value", "Text" })
+            {
+                object value = device;
+                foreach (string name in Regex.Match((string)bar.Attribute(property), @"\{Binding (\S+)\}").Groups[1].Value.Split('.'))
+                    value = value.GetType().GetProperty(name).GetValue(value);
+                shown.Add(value);
+            }
+        }
+        return shown;
+    }
+
+    [Fact]
+    public void ZalneTraIsFoundMeasuredShownAndMeasuredAgainAfterItDroppedOut()
+    {
+        DeviceData device;
+        using (ZalneTra())
         {
             Assert.True(Wait.Until(() => model.DeviceList.Count == 1, 15000));
-            DeviceData device = model.DeviceList[0];
+            device = model.DeviceList[0];
             Assert.Equal(Dns.GetHostName(), device.HostName);
             Assert.True(Wait.Until(() => device.TransferQuality != null && device.PingQuality != null && device.LargePingQuality != null && device.Type == DeviceType.Computer, 20000),
                 device.TransferQuality + "|" + device.PingQuality + "|" + device.LargePingQuality + "|" + device.Type);
             Assert.True(device.TransferQuality.Performance > 0, device.TransferQuality.ToString());
-            Assert.True(device.PingStat.Count >= 1);
+            List<object> bars = Bars(device); // ping, large ping, transfer: each a performance and a text
+            Assert.Equal(6, bars.Count);
+            Assert.All(bars.Where((value, i) => i % 2 == 0), value => Assert.IsType<double>(value));
+            Assert.All(bars.Where((value, i) => i % 2 == 1), value => Assert.False(string.IsNullOrEmpty(value as string)));
+            Assert.True((double)bars[4] > 0);
+        }
+        Assert.True(Wait.Until(() => device.TransferQuality.ToString().StartsWith("Failed"), 15000), device.TransferQuality.ToString());
+        using (ZalneTra())
+        {
+            Assert.True(Wait.Until(() => device.TransferQuality.Performance > 0, 20000), device.TransferQuality.ToString());
+            Assert.Same(device, model.DeviceList.Single());
+        }
+    }
+
+    [Fact]
+    public void AnIdleProgramStartsTheDeviceListOver()
+    {
+        using (ZalneTra())
+        {
+            Assert.True(Wait.Until(() => model.DeviceList.Count == 1, 15000));
+            DeviceData first = model.DeviceList[0];
+            int resets = 0;
+            model.ResetNowEvent += (sender, e) => Interlocked.Increment(ref resets);
+            Thread.Sleep(3000); // longer than the idle interval, with the user active
+            Assert.Equal(0, resets);
+            Assert.Same(first, model.DeviceList.Single());
+            idle = true;
+            Assert.True(Wait.Until(() => resets > 0));
+            Assert.True(Wait.Until(() => model.DeviceList.Count == 1 && model.DeviceList.First() != first, 10000)); // found again from its announcements
         }
     }
 }

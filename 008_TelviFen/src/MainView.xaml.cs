@@ -51,7 +51,12 @@ namespace TelviFen
             model.SetWaitCursorEvent += Model_SetWaitCursorEvent;
             model.PropertyChanged += Model_PropertyChanged;
             model.ResetNowEvent += Model_ResetNowEvent;
-            model.NetworksWindowRequested += networks => new NetworksView { DataContext = networks, Owner = this }.Show();
+            model.NetworksWindowRequested += networks =>
+            {
+                NetworksView view = new NetworksView { DataContext = networks, Owner = this };
+                view.UserAction += model.NotifyUserAction;
+                view.Show();
+            };
             model.Start();
         }
   

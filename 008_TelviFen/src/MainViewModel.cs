@@ -41,6 +41,7 @@ namespace TelviFen
       private readonly DeviceModel deviceModel;
       private AliveModel aliveModel;
       private Timer scanTimer;
+      private Timer idleTimer;
       private bool connected;
       private AdapterData selectedAdapter;
       private bool showDbm;
@@ -124,19 +125,40 @@ namespace TelviFen
          aliveModel = new AliveModel("TelviFen", false, true);
          aliveModel.AliveReceived += alive => AppTools.Dispatch(() => deviceModel.AddConnection(alive));
          scanTimer = new Timer(state => Scan(), null, 0, Tools.GetAppSettingOrDefault("ApplicationScanInterval", 5000));
+         idleTimer = new Timer(state => ResetNow(), null, IdleResetInterval, IdleResetInterval);
       }
+
+      /// <summary>How long (ms) without a click or key press in the windows before the device list starts over.</summary>
+      private static int IdleResetInterval => Tools.GetAppSettingOrDefault("ApplicationIdleResetInterval", 300000);
 
       public void Dispose()
       {
          if (scanTimer != null)
             scanTimer.Dispose();
+         if (idleTimer != null)
+            idleTimer.Dispose();
          if (aliveModel != null)
             aliveModel.Stop();
          deviceModel.CloseConnections();
       }
 
+      /// <summary>A click or key press in a window: the idle reset waits a whole interval again.</summary>
       public void NotifyUserAction()
       {
+         if (idleTimer != null)
+            idleTimer.Change(IdleResetInterval, IdleResetInterval);
+      }
+
+      /// <summary>Nobody used the program for a while: the devices are found and measured anew.</summary>
+      private void ResetNow()
+      {
+         AppTools.Dispatch(() =>
+         {
+            deviceModel.CloseConnections();
+            EventHandler handler = ResetNowEvent;
+            if (handler != null)
+               handler(this, EventArgs.Empty);
+         });
       }
 
       private void Scan()
@@ -149,10 +171,15 @@ namespace TelviFen
          }
          if (!connected)
             connected = adapter.Adapter.Reconnect(DateTime.Now) != 0;
-         if (Networks.CompetingChannel != adapter.Adapter.Channel && adapter.Adapter.Channel != 0)
+         uint channel = adapter.Adapter.Channel;
+         if (Networks.CompetingChannel != channel && channel != 0)
          {
-            Networks = new NetworksViewModel(adapter.Adapter.Interface, (int)adapter.Adapter.Channel, adapter.Adapter.Bssid);
-            OnPropertyChanged("Networks");
+            // the networks window shows this object: it lists the networks anew against the new channel
+            AppTools.Dispatch(() =>
+            {
+               Networks.CompetingChannel = (int)channel;
+               Networks.NetworksList.Clear();
+            });
          }
          List<WirelessDetails> networks = Scanner.Scan(adapter.Adapter);
          AppTools.Dispatch(() => Networks.UpdateVisibleNetworks(adapter.Adapter.Interface, networks));

@@ -59,7 +59,7 @@ namespace TelviFen
             }
         }
 
-        public int CompetingChannel { get; private set; }
+        public int CompetingChannel { get; set; }
 
         public PhysicalAddress CompetingAddress { get; private set; }
 

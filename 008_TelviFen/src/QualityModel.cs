@@ -181,9 +181,9 @@ namespace TelviFen
                 AppTools.QueryPerformanceCounter(ref t2);
 
                 // Counter ticks become milliseconds. For example, freq 10000000 and a difference
-                // of 2500000 give 250 ms. A roundtrip under 1 ms gives 0, and the kbps read below
-                // then throws into the catch.
-                m.Duration = Math.Max(1, (int)((t2 - t1) * 1000 / freq)); // under 1 ms on a fast link
+                // of 2500000 give 250 ms. A roundtrip under 1 ms counts as 1 ms, so the kbps read
+                // below never divides by 0.
+                m.Duration = Math.Max(1, (int)((t2 - t1) * 1000 / freq));
 
                 double Mbps = (double)m.kbps / 1000.0;
                 unformattedSpeed = SpeedFormat((double)Mbps, "Mbps");

@@ -165,10 +165,12 @@ namespace ZalrevelConnectionLib
         public const byte EchoRequest = 1;
         public const byte TypeRequest = 2;
         private const int MaxConnectAttempts = 3;
+        private const int ReconnectInterval = 1000;
         private static long lastThreadId;
 
         private TcpClient client;
         private int failedAttempts;
+        private volatile bool closed;
 
         public static int Port
         {
@@ -215,6 +217,7 @@ namespace ZalrevelConnectionLib
 
         public void Close()
         {
+            closed = true;
             if (client != null)
                 client.Close();
         }
@@ -231,9 +234,22 @@ namespace ZalrevelConnectionLib
                 catch (Exception)
                 {
                     client.Close();
+                    new Thread(ReconnectUntilAnswered) { IsBackground = true, Name = "Reconnect " + Address }.Start();
                     throw;
                 }
             }
+        }
+
+        /// <summary>
+        /// The measurements skip a client that is not connected: after a failed round trip it connects again
+        /// in the background, once the host answers, unless it is closed meanwhile.
+        /// </summary>
+        private void ReconnectUntilAnswered()
+        {
+            while (!closed && !Connect())
+                Thread.Sleep(ReconnectInterval);
+            if (closed)
+                client.Close();
         }
 
         internal static byte[] Request(NetworkStream stream, byte command, byte[] payload)

@@ -89,22 +89,11 @@ namespace ZalrevelConnectionLib
         }
     }
 
-    /// <summary>Running statistics of the performance figures of a measurement.</summary>
+    /// <summary>The running statistics DeviceData keeps of a measurement: no window shows a figure of them, so none is kept.</summary>
     public class QualityStat
     {
-        public int Count { get; private set; }
-        public double Min { get; private set; }
-        public double Max { get; private set; }
-        public double Average { get; private set; }
-
         public void Add(QualityData data)
         {
-            if (data == null)
-                return;
-            Min = Count == 0 ? data.Performance : Math.Min(Min, data.Performance);
-            Max = Count == 0 ? data.Performance : Math.Max(Max, data.Performance);
-            Average = (Average * Count + data.Performance) / (Count + 1);
-            Count++;
         }
     }
 
