@@ -1,7 +1,8 @@
-// Stand-in for the sound card that the voice-conference program drives through WaveLib.MixerLib: the
-// mixer (speaker and microphone volumes and mute), the microphone (frames of 16-bit PCM at 8 kHz taken
-// from the WAV file of the setting MicrophoneWav, or silence), the speakers (they measure the level of
-// what they are given) and the WAV player (it plays a file for the file's length). No sound is made.
+// Stand-in for the sound devices that the voice-conference program drives through WaveLib.MixerLib: two
+// devices, the mixer (speaker and microphone volumes and mute), the microphone (frames of 16-bit PCM at
+// 8 kHz taken from the WAV file of the setting MicrophoneWav, or silence), the speakers (they measure the
+// level of what they are given, on their device) and the WAV player (it plays a file for the file's
+// length, and tells on which device and pan). No sound is made.
 using System;
 using System.IO;
 using System.Threading;
@@ -10,7 +11,7 @@ namespace WaveLib.MixerLib
 {
     public class AudioDevice
     {
-        public static readonly AudioDevice[] All = { new AudioDevice { Name = "Sound card (stand-in)" } };
+        public static readonly AudioDevice[] All = { new AudioDevice { Name = "Sound card (stand-in)" }, new AudioDevice { Name = "Headset (stand-in)" } };
 
         public string Name { get; set; }
 
@@ -21,6 +22,7 @@ namespace WaveLib.MixerLib
     {
         private uint volume = 80;
 
+        public AudioDevice Device = AudioDevice.All[0];
         public bool IsMuted { get; private set; }
         public void GetMasterSpeakerVolume(ref uint vol) { vol = volume; }
         public void SetMasterSpeakerVolume(uint vol) { volume = Math.Min(vol, 100u); }
@@ -49,6 +51,7 @@ namespace WaveLib.MixerLib
         private short[] samples;
         private int position;
 
+        public AudioDevice Device = AudioDevice.All[0];
         public bool isMicMuted { get; private set; }
         public void MuteMic() { isMicMuted = true; }
         public void UnMuteMic() { isMicMuted = false; }
@@ -88,21 +91,29 @@ namespace WaveLib.MixerLib
         }
     }
 
-    /// <summary>Plays a WAV file for the file's length, then says it has finished.</summary>
+    /// <summary>
+    /// Plays a WAV file for the file's length, on the device (or, for the panned channel, on the route device at
+    /// the pan), then says it has finished.
+    /// </summary>
     public class WavePlayer
     {
         private Timer timer;
         private DateTime end;
         private TimeSpan left;
 
-        public event Action Finished;
+        public AudioDevice Device = AudioDevice.All[0];
+        public AudioDevice RouteDevice = AudioDevice.All[0];
+        public DevicePan Pan = new DevicePan();
+        /// <summary>The last file played and where it went.</summary>
+        public string Output { get; private set; }
 
-        public bool IsPlaying => timer != null;
+        public event Action Finished;
 
         public void PlayAudioFile(string file, VoiceConf.AudioPlayerChannel channel, ref long cookie)
         {
             TimeSpan length = Duration(file);
             StopAudioPlayer();
+            Output = Path.GetFileName(file) + " on " + (channel == VoiceConf.AudioPlayerChannel.DEVICE_PAN_CHANNEL ? RouteDevice + ", pan " + Pan.PanString : Device.ToString());
             cookie = DateTime.Now.Ticks;
             Start(length);
         }

@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -30,7 +34,7 @@ public class VoiceConfRig : IDisposable
         Wav(Tone, 3.0, 8000);
         Wav(Short, 0.8, 8000);
         ConfigManager.SetOverrides(new[] { "LocalName=stationa", "VoicePort=15300", "FilePipeName=vcaA", "LivePipeName=vcaALive", "MicrophoneWav=" + Tone });
-        StationB = new ProgramRun(Path.Combine(ProgramRun.Bin, "MyVoiceConfTest.exe") + " LocalName=stationb VoicePort=15301 FilePipeName=vcaB LivePipeName=vcaBLive IsManikin=true MicrophoneWav=" + Tone, Folder);
+        StationB = new ProgramRun(Path.Combine(ProgramRun.Bin, "MyVoiceConfTest.exe") + " LocalName=stationb VoicePort=15301 FilePipeName=vcaB LivePipeName=vcaBLive IsManikin=true MicrophoneWav=" + Tone, Folder, "TMPDIR", Folder); // its log of its own
         KeyboardListener.Start();
         ui = new Thread(() => { Main = new VoiceConferenceForm(); Application.Run(Main); });
         ui.SetApartmentState(ApartmentState.STA);
@@ -86,7 +90,7 @@ public class VoiceConfRig : IDisposable
     /// <summary>Station B's log lines (its ClientWarningManager log file).</summary>
     public string StationBLog()
     {
-        string folder = Path.Combine(Path.GetTempPath(), "Zalrevel Simulation", "ClientLogs");
+        string folder = Path.Combine(Folder, "Zalrevel Simulation", "ClientLogs");
         return string.Join("\n", Directory.GetFiles(folder, "VC_*").Select(f => { try { return File.ReadAllText(f); } catch (IOException) { return ""; } }));
     }
 
@@ -220,11 +224,40 @@ public class VoiceConfTests
             Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "Start", File = rig.Short }).Id);
             Assert.True(linkBox.WaitFor("playing " + rig.Short, 5000));
             Assert.NotNull(control.WaitFor(m => m.Id == "PlayFinished", 5000));
+
+            // a third station joins the link-box channel: the app-routing sender then sends without speaking
+            string channel = VoiceManager.sGet().getLinkBox2ndGenChannelName();
+            using (UdpClient stationZ = new UdpClient(new IPEndPoint(IPAddress.Loopback, 15309)))
+            {
+                stationZ.Client.ReceiveTimeout = 500;
+                foreach (string message in new[] { "HELLO|stationz|Instructor|15309", "CHANNEL|" + channel + "|1|stationz|stationz:Instructor:127.0.0.1" })
+                {
+                    byte[] data = Encoding.UTF8.GetBytes(message + "\n");
+                    stationZ.Send(data, data.Length, new IPEndPoint(IPAddress.Loopback, 15300));
+                }
+                Assert.True(Wait.Until(() => rig.On(() => rig.Channel(channel).channelFormAttendeesListView.Items.Count) > 2));
+                IPEndPoint from = null;
+                Assert.True(Wait.Until(() => { try { return Encoding.UTF8.GetString(stationZ.Receive(ref from)).StartsWith("AUDIO|" + channel + "|"); } catch (SocketException) { return false; } }, 10000));
+                rig.On(() => VoiceManager.sGet().setShouldSendWhenNotSpeaking(false));
+            }
             linkBox.Dispose();
             Assert.NotNull(control.WaitFor(m => m.Id == "LinkStatus" && m.Mode == "ManikinLinkBoxChannel" && m.Value == "Offline", 10000));
             rig.On(() => rig.Channel(VoiceManager.sGet().getLinkBox2ndGenChannelName()).closeForm());
         }
     }
+
+    /// <summary>A click where the control lies: it reaches the topmost control at that point, as the window system's would.</summary>
+    static void ClickWhere(Control control)
+    {
+        Point centre = control.Parent.PointToScreen(new Point(control.Left + control.Width / 2, control.Top + control.Height / 2));
+        Control hit = control.FindForm();
+        for (Control child; (child = hit.GetChildAtPoint(hit.PointToClient(centre))) != null;)
+            hit = child;
+        typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(hit, new object[] { EventArgs.Empty });
+    }
+
+    /// <summary>The last line of station B's log that holds the text, or null.</summary>
+    string LastOfStationB(string text) => rig.StationBLog().Split('\n').LastOrDefault(line => line.Contains(text));
 
     ChannelForm NewInstructorChannel()
     {
@@ -263,6 +296,21 @@ public class VoiceConfTests
         Assert.StartsWith("Channel number ", rig.On(() => second.channelFormChannelNumberLabel.Text));
         rig.On(() => rig.Main.removeChannel(second.getChannelName()));
         Assert.Null(rig.Channel(second.getChannelName()));
+    }
+
+    [Fact]
+    public void AChannelIsSwitchedOffAndOnAgainWithItsOwnButton()
+    {
+        ChannelForm channel = NewInstructorChannel();
+        PictureBox onOff = channel.channelFormOnOffButtonPictureBox;
+        rig.On(() => channel.turnOnChannel());
+        rig.On(() => ClickWhere(onOff));
+        Assert.False(rig.On(() => channel.m_OnOffChecked));
+        Assert.True(rig.On(() => channel.inactiveOverlay.Visible)); // the window is greyed
+        rig.On(() => ClickWhere(onOff));
+        Assert.True(rig.On(() => channel.m_OnOffChecked));
+        Assert.False(rig.On(() => channel.inactiveOverlay.Visible));
+        rig.On(() => rig.Main.removeChannel(channel.getChannelName()));
     }
 
     [Fact]
@@ -314,8 +362,7 @@ public class VoiceConfTests
         Assert.True(Wait.Until(() => File.Exists(log) && File.ReadAllText(log).Contains("DocumentationViewer.exe doc=voiceConferenceHelp")));
     }
 
-    [Fact]
-    public void ManualConnectReachesAnotherStation()
+    void ConnectManually(string address)
     {
         rig.FormOperator = form =>
         {
@@ -324,16 +371,33 @@ public class VoiceConfTests
             form.BeginInvoke(new Action(() =>
             {
                 form.Controls["host"].Text = "stationb";
-                form.Controls["ip"].Text = "127.0.0.1:15301";
+                form.Controls["ip"].Text = address;
                 form.Controls.OfType<Button>().First(b => b.Text == "Connect").PerformClick();
             }));
             return true;
         };
         rig.On(() => Menu(rig.Main, "connectManuallyToolStripMenuItem").PerformClick());
+    }
+
+    [Fact]
+    public void ManualConnectReachesAnotherStationWhichIsHeardAndRefusesABadAddress()
+    {
+        lock (rig.Prompts) rig.Prompts.Clear();
+        ConnectManually("10.0.0.300");
+        Assert.True(Wait.Until(() => { lock (rig.Prompts) return rig.Prompts.Contains("The given hostname/IP address is not valid"); }));
+        Assert.True(rig.On(() => rig.Main.Visible));
+
+        ConnectManually("127.0.0.1:15301");
         string ip = "";
         Assert.True(Wait.Until(() => VoiceManager.sGet().GetPreferredIP("stationb", ref ip)));
         Assert.Equal("127.0.0.1", ip);
         Assert.True(Wait.Until(() => VoiceManager.sGet().getConnectedManikins().Contains("stationb")));
+        // station B connects back to this station by its address: its speech still comes here
+        Assert.True(Wait.Until(() => LastOfStationB("Connecting back, adding fake bonjour data. Host: stationa") != null, 10000));
+        Thread.Sleep(1500);
+        Assert.True(Wait.Until(() => rig.Channel("stationb") != null, 15000));
+        rig.On(() => rig.Channel("stationb").turnOnChannel());
+        Assert.True(Wait.Until(() => VoiceManager.sGet().volumeMeter.GetVolume("stationb") > 0, 10000), "no audio from station B");
     }
 
     [Fact]
@@ -383,6 +447,21 @@ public class VoiceConfTests
     }
 
     [Fact]
+    public void AfterTheIaSetupTheMicrophoneOpensToTheManikin()
+    {
+        using PipeController control = new PipeController("vcaA");
+        using PipeController live = new PipeController("vcaALive");
+        Assert.True(Wait.Until(() => rig.Channel("stationb") != null, 15000), "no channel for station B");
+        Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "Setup", Mode = "IA", Host = "stationb", IP = "127.0.0.1" }).Id);
+        Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "OpenMicToSpeaker", Value = "true" }).Id);
+        Assert.NotNull(live.WaitFor(m => m.Id == "MicOpenStatus" && m.Value == "stationb=True"));
+        int heard = rig.StationBLog().Split('\n').Count(line => line.Contains("heard on channel stationb"));
+        Assert.True(Wait.Until(() => rig.StationBLog().Split('\n').Count(line => line.Contains("heard on channel stationb")) > heard, 10000), "the manikin did not hear the instructor");
+        Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "OpenMicToSpeaker", Value = "false" }).Id);
+        Assert.NotNull(live.WaitFor(m => m.Id == "MicOpenStatus" && m.Value == "stationb=False"));
+    }
+
+    [Fact]
     public void SpeakButtonAndPipeOpenTheMicrophone()
     {
         using PipeController live = new PipeController("vcaALive");
@@ -401,19 +480,36 @@ public class VoiceConfTests
     }
 
     [Fact]
-    public void SoundQualityAndDevicesAreChosenInTheirDialogs()
+    public void SpeechGoesAtTheChosenSoundQualityWhichIsKept()
     {
         ComboBox quality = rig.On(() => (ComboBox)rig.Main.configForm.Controls["soundQuality"]);
         rig.On(() => quality.SelectedIndex = 0);
+        // kept: a new start reads it back
+        typeof(ConfigManager).GetField("soundQuality", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(ConfigManager.sGet(), -1);
         Assert.Equal(0, ConfigManager.sGet().SoundQualitySetting);
-        rig.On(() => quality.SelectedIndex = 2);
 
+        Assert.True(Wait.Until(() => rig.Channel("stationb") != null, 15000));
+        ChannelForm channel = rig.Channel("stationb");
+        rig.On(() => channel.turnOnChannel());
+        rig.On(() => channel.channelFormSpeakOnOffButton.PerformClick());
+        Assert.True(Wait.Until(() => (LastOfStationB("heard on channel stationb") ?? "").EndsWith("quality Low (8-bit, 4 kHz)"), 10000), LastOfStationB("heard on channel"));
+        rig.On(() => quality.SelectedIndex = 2);
+        Assert.True(Wait.Until(() => (LastOfStationB("heard on channel stationb") ?? "").EndsWith("quality High (16-bit, 8 kHz)"), 10000), LastOfStationB("heard on channel"));
+        rig.On(() => channel.channelFormSpeakOnOffButton.PerformClick());
+    }
+
+    [Fact]
+    public void TheChosenDevicesTakeTheMicrophoneTheSpeechAndTheRoutedFiles()
+    {
         rig.FormOperator = form =>
         {
             if (!(form is DeviceConfigurationForm))
                 return false;
             form.BeginInvoke(new Action(() =>
             {
+                ((ComboBox)form.Controls["inputDevice"]).SelectedIndex = 1;
+                ((ComboBox)form.Controls["audioRouteDevice"]).SelectedIndex = 1;
+                ((ComboBox)form.Controls["pan"]).SelectedItem = "LEFT";
                 ((CheckBox)form.Controls["audioRouting"]).Checked = true;
                 form.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
             }));
@@ -421,5 +517,18 @@ public class VoiceConfTests
         };
         rig.On(() => Menu(rig.Main, "selectDeviceToolStripMenuItem").PerformClick());
         Assert.True(Wait.Until(() => rig.Channel(VoiceManager.sGet().getAudioRoutingChannelName()) != null));
+        VoiceManager vM = VoiceManager.sGet();
+        Assert.Equal("Headset (stand-in)", vM.Mic.Device.Name);
+        Assert.Equal("Sound card (stand-in)", vM.masterSpeaker.Device.Name);
+
+        using PipeController control = new PipeController("vcaA");
+        Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "Start", File = rig.Short }).Id);
+        Assert.NotNull(control.WaitFor(m => m.Id == "PlayFinished", 5000));
+        Assert.Equal("short.wav on Headset (stand-in), pan LEFT", vM.player.Output); // routed
+        rig.On(() => vM.getDeviceConfiguration().EnableAudioRoute = false);
+        Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "Start", File = rig.Short }).Id);
+        Assert.NotNull(control.WaitFor(m => m.Id == "PlayFinished", 5000));
+        Assert.Equal("short.wav on Sound card (stand-in)", vM.player.Output);
+        rig.On(() => vM.getDeviceConfiguration().SetInputDevice(WaveLib.MixerLib.AudioDevice.All[0]));
     }
 }

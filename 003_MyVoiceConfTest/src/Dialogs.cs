@@ -185,8 +185,10 @@ namespace MyVoiceConfTest
             timer.Tick += (sender, e) =>
             {
                 VoiceManager vM = VoiceManager.sGet();
-                text.Lines = new[] { "Station: " + vM.localMachineName + " (" + vM.myType + ")", "Active channel: " + vM.getActiveChannel() }
-                    .Concat(vM.getChannels().Select(c => "Channel " + c.Key + ": " + string.Join(", ", c.Value.Values.Select(a => a.getName() + (a.isOnline() ? " (on)" : " (off)")))))
+                text.Lines = new[] { "Station: " + vM.localMachineName + " (" + vM.myType + ")", "Active channel: " + vM.getActiveChannel(),
+                    "Microphone: " + vM.Mic.Device + "; speech on: " + vM.masterSpeaker.Device + "; last file: " + vM.player.Output }
+                    .Concat(vM.getChannels().Select(c => "Channel " + c.Key + ": " + string.Join(", ", c.Value.Values.Select(a => a.getName() + (a.isOnline() ? " (on)" : " (off)"))) +
+                        (vM.HeardQuality(c.Key) == null ? "" : "; heard at " + vM.HeardQuality(c.Key))))
                     .Concat(vM.getAliveInstructors().Keys.Select(k => "Instructor " + k)).Concat(vM.getAliveManikins().Keys.Select(k => "Manikin " + k)).ToArray();
             };
             timer.Start();
@@ -255,17 +257,21 @@ namespace MyVoiceConfTest
     {
         public DeviceConfigurationForm(DeviceConfiguration configuration) : base("Select device", 320)
         {
+            Add(new Label { Text = "Microphone (input device)" }, 16);
             ComboBox input = Add(new ComboBox { Name = "inputDevice", DropDownStyle = ComboBoxStyle.DropDownList });
+            Add(new Label { Text = "Speech (output device)" }, 16);
             ComboBox output = Add(new ComboBox { Name = "outputDevice", DropDownStyle = ComboBoxStyle.DropDownList });
+            Add(new Label { Text = "Audio routing device and pan" }, 16);
             ComboBox route = Add(new ComboBox { Name = "audioRouteDevice", DropDownStyle = ComboBoxStyle.DropDownList });
             ComboBox pan = Add(new ComboBox { Name = "pan", DropDownStyle = ComboBoxStyle.DropDownList });
             CheckBox routing = Add(new CheckBox { Name = "audioRouting", Text = "Audio routing", Checked = configuration.EnableAudioRoute });
             CheckBox virtualManikin = Add(new CheckBox { Name = "virtualManikin", Text = "Virtual manikin", Checked = configuration.IsVirtualManikin });
-            foreach (ComboBox box in new[] { input, output, route })
-            {
-                box.Items.AddRange(AudioDevice.All);
-                box.SelectedIndex = 0;
-            }
+            input.Items.AddRange(AudioDevice.All);
+            output.Items.AddRange(AudioDevice.All);
+            route.Items.AddRange(AudioDevice.All);
+            input.SelectedItem = configuration.InputDevice;
+            output.SelectedItem = configuration.OutputDevice;
+            route.SelectedItem = configuration.AudioRouteOutputDevice;
             pan.Items.AddRange(Enum.GetNames(typeof(DevicePan.Pan)));
             pan.SelectedItem = configuration.audioRouteDevicePan.PanString;
             AddButtons("OK", "Cancel").Click += (sender, e) =>
@@ -341,15 +347,17 @@ namespace MyVoiceConfTest
         }
     }
 
-    /// <summary>Greys a channel window while the channel is off.</summary>
+    /// <summary>Greys a channel window while the channel is off; its on/off button stays above it, to be clicked.</summary>
     public class InactiveOverlay
     {
         private readonly Panel panel;
+        private readonly Control onOffButton;
 
         public InactiveOverlay(ChannelForm owner)
         {
             panel = new Panel { Name = "inactiveOverlay", BackColor = Color.FromArgb(160, Color.Gray), Dock = DockStyle.Fill, Visible = false };
-            owner.Controls.Add(panel);
+            owner.channelFormBackgroundPanel.Controls.Add(panel);
+            onOffButton = owner.channelFormOnOffButtonPictureBox;
         }
 
         public bool Visible => panel.Visible;
@@ -358,6 +366,7 @@ namespace MyVoiceConfTest
         {
             panel.Visible = true;
             panel.BringToFront();
+            onOffButton.BringToFront();
         }
 
         public void Hide()

@@ -576,7 +576,8 @@ namespace MyVoiceConfTest
                 return;
             }
 
-            vM.RequestManualConnection(ip, new Action<string, string>(ManualConnectionCreated));
+            if (!vM.RequestManualConnection(ip, new Action<string, string>(ManualConnectionCreated)))
+                return;
             ClientWarningManager.get().reportTrace(String.Format("Manual connection requested for ip {0}", ip));
             // The notice is posted with BeginInvoke, so this method returns before the message box
             // blocks anything.
@@ -2036,13 +2037,13 @@ namespace MyVoiceConfTest
 
         }
 
+        private bool closing;
+
         /// <summary>
         /// Order matters. Timers stop first so no reconnect or re-evaluation starts during
         /// teardown. Then discovery, pipes, channel windows, statistics and VoiceManager are shut
         /// down, and the application exits. Each step is traced with an increasing step number.
         /// </summary>
-        private bool closing;
-
         private void VoiceConferenceForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Application.Exit below closes this form again: under Mono that raises FormClosing anew.

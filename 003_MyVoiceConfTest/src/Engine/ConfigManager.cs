@@ -78,13 +78,24 @@ namespace VoiceConf
         public string LivePipeName => Setting("LivePipeName");
         public bool startMinimized => Flag("startMinimized");
 
-        /// <summary>0 low, 1 medium, 2 high; a change is announced to soundQualityChange.</summary>
+        /// <summary>
+        /// 0 low, 1 medium, 2 high: kept in the registry (read at the first use, else the setting); a change is
+        /// announced to soundQualityChange.
+        /// </summary>
         public int SoundQualitySetting
         {
-            get { return soundQuality >= 0 ? soundQuality : Number("SoundQualitySetting", 2); }
+            get
+            {
+                int stored;
+                if (soundQuality < 0)
+                    soundQuality = int.TryParse(Convert.ToString(readRegistry("SoundQuality")), out stored) ? stored : Number("SoundQualitySetting", 2);
+                return soundQuality;
+            }
             set
             {
                 soundQuality = value;
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryPath))
+                    key.SetValue("SoundQuality", value.ToString());
                 SoundQualityChangedHandler handler = soundQualityChange;
                 if (handler != null)
                     handler();

@@ -93,7 +93,8 @@ namespace VoiceConf
         private readonly Dictionary<IPEndPoint, Action<string, string>> manualRequests = new Dictionary<IPEndPoint, Action<string, string>>();
         private string activeChannel = "";
         private ChannelType currentChannelType;
-        private bool speaking, listening, sendWhenNotSpeaking;
+        private bool speaking, listening, sendWhenNotSpeaking, microphoneOn;
+        private readonly Dictionary<string, int> heardQuality = new Dictionary<string, int>();
         private UdpClient socket;
         private int port;
         private System.Threading.Timer keepAliveTimer;
@@ -115,6 +116,8 @@ namespace VoiceConf
             localMachineName = ConfigManager.Setting("LocalName") ?? Dns.GetHostName();
             localTrivialName = localMachineName;
             ChangeToManikin(ConfigManager.sGet().IsManikin);
+            player.Pan = deviceConfiguration.audioRouteDevicePan;
+            player.Finished += () => ClientWarningManager.get().reportTrace("played " + player.Output);
             player.Finished += RaisePlayFinished;
         }
 
@@ -234,13 +237,13 @@ namespace VoiceConf
                         created(head[1], from.Address.ToString());
                     break;
                 case "CHANNEL": // channel, status of the sender, sender's name, members name:type:ip;...
-                    ChannelFromPeer(head[1], int.Parse(head[2]), head[3], head[4]);
+                    ChannelFromPeer(from, head[1], int.Parse(head[2]), head[3], head[4]);
                     break;
                 case "LEAVE":
                     removeChannelAttendee(head[1], head[2], false);
                     break;
-                case "AUDIO": // channel, then 16-bit PCM
-                    Heard(head[1], payload);
+                case "AUDIO": // channel and sound quality, then the samples
+                    Heard(head[1], int.Parse(head[2]), payload);
                     break;
             }
         }
@@ -269,17 +272,36 @@ namespace VoiceConf
         {
             if (item == null || item.Sender == null || item.Sender.Equals(localMachineName, StringComparison.OrdinalIgnoreCase))
                 return;
-            AddPeer(item.Sender, new IPEndPoint(IPAddress.Parse(item.SenderIp), item.Port == 0 ? ConfigManager.Number("VoicePort", 15300) : item.Port), item.VcaType);
+            IPAddress address = IPAddress.Parse(item.SenderIp);
+            int port = item.Port;
+            if (port == 0) // an entry made from a name and an address: the port of the peer known there, else the setting
+            {
+                Peer known;
+                lock (sync)
+                    port = peers.TryGetValue(item.Sender, out known) && known.EndPoint.Address.Equals(address) ? known.EndPoint.Port : ConfigManager.Number("VoicePort", 15300);
+            }
+            AddPeer(item.Sender, new IPEndPoint(address, port), item.VcaType);
         }
 
-        /// <summary>Asks the station at the address ("ip" or "ip:port"; the port otherwise the setting VoicePort) to connect.</summary>
-        public void RequestManualConnection(string ip, Action<string, string> onCreated)
+        /// <summary>
+        /// Asks the station at the address ("ip" or "ip:port"; the port otherwise the setting VoicePort) to connect;
+        /// false, after telling the user, when the address cannot be read.
+        /// </summary>
+        public bool RequestManualConnection(string ip, Action<string, string> onCreated)
         {
             string[] address = ip.Split(':');
-            IPEndPoint target = new IPEndPoint(IPAddress.Parse(address[0]), address.Length > 1 ? int.Parse(address[1]) : ConfigManager.Number("VoicePort", 15300));
+            IPAddress parsed;
+            int targetPort = ConfigManager.Number("VoicePort", 15300);
+            if (address.Length > 2 || !IPAddress.TryParse(address[0], out parsed) || address.Length == 2 && !int.TryParse(address[1], out targetPort) || targetPort < IPEndPoint.MinPort || targetPort > IPEndPoint.MaxPort)
+            {
+                MessageBox.Show("The given hostname/IP address is not valid");
+                return false;
+            }
+            IPEndPoint target = new IPEndPoint(parsed, targetPort);
             lock (sync)
                 manualRequests[target] = onCreated;
             Send(target, "HELLO|" + localMachineName + "|" + (mIsManikin ? VcaType.Manikin : VcaType.Instructor) + "|" + port);
+            return true;
         }
 
         public bool HasPreferredIP() { lock (sync) return preferredIPs.Count > 0; }
@@ -423,10 +445,13 @@ namespace VoiceConf
                 Send(peer.EndPoint, message);
         }
 
-        /// <summary>A peer's view of a channel this station is in: its members, with the sender's status.</summary>
-        private void ChannelFromPeer(string channel, int senderStatus, string sender, string members)
+        /// <summary>
+        /// A peer's view of a channel this station is in: its members, with the sender's status. A sender new in
+        /// the channel is told this station's view in turn, so that it lists this station.
+        /// </summary>
+        private void ChannelFromPeer(IPEndPoint from, string channel, int senderStatus, string sender, string members)
         {
-            bool changed = false;
+            bool changed = false, senderIsNew;
             lock (sync)
             {
                 Dictionary<string, Attendee> attendees;
@@ -436,6 +461,7 @@ namespace VoiceConf
                     channelStatus[channel] = 1;
                     changed = true;
                 }
+                senderIsNew = !attendees.ContainsKey(sender);
                 foreach (string member in members.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     string[] parts = member.Split(':');
@@ -447,6 +473,8 @@ namespace VoiceConf
                 }
             }
             ClientWarningManager.get().reportTrace("channel " + channel + " from " + sender + ": " + (senderStatus == 1 ? "on" : "off") + ", members " + members);
+            if (senderIsNew)
+                Send(from, ChannelMessage(channel));
             if (changed)
             {
                 Call(channelDelegate);
@@ -521,51 +549,114 @@ namespace VoiceConf
         #region audio
         public void startPlaying() { listening = true; }
 
-        /// <summary>With speaking, the microphone's frames go to the active channel's members every 20 ms.</summary>
+        /// <summary>
+        /// With speaking, the microphone's frames go to the active channel's members every 20 ms, at the sound
+        /// quality of the setting; while the app-routing sender should send when not speaking, they go to the
+        /// link-box channel's members in between.
+        /// </summary>
         public void startRecording(bool isSpeaking, bool fromWav, bool fromRemote)
         {
             RecordingStatus.IsRecordingFromWav = fromWav;
             RecordingStatus.IsRecordingFromRemote = fromRemote;
-            if (!isSpeaking || speaking)
-                return;
-            speaking = true;
-            new Thread(Speak) { IsBackground = true, Name = "Microphone" }.Start();
+            if (isSpeaking)
+            {
+                lock (sync)
+                    speaking = true;
+                StartMicrophone();
+            }
         }
 
         public void stopRecording(bool isSpeaking, bool fromWav, bool fromRemote)
         {
             if (isSpeaking)
-                speaking = false;
+            {
+                lock (sync)
+                    speaking = false;
+            }
+        }
+
+        private void StartMicrophone()
+        {
+            lock (sync)
+            {
+                if (microphoneOn)
+                    return;
+                microphoneOn = true;
+            }
+            new Thread(Speak) { IsBackground = true, Name = "Microphone" }.Start();
+        }
+
+        public const int Low = 0, Medium = 1, High = 2;
+        private static readonly string[] qualityNames = { "Low (8-bit, 4 kHz)", "Medium (8-bit, 8 kHz)", "High (16-bit, 8 kHz)" };
+
+        /// <summary>High: the 16-bit samples; Medium: their upper 8 bits; Low: the upper 8 bits of every second sample.</summary>
+        private static byte[] Encode(short[] frame, int quality)
+        {
+            if (quality >= High)
+            {
+                byte[] pcm = new byte[frame.Length * 2];
+                Buffer.BlockCopy(frame, 0, pcm, 0, pcm.Length);
+                return pcm;
+            }
+            int step = quality == Low ? 2 : 1;
+            byte[] data = new byte[frame.Length / step];
+            for (int i = 0; i < data.Length; i++)
+                data[i] = (byte)(frame[i * step] >> 8);
+            return data;
+        }
+
+        private static short[] Decode(byte[] data, int quality)
+        {
+            if (quality >= High)
+            {
+                short[] pcm = new short[data.Length / 2];
+                Buffer.BlockCopy(data, 0, pcm, 0, pcm.Length * 2);
+                return pcm;
+            }
+            int step = quality == Low ? 2 : 1;
+            short[] frame = new short[data.Length * step];
+            for (int i = 0; i < frame.Length; i++)
+                frame[i] = (short)((sbyte)data[i / step] << 8);
+            return frame;
         }
 
         private void Speak()
         {
-            while (speaking && !disposed)
+            while (!disposed)
             {
+                string channel;
+                lock (sync)
+                {
+                    if (!speaking && !sendWhenNotSpeaking)
+                    {
+                        microphoneOn = false;
+                        return;
+                    }
+                    channel = speaking ? activeChannel : getLinkBox2ndGenChannelName();
+                }
                 short[] frame = Mic.ReadFrame();
-                string channel = getActiveChannel();
                 if (channel != "")
                 {
-                    byte[] pcm = new byte[frame.Length * 2];
-                    Buffer.BlockCopy(frame, 0, pcm, 0, pcm.Length);
+                    int quality = ConfigManager.sGet().SoundQualitySetting;
+                    byte[] data = Encode(frame, quality);
                     foreach (Peer peer in Members(channel))
-                        Send(peer.EndPoint, "AUDIO|" + channel, pcm);
+                        Send(peer.EndPoint, "AUDIO|" + channel + "|" + quality, data);
                     volumeMeter.Set(channel, Speaker.Level(frame));
                 }
                 Thread.Sleep(20);
             }
         }
 
-        private void Heard(string channel, byte[] pcm)
+        private void Heard(string channel, int quality, byte[] data)
         {
             int status;
             lock (sync)
             {
                 if (!listening || !channelStatus.TryGetValue(channel, out status) || status == 0)
                     return;
+                heardQuality[channel] = quality;
             }
-            short[] frame = new short[pcm.Length / 2];
-            Buffer.BlockCopy(pcm, 0, frame, 0, frame.Length * 2);
+            short[] frame = Decode(data, quality);
             float volume;
             lock (sync)
             {
@@ -577,19 +668,36 @@ namespace VoiceConf
             if (DateTime.Now - lastHeardTrace > TimeSpan.FromSeconds(1))
             {
                 lastHeardTrace = DateTime.Now;
-                ClientWarningManager.get().reportTrace("heard on channel " + channel + " at level " + level);
+                ClientWarningManager.get().reportTrace("heard on channel " + channel + " at level " + level + " on " + masterSpeaker.Device + ", quality " + HeardQuality(channel));
             }
+        }
+
+        /// <summary>The sound quality of what was last heard on the channel, or null.</summary>
+        public string HeardQuality(string channel)
+        {
+            int quality;
+            lock (sync)
+                return heardQuality.TryGetValue(channel, out quality) ? qualityNames[quality] : null;
         }
 
         private DateTime lastHeardTrace;
 
-        public void setShouldSendWhenNotSpeaking(bool send) { sendWhenNotSpeaking = send; }
+        public void setShouldSendWhenNotSpeaking(bool send)
+        {
+            lock (sync)
+                sendWhenNotSpeaking = send;
+            if (send)
+                StartMicrophone();
+        }
+
         public bool isSpeakerMuted() { return masterSpeaker.IsMuted; }
         public void muteAll() { masterSpeaker.MuteSpeaker(); }
         public void unMuteAll() { masterSpeaker.UnMuteSpeaker(); }
-        public void outputDeviceChanged(AudioDevice device) { ClientWarningManager.get().reportTrace("output device: " + device); }
-        public void inputDeviceChanged(AudioDevice device) { ClientWarningManager.get().reportTrace("input device: " + device); }
-        public void audioRouteOutputDeviceChanged(AudioDevice device) { ClientWarningManager.get().reportTrace("audio route device: " + device); }
+        /// <summary>Speech and unrouted files play on the output device.</summary>
+        public void outputDeviceChanged(AudioDevice device) { masterSpeaker.Device = player.Device = device; ClientWarningManager.get().reportTrace("output device: " + device); }
+        public void inputDeviceChanged(AudioDevice device) { Mic.Device = device; ClientWarningManager.get().reportTrace("input device: " + device); }
+        /// <summary>Routed files play on the route device, at the configuration's pan.</summary>
+        public void audioRouteOutputDeviceChanged(AudioDevice device) { player.RouteDevice = device; ClientWarningManager.get().reportTrace("audio route device: " + device); }
         public void setSenderIsManikinWithFirstGenLinkbox(bool value) { lock (sync) senderFlags[0] = value; }
         public void setSenderIsManikinWithSecondGenLinkbox(bool value) { lock (sync) senderFlags[1] = value; }
         public void setSenderIsVirtualManikin(bool value) { lock (sync) senderFlags[2] = value; }
@@ -640,7 +748,6 @@ namespace VoiceConf
         public void Stop()
         {
             disposed = true;
-            speaking = false;
             if (keepAliveTimer != null)
                 keepAliveTimer.Dispose();
             player.StopAudioPlayer();
