@@ -458,7 +458,11 @@ public class BaseBoardTests
     [Fact]
     public void LostSdkLinkShowsTheMessagesAndTheTestsRunAgain()
     {
+        Func<int> links = () => { lock (rig.Board.Output) return rig.Board.Output.Count(line => line == "host connected on port 5000"); };
+        int before = links();
+        rig.Restart();
         rig.Use("-sdk");
+        Assert.True(Wait.Until(() => links() > before)); // the board has taken the program's link
         rig.Board.Type("unplug");
         Func<ListBox> messages = () => (ListBox)Application.OpenForms.Cast<Form>().First(f => f is Common.View.MessagesForm).Controls["messages"];
         Assert.True(Wait.Until(() => Application.OpenForms.Cast<Form>().Any(f => f is Common.View.MessagesForm)));
