@@ -586,7 +586,7 @@ namespace VoiceConf
             new Thread(Speak) { IsBackground = true, Name = "Microphone" }.Start();
         }
 
-        public const int Low = 0, Medium = 1, High = 2;
+        private const int Low = 0, High = 2; // Medium is 1
         private static readonly string[] qualityNames = { "Low (8-bit, 4 kHz)", "Medium (8-bit, 8 kHz)", "High (16-bit, 8 kHz)" };
 
         /// <summary>High: the 16-bit samples; Medium: their upper 8 bits; Low: the upper 8 bits of every second sample.</summary>
