@@ -187,8 +187,8 @@ namespace MyVoiceConfTest
                 VoiceManager vM = VoiceManager.sGet();
                 text.Lines = new[] { "Station: " + vM.localMachineName + " (" + vM.myType + ")", "Active channel: " + vM.getActiveChannel(),
                     "Microphone: " + vM.Mic.Device + "; speech on: " + vM.masterSpeaker.Device + "; last file: " + vM.player.Output }
-                    .Concat(vM.getChannels().Select(c => "Channel " + c.Key + ": " + string.Join(", ", c.Value.Values.Select(a => a.getName() + (a.isOnline() ? " (on)" : " (off)"))) +
-                        (vM.HeardQuality(c.Key) == null ? "" : "; heard at " + vM.HeardQuality(c.Key))))
+                    .Concat(vM.getChannels().Select(c => new { c, heard = vM.HeardQuality(c.Key) }).Select(h => "Channel " + h.c.Key + ": " + string.Join(", ", h.c.Value.Values.Select(a => a.getName() + (a.isOnline() ? " (on)" : " (off)"))) +
+                        (h.heard == null ? "" : "; heard at " + h.heard)))
                     .Concat(vM.getAliveInstructors().Keys.Select(k => "Instructor " + k)).Concat(vM.getAliveManikins().Keys.Select(k => "Manikin " + k)).ToArray();
             };
             timer.Start();
