@@ -18,7 +18,7 @@ using Xunit;
 /// </summary>
 public class BaseBoardRig : IDisposable
 {
-    public readonly ProgramRun Board;
+    public ProgramRun Board;
     public readonly List<string> Prompts = new List<string>();
     string mode;
     Thread ui;
@@ -34,12 +34,18 @@ public class BaseBoardRig : IDisposable
 
     public BaseBoardRig()
     {
+        StartBoard();
+        prompter = new Thread(Prompter) { IsBackground = true };
+        prompter.Start();
+    }
+
+    /// <summary>Starts the board stand-in (again, after a test has taken the board away).</summary>
+    public void StartBoard()
+    {
         string folder = Path.Combine(Path.GetTempPath(), "baseboard-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         Board = new ProgramRun(Path.Combine(ProgramRun.Bin, "BaseBoardStandIn.exe"), folder);
         Assert.True(Board.WaitFor("Base board stand-in"));
-        prompter = new Thread(Prompter) { IsBackground = true };
-        prompter.Start();
     }
 
     public FrmMain Main => FrmMain.Instance;
@@ -432,6 +438,48 @@ public class BaseBoardTests
     }
 
     [Fact]
+    public void WithTheBoardAwayTheButtonsTellWhatStoppedAndTheProgramGoesOn()
+    {
+        Func<Form> functions = () => rig.OnWindowThread(() => { MainButton("Manikin functions").PerformClick(); return Application.OpenForms.Cast<Form>().Last(f => f.Text == "Manikin functions"); });
+        Func<string> lastLog = () => rig.OnWindowThread(() => rig.Main.Controls.OfType<ListBox>().First().Items.Cast<string>().Last());
+        try
+        {
+            rig.Restart();
+            rig.Use("-som");
+            Form window = functions();
+            rig.Board.Dispose();
+            Assert.True(Wait.Until(() => !rig.Main.CommHandler.Connected));
+            rig.OnWindowThread(() => { window.Controls.OfType<Button>().Single(b => b.Text == "Set").PerformClick(); window.Close(); return 0; });
+            Assert.EndsWith("Manikin functions not set: the board link did not send them", lastLog());
+
+            // the SDK link throws while the board is away
+            rig.StartBoard();
+            rig.Restart();
+            rig.Use("-sdk");
+            window = functions();
+            rig.Board.Dispose();
+            Assert.True(Wait.Until(() => !rig.Main.CommHandler.Connected));
+            rig.FormOperator = form => ClickOn(form, "btnCalibrate");
+            lock (rig.Prompts) rig.Prompts.Clear();
+            rig.OnWindowThread(() =>
+            {
+                MainButton("Manikin functions").PerformClick();
+                window.Controls.OfType<Button>().Single(b => b.Text == "Set").PerformClick();
+                MainButton("Calibrate BP cuff").PerformClick();
+                return 0;
+            });
+            foreach (string stopped in new[] { "Manikin functions", "Set manikin functions", "Calibrate BP cuff" })
+                Assert.Contains("LANVIVIA BaseBoard Test: " + stopped + " stopped: No connection to Main board.", rig.Prompts);
+            Assert.True(rig.OnWindowThread(() => rig.Main.Visible));
+        }
+        finally
+        {
+            rig.StartBoard();
+            rig.Restart();
+        }
+    }
+
+    [Fact]
     public void EveryButtonShowsInTheWindow()
     {
         FrmMain main = rig.Use("-som");
@@ -463,9 +511,11 @@ public class BaseBoardTests
         rig.Restart();
         rig.Use("-sdk");
         Assert.True(Wait.Until(() => links() > before)); // the board has taken the program's link
+        Form[] earlier = Application.OpenForms.Cast<Form>().Where(f => f is Common.View.MessagesForm).ToArray(); // an earlier run's
         rig.Board.Type("unplug");
-        Func<ListBox> messages = () => (ListBox)Application.OpenForms.Cast<Form>().First(f => f is Common.View.MessagesForm).Controls["messages"];
-        Assert.True(Wait.Until(() => Application.OpenForms.Cast<Form>().Any(f => f is Common.View.MessagesForm)));
+        Func<Form> window = () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is Common.View.MessagesForm && !earlier.Contains(f));
+        Func<ListBox> messages = () => (ListBox)window().Controls["messages"];
+        Assert.True(Wait.Until(() => window() != null));
         Assert.True(Wait.Until(() => rig.OnWindowThread(() => messages().Items.Cast<string>().Any(m => m.Contains("The connection to the manikin was lost.")))));
         Assert.True(Wait.Until(() => rig.Main.CommHandler.Connected)); // the program logs in again
         Script("Yes", "Inject 20ml|>inject 20");

@@ -217,11 +217,18 @@ public class TelviFenTests : IDisposable
             Thread.Sleep(3000); // longer than the idle interval, with the user active
             Assert.Equal(0, resets);
             Assert.Same(first, model.DeviceList.Single());
+            int threads = ActionThreads();
             idle = true;
             Assert.True(Wait.Until(() => resets > 0));
             Assert.True(Wait.Until(() => model.DeviceList.Count == 1 && model.DeviceList.First() != first, 10000)); // found again from its announcements
+            // each reset stops the device's measurements and starts them on a new connection: the old worker thread ends
+            Assert.True(Wait.Until(() => resets >= 3 && model.DeviceList.Count == 1, 15000));
+            Assert.True(Wait.Until(() => ActionThreads() <= threads, 5000), ActionThreads() + " measurement threads, " + threads + " before the resets");
         }
     }
+
+    /// <summary>The process's threads that run periodic actions (Mono gives each thread its name).</summary>
+    static int ActionThreads() => Directory.GetDirectories("/proc/self/task").Count(task => { try { return File.ReadAllText(Path.Combine(task, "comm")).StartsWith("ActionThread"); } catch (IOException) { return false; } });
 }
 
 public class QualityModelTests

@@ -439,6 +439,8 @@ public class VoiceConfTests
         Assert.True(rig.On(() => rig.Channel("stationb").m_OnOffChecked), "station B's channel is off");
 
         typeof(VoiceConferenceForm).GetField("iaManikinChannelName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(rig.Main, null);
+        using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\MyVoiceConfTest"))
+            key.DeleteValue("AudioRoutePan", false); // no pan chosen yet
         Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "Setup", Mode = "SimMan" }).Id); // audio routing to the simulator, panned right
         Assert.True(Wait.Until(() => rig.Channel(VoiceManager.sGet().getAudioRoutingChannelName()) != null), "no audio-routing channel");
         Assert.Equal("RIGHT", VoiceManager.sGet().getDeviceConfiguration().audioRouteDevicePan.PanString);
@@ -453,6 +455,7 @@ public class VoiceConfTests
         using PipeController live = new PipeController("vcaALive");
         Assert.True(Wait.Until(() => rig.Channel("stationb") != null, 15000), "no channel for station B");
         Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "Setup", Mode = "IA", Host = "stationb", IP = "127.0.0.1" }).Id);
+        Assert.NotNull(control.WaitFor(m => m.Id == "LinkStatus" && m.Mode == "ManikinChannel" && m.Value == "Online"));
         Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "OpenMicToSpeaker", Value = "true" }).Id);
         Assert.NotNull(live.WaitFor(m => m.Id == "MicOpenStatus" && m.Value == "stationb=True"));
         int heard = rig.StationBLog().Split('\n').Count(line => line.Contains("heard on channel stationb"));
@@ -529,6 +532,44 @@ public class VoiceConfTests
         Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "Start", File = rig.Short }).Id);
         Assert.NotNull(control.WaitFor(m => m.Id == "PlayFinished", 5000));
         Assert.Equal("short.wav on Sound card (stand-in)", vM.player.Output);
+
+        // the chosen pan is kept: the simulator's setup leaves it, and a new start reads it back
+        Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "Setup", Mode = "SimMan" }).Id);
+        Assert.Equal("LEFT", vM.getDeviceConfiguration().audioRouteDevicePan.PanString);
+        Assert.Equal("LEFT", new DeviceConfiguration().audioRouteDevicePan.PanString);
+        rig.On(() => vM.getDeviceConfiguration().EnableAudioRoute = false);
         rig.On(() => vM.getDeviceConfiguration().SetInputDevice(WaveLib.MixerLib.AudioDevice.All[0]));
+    }
+
+    [Fact]
+    public void CancelClosesTheDialogsTheMainWindowLeavesOpenAndAppliesNothing()
+    {
+        DeviceConfiguration devices = VoiceManager.sGet().getDeviceConfiguration();
+        WaveLib.MixerLib.AudioDevice input = devices.InputDevice;
+        Form cancelled = null;
+        rig.FormOperator = form =>
+        {
+            if (!(form is DeviceConfigurationForm))
+                return false;
+            form.BeginInvoke(new Action(() =>
+            {
+                ((ComboBox)form.Controls["inputDevice"]).SelectedIndex = 1 - ((ComboBox)form.Controls["inputDevice"]).SelectedIndex;
+                ((CheckBox)form.Controls["audioRouting"]).Checked = true;
+                form.Controls.OfType<Button>().First(b => b.Text == "Cancel").PerformClick();
+                cancelled = form;
+            }));
+            return true;
+        };
+        rig.On(() => Menu(rig.Main, "selectDeviceToolStripMenuItem").PerformClick());
+        Assert.True(Wait.Until(() => cancelled != null && cancelled.IsDisposed), "Select device is still open");
+        Assert.Same(input, devices.InputDevice);
+        Assert.False(devices.EnableAudioRoute);
+
+        ChannelForm channel = NewInstructorChannel();
+        rig.On(() => channel.channelFormAddAttendeesButton.PerformClick());
+        Assert.True(rig.On(() => rig.Main.attendeesForm.Visible));
+        rig.On(() => rig.Main.attendeesForm.Controls.OfType<Button>().First(b => b.Text == "Close").PerformClick());
+        Assert.False(rig.On(() => rig.Main.attendeesForm.Visible));
+        rig.On(() => rig.Main.removeChannel(channel.getChannelName()));
     }
 }

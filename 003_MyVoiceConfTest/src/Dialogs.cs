@@ -43,6 +43,8 @@ namespace MyVoiceConfTest
             Controls.Add(cancelButton);
             AcceptButton = okButton;
             CancelButton = cancelButton;
+            // its DialogResult ends only a dialog shown with ShowDialog; one shown with Show is closed here
+            cancelButton.Click += (sender, e) => { if (!Modal) Close(); };
             next += 32;
             ClientSize = new Size(ClientSize.Width, next + 4);
             return okButton;
@@ -280,6 +282,7 @@ namespace MyVoiceConfTest
                 configuration.SetOutputDevice((AudioDevice)output.SelectedItem);
                 configuration.SetAudioRouteOutputDevice((AudioDevice)route.SelectedItem);
                 configuration.audioRouteDevicePan.PanString = (string)pan.SelectedItem;
+                ConfigManager.sGet().AudioRoutePanSetting = configuration.audioRouteDevicePan.PanString;
                 configuration.EnableAudioRoute = routing.Checked;
                 configuration.IsVirtualManikin = virtualManikin.Checked;
                 Close();

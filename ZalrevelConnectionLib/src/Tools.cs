@@ -98,6 +98,7 @@ namespace ZalrevelConnectionLib
                 {
                     foreach (List<PeriodicAction> actions in workers.Values)
                         actions.RemoveAll(a => a.Id == id);
+                    Monitor.PulseAll(workers);
                 }
             }
 
@@ -110,6 +111,12 @@ namespace ZalrevelConnectionLib
                     {
                         while (next == null)
                         {
+                            if (actions.Count == 0)
+                            {
+                                // every action of this id is done or stopped: the thread ends and a later one starts anew
+                                workers.Remove(threadId);
+                                return;
+                            }
                             foreach (PeriodicAction action in actions)
                             {
                                 if (next == null || action.Due < next.Due)

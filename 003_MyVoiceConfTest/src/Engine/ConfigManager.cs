@@ -112,6 +112,17 @@ namespace VoiceConf
             }
         }
 
+        /// <summary>The audio-routing pan chosen in Select device, kept in the registry; null until one is chosen.</summary>
+        public string AudioRoutePanSetting
+        {
+            get { return (string)readRegistry("AudioRoutePan"); }
+            set
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryPath))
+                    key.SetValue("AudioRoutePan", value);
+            }
+        }
+
         public bool IsManikin
         {
             get { return Flag("IsManikin"); }

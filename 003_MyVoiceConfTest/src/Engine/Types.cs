@@ -66,6 +66,14 @@ namespace VoiceConf
         public AudioDevice OutputDevice = AudioDevice.All[0];
         public AudioDevice AudioRouteOutputDevice = AudioDevice.All[0];
 
+        /// <summary>Starts with the pan kept from an earlier choice.</summary>
+        public DeviceConfiguration()
+        {
+            string pan = ConfigManager.sGet().AudioRoutePanSetting;
+            if (pan != null)
+                audioRouteDevicePan.PanString = pan;
+        }
+
         public bool EnableAudioRoute
         {
             get { return enableAudioRoute; }

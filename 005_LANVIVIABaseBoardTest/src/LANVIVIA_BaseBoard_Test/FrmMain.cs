@@ -156,8 +156,21 @@ namespace LANVIVIA_BaseBoard_Test
         private static Button NewButton(string text, Action click)
         {
             Button button = new Button { Text = text, Width = 250, Height = 26 };
-            button.Click += (sender, e) => click();
+            button.Click += (sender, e) => Catch(text, click);
             return button;
+        }
+
+        /// <summary>Runs a button's action; what the board link throws (the SDK one, when the board is away) is shown, and the program goes on.</summary>
+        private static void Catch(string name, Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(name + " stopped: " + e.Message, "LANVIVIA BaseBoard Test");
+            }
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)
@@ -296,9 +309,9 @@ namespace LANVIVIA_BaseBoard_Test
             }
         }
 
-        private void Request(T_SIGNAL group, byte msg, params byte[] data)
+        private bool Request(T_SIGNAL group, byte msg, params byte[] data)
         {
-            CommHandler.SendData((byte)group, msg, data);
+            return CommHandler.SendData((byte)group, msg, data);
         }
 
         private void SendRequests()
@@ -620,12 +633,12 @@ namespace LANVIVIA_BaseBoard_Test
                 columns.Controls.Add(column);
             }
             Button set = new Button { Text = "Set", Dock = DockStyle.Bottom };
-            set.Click += (sender, e) =>
+            set.Click += (sender, e) => Catch("Set manikin functions", () =>
             {
                 take.ForEach(action => action());
-                Request(T_SIGNAL.C_MANIKIN_FUNCTIONS, (byte)T_MANIKIN_FUNCTIONS.M_SET_MANIKIN_FUNCTIONS, functions.Serialize());
-                Log("Manikin functions set");
-            };
+                bool sent = Request(T_SIGNAL.C_MANIKIN_FUNCTIONS, (byte)T_MANIKIN_FUNCTIONS.M_SET_MANIKIN_FUNCTIONS, functions.Serialize());
+                Log(sent ? "Manikin functions set" : "Manikin functions not set: the board link did not send them");
+            });
             window.Controls.Add(columns);
             window.Controls.Add(set);
             window.Show(this);
