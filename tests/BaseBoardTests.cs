@@ -353,7 +353,7 @@ public class BaseBoardTests
         Assert.False(rig.OnWindowThread(() => rig.Main.CalibrateBPcuff()));
         rig.FormOperator = form => ClickOn(form, "btnCancel");
         Assert.False(rig.OnWindowThread(() => rig.Main.CalibrateBPcuff()));
-        Assert.Contains("BP cuff calibration: cancelled", rig.OnWindowThread(() => rig.Main.Controls.OfType<ListBox>().First().Items.Cast<string>().Last()));
+        Assert.Contains("BP cuff calibration: cancelled", LastLogLine());
     }
 
     internal static string HexFile(params string[] lines)
@@ -403,6 +403,11 @@ public class BaseBoardTests
 
     Button MainButton(string text) => rig.Main.Controls.OfType<FlowLayoutPanel>().First().Controls.OfType<Button>().First(b => b.Text == text);
 
+    /// <summary>The Manikin functions button pressed: the window it opens.</summary>
+    Form OpenManikinFunctions() => rig.OnWindowThread(() => { MainButton("Manikin functions").PerformClick(); return Application.OpenForms.Cast<Form>().Last(f => f.Text == "Manikin functions"); });
+
+    string LastLogLine() => rig.OnWindowThread(() => rig.Main.Controls.OfType<ListBox>().First().Items.Cast<string>().Last());
+
     [Fact]
     public void ManikinFunctionsAreReadFromTheBoardAndSet()
     {
@@ -415,9 +420,8 @@ public class BaseBoardTests
         Assert.Equal(0, copy.manFuncsLegBoard.hasRightPoplitealPulses);
 
         rig.Use("-som");
-        Func<Form> open = () => rig.OnWindowThread(() => { MainButton("Manikin functions").PerformClick(); return Application.OpenForms.Cast<Form>().Last(f => f.Text == "Manikin functions"); });
         Func<Form, string, CheckBox> box = (window, name) => window.Controls.Find(name, true).OfType<CheckBox>().Single();
-        Form shown = open();
+        Form shown = OpenManikinFunctions();
         rig.OnWindowThread(() =>
         {
             Assert.True(box(shown, "hasJawSensor").Checked);
@@ -431,7 +435,7 @@ public class BaseBoardTests
         Assert.True(rig.Board.WaitFor("manikin functions set: " + set));
         rig.Board.Type("status");
         Assert.True(rig.Board.WaitFor("manikin functions " + set));
-        Form again = open();
+        Form again = OpenManikinFunctions();
         Assert.False(rig.OnWindowThread(() => box(again, "hasCompressor").Checked));
         Assert.True(rig.OnWindowThread(() => box(again, "hasRightPostibPulses").Checked));
         rig.OnWindowThread(() => { again.Close(); return 0; });
@@ -440,23 +444,21 @@ public class BaseBoardTests
     [Fact]
     public void WithTheBoardAwayTheButtonsTellWhatStoppedAndTheProgramGoesOn()
     {
-        Func<Form> functions = () => rig.OnWindowThread(() => { MainButton("Manikin functions").PerformClick(); return Application.OpenForms.Cast<Form>().Last(f => f.Text == "Manikin functions"); });
-        Func<string> lastLog = () => rig.OnWindowThread(() => rig.Main.Controls.OfType<ListBox>().First().Items.Cast<string>().Last());
         try
         {
             rig.Restart();
             rig.Use("-som");
-            Form window = functions();
+            Form window = OpenManikinFunctions();
             rig.Board.Dispose();
             Assert.True(Wait.Until(() => !rig.Main.CommHandler.Connected));
             rig.OnWindowThread(() => { window.Controls.OfType<Button>().Single(b => b.Text == "Set").PerformClick(); window.Close(); return 0; });
-            Assert.EndsWith("Manikin functions not set: the board link did not send them", lastLog());
+            Assert.EndsWith("Manikin functions not set: the board link did not send them", LastLogLine());
 
             // the SDK link throws while the board is away
             rig.StartBoard();
             rig.Restart();
             rig.Use("-sdk");
-            window = functions();
+            window = OpenManikinFunctions();
             rig.Board.Dispose();
             Assert.True(Wait.Until(() => !rig.Main.CommHandler.Connected));
             rig.FormOperator = form => ClickOn(form, "btnCalibrate");

@@ -122,8 +122,8 @@ namespace ZalrevelConnectionLib
                                 if (next == null || action.Due < next.Due)
                                     next = action;
                             }
-                            TimeSpan wait = next == null ? TimeSpan.FromSeconds(1) : next.Due - DateTime.Now;
-                            if (next != null && wait <= TimeSpan.Zero)
+                            TimeSpan wait = next.Due - DateTime.Now;
+                            if (wait <= TimeSpan.Zero)
                                 break;
                             next = null;
                             Monitor.Wait(workers, wait);

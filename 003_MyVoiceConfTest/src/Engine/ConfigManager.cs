@@ -94,8 +94,7 @@ namespace VoiceConf
             set
             {
                 soundQuality = value;
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryPath))
-                    key.SetValue("SoundQuality", value.ToString());
+                writeRegistry("SoundQuality", value.ToString());
                 SoundQualityChangedHandler handler = soundQualityChange;
                 if (handler != null)
                     handler();
@@ -105,22 +104,14 @@ namespace VoiceConf
         public bool InstructorSpeakerMutedSetting
         {
             get { return Convert.ToString(readRegistry("InstructorSpeakerMuted")) == "True"; }
-            set
-            {
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryPath))
-                    key.SetValue("InstructorSpeakerMuted", value.ToString());
-            }
+            set { writeRegistry("InstructorSpeakerMuted", value.ToString()); }
         }
 
         /// <summary>The audio-routing pan chosen in Select device, kept in the registry; null until one is chosen.</summary>
         public string AudioRoutePanSetting
         {
             get { return (string)readRegistry("AudioRoutePan"); }
-            set
-            {
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryPath))
-                    key.SetValue("AudioRoutePan", value);
-            }
+            set { writeRegistry("AudioRoutePan", value); }
         }
 
         public bool IsManikin
@@ -134,6 +125,12 @@ namespace VoiceConf
         {
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistryPath))
                 return key == null ? null : key.GetValue(name);
+        }
+
+        private void writeRegistry(string name, string value)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryPath))
+                key.SetValue(name, value);
         }
 
         /// <summary>The setting LocalIP, else the first IPv4 address of an interface that is up, else loopback.</summary>

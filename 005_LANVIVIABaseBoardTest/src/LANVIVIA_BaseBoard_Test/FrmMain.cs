@@ -198,16 +198,8 @@ namespace LANVIVIA_BaseBoard_Test
         /// <summary>Runs one hardware test and shows its pass or fail.</summary>
         public DialogResult RunTest(string name)
         {
-            DialogResult result;
-            try
-            {
-                result = tests[name]();
-            }
-            catch (Exception e)
-            {
-                MessageBox.Show(name + " test stopped: " + e.Message, "LANVIVIA BaseBoard Test");
-                result = DialogResult.No;
-            }
+            DialogResult result = DialogResult.No;
+            Catch(name + " test", () => result = tests[name]());
             Log(name + ": " + (result == DialogResult.Yes ? "PASS" : "FAIL"));
             return result;
         }
