@@ -456,6 +456,9 @@ public class VoiceConfTests
         Assert.True(Wait.Until(() => rig.Channel("stationb") != null, 15000), "no channel for station B");
         Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "Setup", Mode = "IA", Host = "stationb", IP = "127.0.0.1" }).Id);
         Assert.NotNull(control.WaitFor(m => m.Id == "LinkStatus" && m.Mode == "ManikinChannel" && m.Value == "Online"));
+        // the microphone opens only on a channel that lists the manikin: its answer to the channel has come
+        var members = (Dictionary<string, string>)typeof(ChannelForm).GetField("networkTrivialNameDictionary", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rig.Channel("stationb"));
+        Assert.True(Wait.Until(() => rig.On(() => members.ContainsValue("stationb"))));
         Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "OpenMicToSpeaker", Value = "true" }).Id);
         Assert.NotNull(live.WaitFor(m => m.Id == "MicOpenStatus" && m.Value == "stationb=True"));
         int heard = rig.StationBLog().Split('\n').Count(line => line.Contains("heard on channel stationb"));
