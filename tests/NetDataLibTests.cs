@@ -118,6 +118,7 @@ public class ClientFacadeTests
         {
             using (System.Net.Sockets.TcpClient client = server.AcceptTcpClient())
             {
+                Wait.Until(() => Facade.GetJob("TcpJob") != null); // AddReceiveJob connects the link before it makes the job
                 byte[] packet = DataSerialization.SerializePacket(new DataPacket { mJobData = new JobData { mName = "TcpJob" }, mContentsData = new ContentsData { mData = "over tcp" } });
                 byte[] length = { (byte)(packet.Length >> 24), (byte)(packet.Length >> 16), (byte)(packet.Length >> 8), (byte)packet.Length };
                 client.GetStream().Write(length, 0, 4);

@@ -1014,13 +1014,15 @@ namespace MyVoiceConfTest
 
 
         /// <summary>
-        /// Called by VoiceManager from a non-UI thread. Invoke can still throw
-        /// InvalidOperationException if the handle is gone between the check and the call, or was
-        /// never created. That exception is ignored.
+        /// Called by VoiceManager from a non-UI thread. Before Shown, which refreshes everything, the
+        /// update is dropped: while the handle is being created Mono's Invoke runs the callback on
+        /// the calling thread, beside Shown's own refresh. Invoke can still throw
+        /// InvalidOperationException if the handle is gone between the check and the call. That
+        /// exception is ignored.
         /// </summary>
         private void listenForInstructorUpdates()
         {
-            if (Disposing || IsDisposed || refreshInstructorListCallback == null)
+            if (!shown || Disposing || IsDisposed || refreshInstructorListCallback == null)
                 return;
 
             try
@@ -1034,7 +1036,7 @@ namespace MyVoiceConfTest
 
         private void listenForManikinUpdates()
         {
-            if (Disposing || IsDisposed || refreshManikinListCallback == null)
+            if (!shown || Disposing || IsDisposed || refreshManikinListCallback == null)
                 return;
 
             try
@@ -1047,7 +1049,7 @@ namespace MyVoiceConfTest
         }
         private void listenForChannelUpdates()
         {
-            if (Disposing || IsDisposed || updateChannelsCallback == null)
+            if (!shown || Disposing || IsDisposed || updateChannelsCallback == null)
                 return;
 
             try
@@ -1061,7 +1063,7 @@ namespace MyVoiceConfTest
 
         private void listenForGuiUpdate()
         {
-            if (Disposing || IsDisposed || updateGuiCallback == null)
+            if (!shown || Disposing || IsDisposed || updateGuiCallback == null)
                 return;
 
             try

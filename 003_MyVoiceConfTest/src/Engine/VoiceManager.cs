@@ -377,7 +377,13 @@ namespace VoiceConf
         {
             lock (sync)
             {
-                channels[channel] = attendees == null ? new Dictionary<string, Attendee>() : new Dictionary<string, Attendee>(attendees);
+                // members a peer has already told of stay: its view can come before the window registers the channel
+                Dictionary<string, Attendee> known;
+                if (!channels.TryGetValue(channel, out known))
+                    channels[channel] = known = new Dictionary<string, Attendee>();
+                if (attendees != null)
+                    foreach (KeyValuePair<string, Attendee> attendee in attendees)
+                        known[attendee.Key] = attendee.Value;
                 if (!channelStatus.ContainsKey(channel))
                     channelStatus[channel] = 0;
             }
