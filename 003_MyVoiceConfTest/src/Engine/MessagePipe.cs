@@ -62,16 +62,24 @@ namespace VoiceConf
             }
         }
 
-        /// <summary>Takes controllers as they come, each read on a thread of its own.</summary>
+        /// <summary>
+        /// Takes controllers as they come, each read on a thread of its own. The next instance listens before the
+        /// one just connected is read: under Mono the instances of one name share one listening socket, closed with
+        /// the last of them, and a controller still queued on it when a connection ends at once would be lost.
+        /// </summary>
         private void Serve()
         {
+            Func<NamedPipeServerStream> listen = () => new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte);
+            NamedPipeServerStream next = null;
             while (!stopped)
             {
-                NamedPipeServerStream stream;
+                NamedPipeServerStream stream = next;
                 try
                 {
-                    stream = new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte);
+                    next = null;
+                    stream = stream ?? listen();
                     stream.WaitForConnection();
+                    next = listen();
                 }
                 catch (Exception e)
                 {
@@ -90,6 +98,8 @@ namespace VoiceConf
                         stream.Dispose();
                 }) { IsBackground = true, Name = "Pipe client " + name }.Start();
             }
+            if (next != null)
+                next.Dispose();
         }
 
         private void Read(Client client)
