@@ -27,7 +27,7 @@ public class UpdateServiceProcess : IDisposable
 
     public UpdateServiceProcess()
     {
-        Directory.CreateDirectory(Folder);
+        Directory.CreateDirectory(Path.Combine(Folder, "tmp"));
     }
 
     public Process Process => run?.Process;
@@ -35,7 +35,7 @@ public class UpdateServiceProcess : IDisposable
 
     public ProgramRun Start(string waitFor = "RemotingStarted")
     {
-        ProgramRun started = new ProgramRun(Path.Combine(Bin, "UpdateService.exe") + " -cl", Folder, "EWFMGR_STATE", Path.Combine(Folder, "ewf"), "STANDIN_TOOL_LOG", Path.Combine(Folder, "tools.log"));
+        ProgramRun started = new ProgramRun(Path.Combine(Bin, "UpdateService.exe") + " -cl", Folder, "EWFMGR_STATE", Path.Combine(Folder, "ewf"), "STANDIN_TOOL_LOG", Path.Combine(Folder, "tools.log"), "TMPDIR", Path.Combine(Folder, "tmp"));
         Assert.True(started.WaitFor(waitFor), "not started: " + string.Join("\n", started.Output));
         return started;
     }
@@ -178,8 +178,8 @@ public class UpdateServiceTests
     {
         string profile = server.GetNetworkConfiguration();
         Assert.Contains("<ComputerName>" + Environment.MachineName + "</ComputerName>", profile);
-        // an element the service does not know is skipped, and the name is never applied to this machine
-        server.SetNetworkConfiguration("<ComputerConfiguration><Unknown>x</Unknown><ComputerName>renamed</ComputerName></ComputerConfiguration>");
+        // an element the service does not know is skipped, so is an adapter this machine lacks, and the name is never applied to this machine
+        server.SetNetworkConfiguration("<ComputerConfiguration><Unknown>x</Unknown><NetworkConfig><PartOfCaptionName>No such adapter</PartOfCaptionName><DHCPEnabled>True</DHCPEnabled></NetworkConfig><ComputerName>renamed</ComputerName></ComputerConfiguration>");
         Assert.True(Wait.Until(() => service.Printed("computer name 'renamed' requested")));
 
         server.SetNetworkConfigurationPreset("lab/1", profile, new List<string>());
@@ -240,6 +240,7 @@ public class UpdateServiceTests
         string result, error;
         server.RunScript(encrypted, 5000, out result, out error);
         Assert.Contains("ScriptRunner.Run() #1", error); // no Windows command interpreter here
+        Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(service.Folder, "tmp"))); // the script and its temporary file are gone
         server.RunScript("not encrypted", 5000, out result, out error);
         Assert.NotNull(error);
     }
@@ -314,6 +315,13 @@ public class UpdateServiceConfigItemTests
         Assert.Contains("<ComputerName>", File.ReadAllText(Path.Combine(stick, "BaseNetworkConfig.xml")));
         Assert.Equal(0, new LogCollectorManager().DiskArrived(stick + "/"));
         Assert.True(Directory.Exists(Path.Combine(stick, "logReports")));
+    }
+
+    [Fact]
+    public void ABatteryStatusWithEveryFieldZeroMeansMainsPower()
+    {
+        Assert.Equal(UpdateService.T_BATTERIES_STAT.ManikinPowerEnum.AC, UpdateService.T_BATTERIES_STAT.FromData(new byte[10]).ManikinPower);
+        Assert.Equal(UpdateService.T_BATTERIES_STAT.ManikinPowerEnum.Unknown, UpdateService.T_BATTERIES_STAT.FromData(new byte[9]).ManikinPower);
     }
 }
 

@@ -28,6 +28,12 @@ namespace DalleBex
             }
             catch (Exception err)
             {
+                // A channel made before the failure stops listening, so that its port is free for another try.
+                if (channel != null)
+                {
+                    channel.StopListening(null);
+                    channel = null;
+                }
                 m_LastError = err.Message;
                 NotifyPropertyChanged("RemotingErrorOccurred");
             } 
@@ -40,7 +46,9 @@ namespace DalleBex
         }
         public void Abort()
         {
-            ChannelServices.UnregisterChannel(channel);
+            // Without a channel (remoting never started) there is nothing to stop.
+            if (channel != null)
+                ChannelServices.UnregisterChannel(channel);
         }
     }
 }

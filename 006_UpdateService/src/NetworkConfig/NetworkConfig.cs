@@ -444,7 +444,7 @@ namespace NetworkConfig{
             Process p = new Process();
             p.EnableRaisingEvents = false;
             p.StartInfo.FileName = "shutdown.exe";
-            p.StartInfo.Arguments = " -t 10";
+            p.StartInfo.Arguments = "-s -t 10";
             p.Start();
             Environment.Exit(0);
         }
@@ -624,6 +624,12 @@ namespace NetworkConfig{
                                     FoundMatch = true;
                                     errors.AddRange(x.Value.Errors);
                                     break;
+                                }
+                            }
+                            // An adapter that is not on this machine: its settings are passed over.
+                            if (!FoundMatch) {
+                                while (r.IsStartElement()) {
+                                    r.Skip();
                                 }
                             }
                             r.ReadEndElement();

@@ -82,7 +82,8 @@ namespace UpdateService
             {
                 var command = Decrypt(script);
 
-                var scriptName = Path.GetTempFileName() + ".bat";
+                var tempName = Path.GetTempFileName();
+                var scriptName = tempName + ".bat";
 
                 var sw = new StreamWriter(scriptName);
                 sw.Write(command);
@@ -103,12 +104,16 @@ namespace UpdateService
                     try
                     {
                         process.Start();
-                        _error = process.StandardError.ReadToEnd();
+                        // Standard error is read beside standard output, so that a script filling
+                        // either pipe cannot block while the other is read to its end.
+                        var errorRead = process.StandardError.ReadToEndAsync();
                         _result = process.StandardOutput.ReadToEnd();
+                        _error = errorRead.Result;
                     }
                     catch (Exception ex)
                     {
-                        errors.Add(string.Format("ScriptRunner.Run() #1: {0}", ex.ToString()));
+                        lock (errors)
+                            errors.Add(string.Format("ScriptRunner.Run() #1: {0}", ex.ToString()));
                     }
                 });
 
@@ -129,7 +134,8 @@ namespace UpdateService
                     if (timeout <= 0 || ms <= timeout)
                         continue;
 
-                    errors.Add("ScriptRunner.Run() #2: Process was aborted!");
+                    lock (errors)
+                        errors.Add("ScriptRunner.Run() #2: Process was aborted!");
 
                     /* Thread.Abort() is not working while paired
                      * process contains infinite loop.
@@ -142,6 +148,10 @@ namespace UpdateService
                 }
                 while (true);
 
+                // Neither the empty temporary file nor the script with its command is left behind.
+                File.Delete(scriptName);
+                File.Delete(tempName);
+
                 error = _error;
                 result = _result;
             }
@@ -150,6 +160,7 @@ namespace UpdateService
                 errors.Add(string.Format("ScriptRunner.Run() #2: {0}", ex.ToString()));
             }
 
+            lock (errors)
             if (errors.Count > 0)
             {
                 if (error != null)

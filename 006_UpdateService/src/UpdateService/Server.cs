@@ -120,7 +120,9 @@ namespace UpdateService
         {
             _ShouldStop = true;
             udpClient.Close();
-            ChannelServices.UnregisterChannel(channel);
+            // Without a channel (remoting could not start) there is no channel to stop.
+            if (channel != null)
+                ChannelServices.UnregisterChannel(channel);
         }
     }
 }

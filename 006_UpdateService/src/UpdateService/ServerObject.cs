@@ -368,13 +368,17 @@ namespace UpdateService
             var manager = new NetworkConfig.NetworkConfigManager();
             
             var path = Path.GetTempFileName();
-            TextWriter tw = new StreamWriter(path);
-            tw.Write(profile);
-            tw.Close();
+            try
+            {
+                using (TextWriter tw = new StreamWriter(path))
+                    tw.Write(profile);
 
-            manager.ApplyConfig(path);
-
-            File.Delete(path);
+                manager.ApplyConfig(path);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         private string GetNetworkCofigurationPresetDirectory()
@@ -557,7 +561,7 @@ namespace UpdateService
         {
             try
             {
-                RegistryKey DotNet4SubKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", RegistryKeyPermissionCheck.ReadSubTree);
+                RegistryKey DotNet4SubKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full");
                 using (DotNet4SubKey)
                 {
                     if (DotNet4SubKey.GetValue("Install").ToString().Equals("1"))
@@ -624,7 +628,7 @@ namespace UpdateService
 
             try
             {
-                RegistryKey adbSubKey = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\LANVIVIA SOM install", RegistryKeyPermissionCheck.ReadSubTree);
+                RegistryKey adbSubKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\LANVIVIA SOM install");
 
                 using (adbSubKey)
                 {
@@ -643,7 +647,7 @@ namespace UpdateService
 
             try
             {
-                RegistryKey adbSubKey = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\SimSW LANVIVIA SOM install", RegistryKeyPermissionCheck.ReadSubTree);
+                RegistryKey adbSubKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\SimSW LANVIVIA SOM install");
 
                 using (adbSubKey)
                 {
@@ -661,11 +665,12 @@ namespace UpdateService
             //The old installer needs to be run to uninstall the old version
             try
             {
-                RegistryKey adbSubKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\LANVIVIA SOM install", false);
-                string uninstaller = adbSubKey.GetValue("UninstallString").ToString();
+                string uninstaller;
+                using (RegistryKey adbSubKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\LANVIVIA SOM install", false))
+                    uninstaller = adbSubKey.GetValue("UninstallString").ToString();
                 
-                Process uninstaller_proc = Process.Start(uninstaller, "/S");
-                uninstaller_proc.WaitForExit();
+                using (Process uninstaller_proc = Process.Start(uninstaller, "/S"))
+                    uninstaller_proc.WaitForExit();
             }
             catch
             {

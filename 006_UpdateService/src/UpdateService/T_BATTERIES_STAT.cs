@@ -84,6 +84,8 @@ namespace UpdateService
 				return t;
 			}
 
+			// A packet of the right length is a received status, even with every field zero (no batteries).
+			t.hasReceivedBatteryStatus = true;
 			t.Batt1ConnStat = data[0];
 			// Each value is a big-endian byte pair. For example, 0x01, 0x2C gives 300.
 			t.Batt1RelativeChargeState = Convert.ToUInt64(data[1] << 8) + data[2];
