@@ -195,6 +195,21 @@ public class DataTransmitJobTests
     }
 
     [Fact]
+    public void ConcurrentSendsOfOneJobEachTakeTheirOwnCounter()
+    {
+        List<long> counters = new List<long>();
+        DataTransmitJob job = new DataTransmitJob("Both", p => { lock (counters) counters.Add(p.mJobData.mSendCounter); return 1; }, null, null, FormatterType.XML, false, -1, false);
+        job.SetSendData(new ContentsData { mData = "x" });
+        Thread[] senders = Enumerable.Range(0, 2).Select(i => new Thread(() => { for (int n = 0; n < 20000; n++) job.SendRaw((ContentsData)null); })).ToArray();
+        foreach (Thread sender in senders)
+            sender.Start();
+        foreach (Thread sender in senders)
+            sender.Join();
+        Assert.Equal(40000, counters.Distinct().Count());
+        Assert.Equal(40000, job.GetJobData().mSendCounter);
+    }
+
+    [Fact]
     public void AsynchronousJobProcessesBufferedPacketsInSendOrder()
     {
         List<string> processed = new List<string>();
@@ -253,14 +268,29 @@ public class ClientWarningManagerTests
         string marker = "marker-" + Guid.NewGuid();
         ClientWarningManager.get().initialize(false);
         ClientWarningManager.get().reportError(marker);
-        ClientWarningManager.get().reportWarning(DayOfWeek.Friday, "warned " + marker, "site", "stack", "dest", ExceptionData.prio_enum.PRIO_1_WARNING);
         string folder = Path.Combine(Path.GetTempPath(), "Zalrevel Simulation", "ClientLogs");
-        Func<string> all = () => string.Join("\n", Directory.GetFiles(folder).Select(f => File.ReadAllText(f)));
-        // the writer may leave the last entry queued until the next report comes
-        Assert.True(Wait.Until(() => { ClientWarningManager.get().reportTrace("next"); return Directory.Exists(folder) && all().Contains("warned " + marker); }, 10000));
-        string text = all();
+        string log = null;
+        Assert.True(Wait.Until(() => Directory.Exists(folder) && (log = Directory.GetFiles(folder).FirstOrDefault(f => File.ReadAllText(f).Contains(marker))) != null, 10000));
+        // a report that comes while the writer still writes the one before is written too, with no report after it
+        using (new FileStream(log, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) // the writer retries meanwhile
+        {
+            ClientWarningManager.get().reportWarning(DayOfWeek.Friday, "warned " + marker, "site", "stack", "dest", ExceptionData.prio_enum.PRIO_1_WARNING);
+            Thread.Sleep(100);
+            ClientWarningManager.get().reportTrace("then " + marker);
+            Thread.Sleep(100);
+        }
+        Assert.True(Wait.Until(() => File.ReadAllText(log).Contains("then " + marker), 5000));
+        string text = File.ReadAllText(log);
         Assert.Contains("Error Unknown] " + marker, text);
         Assert.Contains("Friday (5): warned " + marker + " -> dest", text);
+        // a file held past every attempt loses that report alone: the program goes on and so does the log
+        using (new FileStream(log, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+        {
+            ClientWarningManager.get().reportTrace("lost " + marker);
+            Thread.Sleep(2000);
+        }
+        ClientWarningManager.get().reportTrace("kept " + marker);
+        Assert.True(Wait.Until(() => File.ReadAllText(log).Contains("kept " + marker), 5000));
     }
 }
 

@@ -304,9 +304,12 @@ namespace NetDataLib
         public DataTransmitJob GetJob(String aJobName)
         {
             DataTransmitJob aDataTransmitJob = null;
-            if (!mDataTransmitJobList.TryGetValue(aJobName, out aDataTransmitJob))
+            lock (mDataTransmitJobList)
             {
-                return null;
+                if (!mDataTransmitJobList.TryGetValue(aJobName, out aDataTransmitJob))
+                {
+                    return null;
+                }
             }
 
             return aDataTransmitJob;
@@ -1017,9 +1020,8 @@ namespace NetDataLib
                  new ObjectQuery("SELECT * FROM MSNdis_80211_ReceivedSignalStrength Where active=true And InstanceName='" + aInstanceName + "'");
 
 
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
-
-                ManagementObjectCollection result = searcher.Get();
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
+                using (ManagementObjectCollection result = searcher.Get())
                 foreach (ManagementObject mo in result)
                 {
                     aReceivedSignalStrength = double.Parse(mo["Ndis80211ReceivedSignalStrength"].ToString());
@@ -1153,9 +1155,10 @@ namespace NetDataLib
 
         public List<AliveData> GetServerAliveInfo()
         {
-            // Returns the live list without taking its lock. Callers that iterate it can race with
-            // incoming alive packets.
-            return mAliveDataList;
+            // A copy taken under the list's lock, so that callers can iterate it while alive packets
+            // arrive.
+            lock (mAliveDataList)
+                return new List<AliveData>(mAliveDataList);
         }
 
         public AliveData GetServerAliveInfoByNameOrIp(String aServerNameOrIp)
@@ -1176,13 +1179,28 @@ namespace NetDataLib
             return null;
         }
 
+        private static readonly object sLock = new object();
+
         public static ClientFacade sGet()
         {
-            if (sThis == null)
+            // One facade is built, however many threads ask for it first; they wait until it is made.
+            lock (sLock)
             {
-                sThis = new ClientFacade();
+                if (sThis == null)
+                {
+                    try
+                    {
+                        sThis = new ClientFacade();
+                    }
+                    catch (Exception)
+                    {
+                        // A facade that could not be built is not kept: the next call builds it again.
+                        sThis = null;
+                        throw;
+                    }
+                }
+                return sThis;
             }
-            return sThis;
         }
 
     }

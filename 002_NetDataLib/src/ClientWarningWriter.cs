@@ -415,18 +415,27 @@ namespace NetDataLib
 					data = null;
 					if (theQueue.Count > 0)
 						data = theQueue.Dequeue();
-					// Decided under the same lock as the dequeue, so the loop ends only when the
-					// queue was empty at that moment.
-					hasMoreData = theQueue.Count > 0;
+					// Decided under the same lock as the dequeue and AddData's check, so the loop
+					// ends, and the flag is cleared, only when the queue was empty at that moment:
+					// an item enqueued later starts a worker of its own.
+					hasMoreData = data != null;
+					if (!hasMoreData)
+						workerRunning = false;
 				}
 
 				if (data != null)
-					WriteData(data);
+				{
+					try
+					{
+						WriteData(data);
+					}
+					catch (Exception)
+					{
+						// EnsureWriteText has told of the failed write; the worker goes on with the
+						// next message.
+					}
+				}
 			}
-			// This is cleared outside the queue lock, so an item enqueued between the last empty
-			// check and this line may wait until the next AddData starts a worker.
-			workerRunning = false;
-
 		}
 
 		private bool workerRunning = false;

@@ -154,7 +154,7 @@ namespace NetDataLib {
                 if (0 == elapsedTime)
                     return -1;
                 else
-                    return elapsedTime / mJobData.mReceiveCounter;
+                    return elapsedTime / (mJobData.mReceiveCounter - 1); // n receives span n - 1 intervals
             }
         }
 
@@ -467,10 +467,10 @@ namespace NetDataLib {
 				// below belong to this packet, and later changes to mJobData do not alter packets
 				// already handed to the transport.
 				packet.mJobData = new JobData(mJobData);
-                // The shared static counter is incremented under a lock on this job's own JobData
-                // only, so two jobs sending at once from different threads can both change it.
-                // This value is the ordering key used by PacketComparer on the receiving side.
-                packet.mJobData.mJobsTotalCounter = ++mAccumulatedSendCounter;
+                // The shared static counter is incremented atomically, as jobs sending at once
+                // from different threads hold only their own JobData's lock. This value is the
+                // ordering key used by PacketComparer on the receiving side.
+                packet.mJobData.mJobsTotalCounter = Interlocked.Increment(ref mAccumulatedSendCounter);
                 packet.mJobData.mTimeOfLastSend = ticks;
                 if (packet.mContentsData.mFormatterType == FormatterType.SPEEX) {
                     long timeSinceLastSpeexSend = ticks - lastSpeexSendTime;
@@ -479,19 +479,20 @@ namespace NetDataLib {
                     lastSpeexSendTime = ticks;
                 }
 				sentAtLeastOnce = mOnSendDataCallbackDelegate(packet);
-            }
-			// A transport result of zero or less means no link accepted the packet. With several
-			// combined delegates, only the last one's return value is seen here.
-			if (0 >= sentAtLeastOnce)
-				return SendError();
-			// Counters are only advanced after at least one transport reports success, so a failed
-			// send does not consume a sequence number and the receiver still expects the same
-			// counter.
-			mJobData.mSendCounter++;
-			mJobData.mSendTotalCounter++;
-            mJobData.mTimeOfLastSend = ticks;
-			if (0 == mFirstSendTick) 
-				mFirstSendTick = ticks; // This is to be able to calculate correct transmit frequency
+				// A transport result of zero or less means no link accepted the packet. With several
+				// combined delegates, only the last one's return value is seen here.
+				if (0 >= sentAtLeastOnce)
+					return SendError();
+				// Counters are only advanced after at least one transport reports success, so a failed
+				// send does not consume a sequence number and the receiver still expects the same
+				// counter. They advance under the lock that copied them, so that a send from another
+				// thread copies the next one.
+				mJobData.mSendCounter++;
+				mJobData.mSendTotalCounter++;
+                mJobData.mTimeOfLastSend = ticks;
+				if (0 == mFirstSendTick) 
+					mFirstSendTick = ticks; // This is to be able to calculate correct transmit frequency
+			}
             return sentAtLeastOnce;
 		}
 
