@@ -223,6 +223,9 @@ public class BaseBoardTests
         }
         Assert.True(rig.Board.Printed("host set class 0x08 msg 0x01 #1 = 01-40")); // HR 320 reached the board
         Assert.True(rig.Board.Printed("host set class 0x05 msg 0x05 #2")); // both eyes blink
+        // the sound checks leave every speaker they turned up muted: the rate checks' lung (0x0C) and heart (0x19) speakers too
+        foreach (string volume in new[] { "host set class 0x03 msg 0x0C ", "host set class 0x03 msg 0x19 " })
+            Assert.True(Wait.Until(() => { lock (rig.Board.Output) return rig.Board.Output.Last(l => l.StartsWith(volume)) == volume + "= 00"; }), volume);
         Script("No");
         Assert.Equal(DialogResult.No, Test("Convulsion"));
     }
@@ -288,6 +291,9 @@ public class BaseBoardTests
         Passes("Head functions");
         rig.Type("jaw 0");
         Script("Yes", "as much forward|>neck 60", "as much backwards|>neck 5", "Apply jaw thrust|>jaw 1");
+        Assert.Equal(DialogResult.No, Test("Head functions"));
+        rig.Type("jaw 2"); // the released jaw reads other than 0
+        Script("Yes", "as much forward|>neck 95", "as much backwards|>neck 5", "Apply jaw thrust|>jaw 1");
         Assert.Equal(DialogResult.No, Test("Head functions"));
     }
 
@@ -399,6 +405,12 @@ public class BaseBoardTests
         Assert.Equal(2, rows.Count);
         Assert.Equal(new byte[] { 0x08, 0x00, 0x00, 0x00, 1, 2, 3, 4 }, (byte[])rows[0]);
         Assert.Equal(new byte[] { 0x08, 0x01, 0x00, 0x10, 5, 6 }, (byte[])rows[1]);
+
+        // 32-byte records: refused for the 16-byte rows of the PIC24, taken whole for the STM32
+        byte[] wide = Enumerable.Range(0, 32).Select(b => (byte)b).ToArray();
+        Assert.Empty(new iHexConv(HexFile(Record(0, 4, 0, 0), Record(0x4000, 0, wide), Record(0, 1))).makePIC24Hrows());
+        rows = new iHexConv(HexFile(Record(0, 4, 0x08, 0x00), Record(0, 0, wide), Record(0, 1))).makeSTM32rows(256);
+        Assert.Equal(new byte[] { 0x08, 0x00, 0x00, 0x00 }.Concat(wide), (byte[])rows.Cast<byte[]>().Single());
     }
 
     Button MainButton(string text) => rig.Main.Controls.OfType<FlowLayoutPanel>().First().Controls.OfType<Button>().First(b => b.Text == text);
@@ -524,5 +536,36 @@ public class BaseBoardTests
         lock (rig.Prompts) rig.Prompts.Clear();
         Assert.True(Test("Flow meter", "-sdk") == DialogResult.Yes, string.Join("\n", rig.Prompts));
         rig.Restart();
+    }
+}
+
+/// <summary>The program's link to the board, against a board of the test's own on another loopback address.</summary>
+public class BaseBoardLinkTests
+{
+    [Fact]
+    public void AFrameThatComesInTwoReadsIsReadWhole()
+    {
+        System.Net.Sockets.TcpListener board = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Parse("127.0.0.3"), 5000);
+        board.Start();
+        try
+        {
+            CommHandlerSOM link = new CommHandlerSOM { IPAddress = System.Net.IPAddress.Parse("127.0.0.3") };
+            Assert.True(link.OpenMainPort());
+            using (System.Net.Sockets.TcpClient client = board.AcceptTcpClient())
+            {
+                // one packet (class 0x0A, message 0x01, data 1 2 3) in a frame of 14 bytes, sent as 5 and 9
+                byte[] frame = { 0, 14, 0, 3, 1, 0, 0, 0x0A, 0x01, 1, 2, 3, 0, 14 };
+                client.GetStream().Write(frame, 0, 5);
+                new Thread(() => { Thread.Sleep(500); client.GetStream().Write(frame, 5, 9); }).Start();
+                var packet = Assert.Single(link.GetData());
+                Assert.Equal(0x0A, packet.ClassId);
+                Assert.Equal(new byte[] { 1, 2, 3 }, packet.Data);
+                link.Disconnect();
+            }
+        }
+        finally
+        {
+            board.Stop();
+        }
     }
 }

@@ -169,8 +169,9 @@ namespace BaseBoardTest
                 }
                 catch (Exception)
                 {
-                    // A failed connect waits 1 s before returning false, which also paces the
-                    // reconnect attempts from SendData.
+                    // A failed connect closes its socket and waits 1 s before returning false,
+                    // which also paces the reconnect attempts from SendData.
+                    tcpClient.Close();
                     Thread.Sleep(1000);
                     return connected;
                 }
@@ -227,11 +228,12 @@ namespace BaseBoardTest
             DataPacket writePacket = new DataPacket(1, 0, ClassId, MsgId, Data);
             try { WriteToStream(writePacket); }
             catch(Exception) {
-                // A failed write closes and reopens the link. The packet is not resent and true is
-                // still returned.
+                // A failed write closes and reopens the link. The packet is not resent, and false
+                // is returned, as when disconnected, so the caller has to resend.
                 Disconnect();
                 Thread.Sleep(1000);
                 Initialize(ipAddress, port);
+                return false;
             }
 
             return true;
@@ -386,8 +388,8 @@ namespace BaseBoardTest
         private void ReadFromStream(int timeout, ref List<DataPacket> pPacketList)
         {
             // One Read of up to 4096 bytes per call. A frame is [length][inner packets][length],
-            // where the length covers the whole frame. Any inconsistency discards all buffered
-            // bytes.
+            // where the length covers the whole frame. A frame whose rest is still to come is kept
+            // for the next read; any inconsistency discards all buffered bytes.
             ushort length = 0;
             int numRead = 0;
 
@@ -417,11 +419,12 @@ namespace BaseBoardTest
                 int i = 0, updateOffset = 0;
                 ushort packetLength;
 
-                while (i < numRead)
+                while (i < inputList.Count)
                 {
                     if (i + 1 >= inputList.Count)
                     {
-                        inputList.Clear();
+                        // Half a length field: the frame goes on in the next read
+                        inputList.RemoveRange(0, i);
                         return;
                     }
 
@@ -429,11 +432,14 @@ namespace BaseBoardTest
                     length = (ushort)(inputList[i] << 8);
                     length += inputList[i + 1];
 
-                    // If length is this short, or the packet does not fit in
-                    // the bytes we have, it is not a valid packet
+                    // If length is this short it is not a valid packet; if the packet does not fit
+                    // in the bytes we have, its rest comes with the next read
                     if (5 > length || i + length > inputList.Count)
                     {
-                        inputList.Clear();
+                        if (5 > length)
+                            inputList.Clear();
+                        else
+                            inputList.RemoveRange(0, i);
                         return;
                     }
 

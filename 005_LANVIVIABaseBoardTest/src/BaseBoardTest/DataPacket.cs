@@ -53,9 +53,9 @@ namespace BaseBoardTest
                 if (dataLength > serializedString.Length - 7)
                     throw new Exception("Incomplete DataPacket received");
 
-                // m_Data takes every byte after the header; only the first dataLength are copied,
-                // and any others stay zero.
-                m_Data = new byte[serializedString.Length - 7];
+                // m_Data takes the dataLength bytes after the header; any bytes past them are left
+                // unread.
+                m_Data = new byte[dataLength];
                 for (int i=0; i<dataLength; i++)
                 {
                     m_Data[i] = serializedString[7 + i];

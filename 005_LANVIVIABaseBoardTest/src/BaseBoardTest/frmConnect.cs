@@ -101,10 +101,9 @@ namespace BaseBoardTest
             if (commHandler.Connected)
             {
                 // Save to Registry, if not already there..
-                if (cboIPaddress.FindString(temp) < 0)
+                if (cboIPaddress.FindStringExact(temp) < 0)
                 {
-                    // FindString is a case-insensitive prefix match, so an entry that merely
-                    // begins with the typed text counts as already present.
+                    // Only an entry equal to the typed text counts as already present.
                     cboIPaddress.Items.Add(temp);
                 }
                 Key = Registry.CurrentUser;

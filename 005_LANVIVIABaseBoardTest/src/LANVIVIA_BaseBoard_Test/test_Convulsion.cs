@@ -39,6 +39,14 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 TestConvulsionL0();
             }
+            // A Cancel may have stopped the checks with an actuator running: both sides are turned
+            // off.
+            if (!cont)
+            {
+                byte[] data = new byte[1];
+                FrmMain.Instance.CommHandler.SendData(0x0D, 0x05, data);
+                FrmMain.Instance.CommHandler.SendData(0x0D, 0x02, data);
+            }
         }
 
         /// <summary>

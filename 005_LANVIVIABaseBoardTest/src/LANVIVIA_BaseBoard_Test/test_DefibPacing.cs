@@ -50,7 +50,7 @@ namespace LANVIVIA_BaseBoard_Test
                 String defibTyp = FrmMain.Instance.DefibType;
 
                 // A timeout here clears cont, which skips the 200 J shock.
-                if (i >= 200)
+                if (i > 200)
                 {
                     MessageBox.Show("Timeout while waiting for shock", "Defib/Pacing test", MessageBoxButtons.OK);
                     m_result = DialogResult.No;
@@ -83,7 +83,7 @@ namespace LANVIVIA_BaseBoard_Test
                 }
                 String defibTyp = FrmMain.Instance.DefibType;
 
-                if (i >= 200)
+                if (i > 200)
                 {
                     MessageBox.Show("Timeout while waiting for shock", "Defib/Pacing test", MessageBoxButtons.OK);
                     m_result = DialogResult.No;
@@ -128,7 +128,7 @@ namespace LANVIVIA_BaseBoard_Test
                     Thread.Sleep(100);
                 }
 
-                if (i >= 200)
+                if (i > 200)
                 {
                     MessageBox.Show("Timeout while waiting for pacing", "Defib/Pacing test", MessageBoxButtons.OK);
                     m_result = DialogResult.No;
@@ -163,7 +163,7 @@ namespace LANVIVIA_BaseBoard_Test
                     Thread.Sleep(100);
                 }
 
-                if (i >= 200)
+                if (i > 200)
                 {
                     MessageBox.Show("Timeout while waiting for pacing", "Defib/Pacing test", MessageBoxButtons.OK);
                     m_result = DialogResult.No;

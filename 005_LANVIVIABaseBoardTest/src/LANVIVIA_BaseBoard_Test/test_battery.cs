@@ -62,7 +62,7 @@ namespace LANVIVIA_BaseBoard_Test
                     Thread.Sleep(100);
                 }
 
-                if (i >= 200)
+                if (i > 200)
                 {
                     MessageBox.Show("Timeout while waiting for battery data", "Battery test - Communication", MessageBoxButtons.OK);
                     m_result = DialogResult.No;
@@ -121,7 +121,7 @@ namespace LANVIVIA_BaseBoard_Test
                     Thread.Sleep(100);
                 }
 
-                if (i >= 200)
+                if (i > 200)
                 {
                     MessageBox.Show("Timeout while waiting for battery data", "Battery test - Charging", MessageBoxButtons.OK);
                     m_result = DialogResult.No;

@@ -68,8 +68,9 @@ namespace LANVIVIA_BaseBoard_Test
                     }
                     Thread.Sleep(10);
                 }
-                // A break on the very last pass leaves v1 at 1000 and is reported as a timeout.
-                if (v1 >= 1000)
+                // Only a loop that ran out leaves v1 above 1000; a break on the very last pass
+                // leaves it at 1000 and is a completed stroke.
+                if (v1 > 1000)
                 {
                     MessageBox.Show("Timeout while waiting for a full compression stroke", "Compression test", MessageBoxButtons.OK);
                     m_result = DialogResult.No;
@@ -105,7 +106,7 @@ namespace LANVIVIA_BaseBoard_Test
 
                     Thread.Sleep(10);
                 }
-                if (v1 >= 1000)
+                if (v1 > 1000)
                 {
                     MessageBox.Show("Timeout while waiting for a Precordial thump" +
                                     Environment.NewLine + Environment.NewLine,

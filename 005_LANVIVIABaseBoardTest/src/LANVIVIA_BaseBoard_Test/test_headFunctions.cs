@@ -174,8 +174,8 @@ namespace LANVIVIA_BaseBoard_Test
             byte[] b = new byte[1];
             
             val = FrmMain.Instance.Jawthrust;
-            // Only a reading of exactly 1 counts as a failure here.
-            if (val == 1)
+            // Any reading other than 0 counts as a failure here.
+            if (val != 0)
             {
                 MessageBox.Show("Test failed." + System.Environment.NewLine + "Jaw thrust value when jaw released: " + val
                                , "Head test - Jaw thrust", MessageBoxButtons.OK);

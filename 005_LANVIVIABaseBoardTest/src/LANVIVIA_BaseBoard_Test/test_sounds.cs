@@ -478,7 +478,7 @@ namespace LANVIVIA_BaseBoard_Test
         /// <summary>
         /// Steps the breath rate through 24, 39 and 40 on one speaker, expecting Normal breath at
         /// each rate. The rate is left at 40 when this returns, and nothing shown here resets it to
-        /// 12.
+        /// 12; the speaker is left at volume 0.
         /// </summary>
         private void TestLungSoundRate(byte idx)
         {
@@ -546,12 +546,16 @@ namespace LANVIVIA_BaseBoard_Test
 
                 }
             }
+
+            // The speaker is muted again, so that it is silent for the checks that follow.
+            data[0] = 0;
+            FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
         }
 
 
         /// <summary>
         /// Steps the heart rate through 89, 119, 179, 259 and 320, expecting Normal heart at each
-        /// rate. The rate is left at 320 when this returns.
+        /// rate. The rate is left at 320 when this returns, and the speaker at volume 0.
         /// </summary>
         private void TestHeartSoundRate(byte idx)
         {
@@ -657,6 +661,10 @@ namespace LANVIVIA_BaseBoard_Test
 
                 }
             }
+
+            // The speaker is muted again, so that it is silent for the bowel check.
+            data[0] = 0;
+            FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
         }
 
         /// <summary>

@@ -167,7 +167,7 @@ namespace LANVIVIA_BaseBoard_Test
 
             // For restriction 0–2 a finished breath is required. With the restriction closed, the
             // timeout is the expected outcome.
-            if (ventMax >= 1000 && restrictionLevel < 3)
+            if (ventMax > 1000 && restrictionLevel < 3)
             {
                 MessageBox.Show("Timeout while waiting for a full ventilation", "Ventilation test - " + testTXT, MessageBoxButtons.OK);
                 m_result = DialogResult.No;
@@ -176,7 +176,7 @@ namespace LANVIVIA_BaseBoard_Test
 
             // A finished breath with the restriction closed means both lungs rose above 400, so
             // the step fails.
-            if (ventMax < 1000 && restrictionLevel == 3)
+            if (ventMax <= 1000 && restrictionLevel == 3)
             {
                 MessageBox.Show("Test failed for a full ventilation" + System.Environment.NewLine + System.Environment.NewLine
                     + "Minimum value right lung was: " + rightValueMIN.ToString() + ". Should be 0" + System.Environment.NewLine
@@ -315,7 +315,7 @@ namespace LANVIVIA_BaseBoard_Test
             }
 
 
-            if (ventMax >= 1000 && restrictionLevel < 3)
+            if (ventMax > 1000 && restrictionLevel < 3)
             {
                 MessageBox.Show("Timeout while waiting for a full ventilation", "Ventilation test - " + testTXT, MessageBoxButtons.OK);
                 m_result = DialogResult.No;
@@ -323,7 +323,7 @@ namespace LANVIVIA_BaseBoard_Test
             }
 
             // With the restriction closed, a timeout ends this step as passed.
-            if (ventMax >= 1000 && restrictionLevel == 3)
+            if (ventMax > 1000 && restrictionLevel == 3)
             {
                 m_result = DialogResult.Yes;
                 return;

@@ -274,8 +274,8 @@ namespace ManikinUpdateClient
             byte[] hexData = new byte[16];
 
             len = getLenFromHexLine(hexLine);
-            // Records with more than 16 data bytes set err.
-            if (len > hexData.Length) err = true;
+            // Records with more than 16 data bytes set err; the buffer then takes all of them.
+            if (len > hexData.Length) { err = true; hexData = new byte[len]; }
 
             // Data starts at char 9, after ':', two length chars, four address chars and two type
             // chars.
