@@ -93,6 +93,16 @@ public class TelviFenTests : IDisposable
         Assert.True(result == "ChannelCouldNotBeChanged", result + "\n" + string.Join("\n", trace));
         Assert.Equal(6u, server.GetChannel());
         Assert.Equal(6u, adapter.Channel);
+
+        // a timeout while waiting for the adapter starts the fallback as well
+        model.ChannelText = "9";
+        model.SetChannelCommand.Execute(null);
+        Assert.True(Wait.Until(() => model.ChannelStatus == "Reconnecting on channel 9..."));
+        Thread.Sleep(1000); // a third of the way to the deadline: the fallback then outlasts the access point's return to 6
+        ChannelStateBase.Signal(StateEvent.Timeout);
+        Assert.True(Wait.Until(() => model.Result != "", 30000), "no result; status " + model.ChannelStatus);
+        Assert.Equal("ChannelCouldNotBeChanged", model.Result);
+        Assert.Equal(6u, server.GetChannel());
     }
 
     [Fact]

@@ -231,35 +231,42 @@ namespace TelviFen
         /// </summary>
         public void AddDeviceManually(AliveData aliveData)
         {
-            DeviceData existingData = FindDeviceData(aliveData.IPEndPoint.Address);
-            if (existingData != null)
-            {
-                return;
-            }
-
             DeviceData newDevice = new DeviceData(aliveData);
+            // The check and the add are one step under the list's lock, as in UniqueAdd, so a
+            // discovery report for the same address cannot list it twice.
             lock (deviceList)
             {
+                DeviceData existingData = FindDeviceData(aliveData.IPEndPoint.Address);
+                if (existingData != null)
+                {
+                    return;
+                }
+
                 deviceList.Add(newDevice);
             }
 
             connectionManager.AddAsync(newDevice.IPEndPoint.Address, delegate(ConnectionServiceClient connection)
             {
-                if (connection != null)
+                // As in AddConnection, the callback is marshalled to the UI thread because it
+                // changes collections shown on screen.
+                AppTools.Dispatch(() =>
                 {
-                    AddPingMeasurements(connection);
-                    AddTypeCheckMeasurements(connection);
-					AddTransferMeasurements(connection);
-                }
-                else
-                {
-                    // On failure a client is still built for the address so that ping and
-                    // type-check measurements are added. No transfer measurement is added in this
-                    // case.
-                    connection = new ConnectionServiceClient(newDevice.IPEndPoint.Address);
-                    AddPingMeasurements(connection);
-                    AddTypeCheckMeasurements(connection);
-                }
+                    if (connection != null)
+                    {
+                        AddPingMeasurements(connection);
+                        AddTypeCheckMeasurements(connection);
+						AddTransferMeasurements(connection);
+                    }
+                    else
+                    {
+                        // On failure a client is still built for the address so that ping and
+                        // type-check measurements are added. No transfer measurement is added in this
+                        // case.
+                        connection = new ConnectionServiceClient(newDevice.IPEndPoint.Address);
+                        AddPingMeasurements(connection);
+                        AddTypeCheckMeasurements(connection);
+                    }
+                });
             });
         }
     }

@@ -62,10 +62,10 @@ namespace TelviFen.SetChannel
             }
             case StateEvent.Timeout:
             {
-               // Stopping the thread ends the reconnect attempt. The state stays in place until
-               // the worker or the fallback reports back.
+               // Stopping the thread ends the reconnect attempt, which can then report nothing: the
+               // fallback starts as on Failed.
                StopThread();
-               return this;
+               return SetEvent(StateEvent.Failed);
             }
             case StateEvent.Failed:
             {

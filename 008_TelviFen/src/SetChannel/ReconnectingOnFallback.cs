@@ -40,8 +40,9 @@ namespace TelviFen.SetChannel
             }
             case StateEvent.Timeout:
             {
+               // The stopped worker reports nothing: the connection is lost, as on Failed.
                StopThread();
-               return this;
+               return SetEvent(StateEvent.Failed);
             }
             case StateEvent.Failed:
             {
