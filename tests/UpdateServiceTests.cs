@@ -260,7 +260,7 @@ public class UpdateServiceTests
         client.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
         Assert.True(client.Connect(IPAddress.Loopback));
         client.GetNetworkConfiguration();
-        Assert.Equal(new[] { "GetNetworkConfiguration" }, changed);
+        Assert.Equal(new[] { "NetworkConfiguration" }, changed); // the property a view binds to
         Assert.Contains("<ComputerName>", client.NetworkConfiguration);
         client.SetNetworkConfiguration("<ComputerConfiguration><ComputerName>from-client</ComputerName></ComputerConfiguration>");
         Assert.True(Wait.Until(() => service.Printed("computer name 'from-client' requested")));

@@ -52,8 +52,8 @@ namespace ZalneTra
             {
                 Log.WriteLine("OnStart starting...");
 
-                // Exceptions are only logged here, so the service still reports as started if
-                // either step throws.
+                // An exception is logged and passed on, so that a start without a working server
+                // is reported as failed.
                 aliveModel = new AliveModel("ZalneTra", true, false);
                 server.StartServer();
 
@@ -63,6 +63,7 @@ namespace ZalneTra
             catch (Exception e)
             {
                 Log.WriteLine("OnStart Exception: " + e.Message);
+                throw;
             }
         }
 

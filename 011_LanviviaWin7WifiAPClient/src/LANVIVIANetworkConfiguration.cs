@@ -63,7 +63,7 @@ namespace LanviviaWin7WifiAPClient
         public void GetNetworkConfiguration()
         {
             networkConfiguration = remClient.GetNetworkConfiguration();
-            NotifyPropertyChanged("GetNetworkConfiguration");
+            NotifyPropertyChanged("NetworkConfiguration");
         }
 
         public void SetNetworkConfiguration(string profile)
