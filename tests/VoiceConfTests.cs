@@ -310,6 +310,25 @@ public class VoiceConfTests
         rig.On(() => ClickWhere(onOff));
         Assert.True(rig.On(() => channel.m_OnOffChecked));
         Assert.False(rig.On(() => channel.inactiveOverlay.Visible));
+
+        // a double click on the station's own row renames nothing: the button still finds the station's entry
+        ListView attendees = channel.channelFormAttendeesListView;
+        rig.FormOperator = form =>
+        {
+            if (!(form is ChangeAttendeeName))
+                return false;
+            form.BeginInvoke(new Action(() => { form.Controls["newName"].Text = "me"; form.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick(); }));
+            return true;
+        };
+        rig.On(() =>
+        {
+            attendees.FocusedItem = attendees.Items.Cast<ListViewItem>().First(i => i.Text == "stationa");
+            typeof(Control).GetMethod("OnMouseDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(attendees, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0) });
+        });
+        Assert.Contains("stationa", rig.On(() => attendees.Items.Cast<ListViewItem>().Select(i => i.Text).ToList()));
+        rig.On(() => ClickWhere(onOff));
+        rig.On(() => ClickWhere(onOff));
+        Assert.True(rig.On(() => channel.m_OnOffChecked));
         rig.On(() => rig.Main.removeChannel(channel.getChannelName()));
     }
 
@@ -353,6 +372,11 @@ public class VoiceConfTests
         rig.On(() => rig.Main.InstructorSpeakerMute(true));
         Assert.True(VoiceManager.sGet().isSpeakerMuted());
         rig.On(() => rig.Main.InstructorSpeakerMute(false));
+
+        // without the documentation viewer Help shows nothing, and the program goes on
+        Registry.LocalMachine.DeleteSubKeyTree(@"Software\Zalrevel Medical\Zalrevel DOcumentation Viewer", false);
+        rig.On(() => Menu(rig.Main, "helpToolStripMenuItem4").PerformClick());
+        Assert.True(rig.On(() => rig.Main.Visible));
 
         string log = Path.Combine(VoiceConfRig.Folder, "tools.log");
         using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Zalrevel Medical\Zalrevel DOcumentation Viewer"))
@@ -427,6 +451,29 @@ public class VoiceConfTests
         Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "Start", File = rig.Short }).Id);
         Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "Stop" }).Id);
         Assert.Null(control.WaitFor(m => m.Id == "PlayFinished", 1500));
+    }
+
+    [Fact]
+    public void AStationWhoseNameHasCapitalsKeepsItsChannelThroughTheIaSetup()
+    {
+        string folder = Path.Combine(VoiceConfRig.Folder, "d");
+        Directory.CreateDirectory(folder);
+        DateTime started = DateTime.Now;
+        using (ProgramRun stationD = new ProgramRun(Path.Combine(ProgramRun.Bin, "MyVoiceConfTest.exe") + " LocalName=StationD VoicePort=15303 FilePipeName=vcaD LivePipeName=vcaDLive", folder))
+        {
+            PipeController control = null;
+            Assert.True(Wait.Until(() => { try { control = new PipeController("vcaD"); return true; } catch (Exception) { return false; } }, 20000));
+            using (control)
+            {
+                // answered once the window is shown
+                Assert.True(Wait.Until(() => control.Send(new PipeMessagePacket { Id = "Setup", Mode = "IA", Host = "stationb", IP = "127.0.0.1" })?.Id == "Ack", 30000));
+                Assert.NotNull(control.WaitFor(m => m.Id == "LinkStatus" && m.Mode == "ManikinChannel" && m.Value == "Online", 15000));
+                Thread.Sleep(3000); // station B answers: the channel's members are listed anew
+                Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "Setup", Mode = "IA", Host = "nobody" }).Id); // station B's channel is switched off and closed
+            }
+            string log = Directory.GetFiles(Path.Combine(Path.GetTempPath(), "Zalrevel Simulation", "ClientLogs"), "VC_*").Where(f => File.GetLastWriteTime(f) >= started).Select(File.ReadAllText).Single(text => text.Contains("LocalName=StationD"));
+            Assert.DoesNotContain("bad message", log); // the channel's members were listed without a fault
+        }
     }
 
     [Fact]

@@ -606,10 +606,11 @@ namespace MyVoiceConfTest
             switch (msg.Id)
             {
                 case "OpenMicToSpeaker":
-                    // Boolean.Parse throws for any value other than "true" or "false".
-                    if (!String.IsNullOrEmpty(msg.Value))
+                    // Any value other than "true" or "false" is refused as a missing one.
+                    Boolean open;
+                    if (!String.IsNullOrEmpty(msg.Value) && Boolean.TryParse(msg.Value, out open))
                     {
-                        enableSpeakOnManikinChannel(Boolean.Parse(msg.Value));
+                        enableSpeakOnManikinChannel(open);
                         server.SendAck(msg.Id);
                     }
                     else
@@ -1443,13 +1444,13 @@ namespace MyVoiceConfTest
         {
             ChannelForm chanForm = null;
 
-            // When exactly five MDI children exist, one removal leaves four. The form then shrinks
+            // When exactly five channel windows exist, one removal leaves four. The form then shrinks
             // by 18 pixels, the reverse of the 18 pixel widening in createChannelWindow. The
             // shrink happens once per call, however many channels are removed.
             lock (this)
             {
-                //if there will only be four channels after this.remove then shrink me
-                if (this.MdiChildren.Length - 1 == 4)
+                //if there will only be four channels after this.remove then shrink me (the button form is an MDI child too)
+                if (Array.FindAll(this.MdiChildren, f => f is ChannelForm).Length - 1 == 4)
                     this.Width = this.Width - 18;
 
                 foreach (Form childForm in MdiChildren)
@@ -1487,8 +1488,8 @@ namespace MyVoiceConfTest
 
             lock (this)
             {
-                //if there will only be four channels after this.remove then shrink me
-                if (this.MdiChildren.Length - 1 == 4)
+                //if there will only be four channels after this.remove then shrink me (the button form is an MDI child too)
+                if (Array.FindAll(this.MdiChildren, f => f is ChannelForm).Length - 1 == 4)
                     this.Width = this.Width - 18;
 
                 foreach (Form childForm in MdiChildren)
@@ -2166,7 +2167,11 @@ namespace MyVoiceConfTest
         {
             String contentID = "voiceConferenceHelp";
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Zalrevel Medical\Zalrevel DOcumentation Viewer", false);
+            // Without the documentation viewer installed there is no help to show.
+            if (key == null)
+                return;
             String programPath = Path.Combine(key.GetValue("Path").ToString(), "DocumentationViewer.exe");
+            key.Close();
             String docName = "doc=" + contentID;
             Process.Start(new ProcessStartInfo { FileName = programPath, Arguments = docName });
         }

@@ -400,7 +400,8 @@ namespace MyVoiceConfTest
             // The flag is set before speak or noSpeak, which Set or Reset speakOnOffEvent
             // themselves. That way the polling thread treats the resulting state change as an echo
             // of this form and not as a new request from outside.
-            skipNextspeakOnOffEvent = true;  // when it comes in from the keyboard, ignore incoming event. 
+            // Only a call that changes the state, as speak and noSpeak judge it, makes an echo to skip.
+            skipNextspeakOnOffEvent = enable ? !m_IsSpeakMode && m_OnOffChecked : m_IsSpeakMode;  // when it comes in from the keyboard, ignore incoming event.
             if (enable)
             {
                 speak();
@@ -661,7 +662,9 @@ namespace MyVoiceConfTest
                 
                 if (ConfigManager.manualManikinConnect)
                 {
-                    if (selectedItem.SubItems[1].Text == "Manikin")
+                    // As below, the type column may show the fixed text or the localized resource.
+                    if (selectedItem.SubItems[1].Text == "Manikin"
+                        || selectedItem.SubItems[1].Text == MyVoiceConfTest.Properties.Resources.Manikin)
                     {
                         m_MainForm.createChannelWindow(ChannelType.LINK_BOX, 
                             selectedItem.Text, null, true, true);
@@ -750,8 +753,9 @@ namespace MyVoiceConfTest
                         }
                         AddAttendeeListViewEntry(new ListViewItem(name_type, imageIndex));
                         // Entries are added only for network names not already present as a value,
-                        // so a renamed attendee keeps its trivial-name key.
-                        if (!networkTrivialNameDictionary.ContainsValue(network_name.ToLower()))
+                        // so a renamed attendee keeps its trivial-name key. The local machine's value
+                        // is its name as given, the others' are in lower case.
+                        if (!networkTrivialNameDictionary.ContainsValue(network_name) && !networkTrivialNameDictionary.ContainsValue(network_name.ToLower()))
                         {
                             networkTrivialNameDictionary.Add(network_name.ToLower(), network_name.ToLower());
                         }
@@ -765,7 +769,7 @@ namespace MyVoiceConfTest
                     // aren't in the attendeeList parameter that's passed in.
                     foreach(KeyValuePair<string, string> aPair in this.networkTrivialNameDictionary)
                     {
-                        if (aPair.Value == VoiceConf.VoiceManager.sGet().localMachineName.ToLower()) continue;
+                        if (aPair.Value.ToLower() == VoiceConf.VoiceManager.sGet().localMachineName.ToLower()) continue;
 
                         if (!attendeeList.ContainsKey(aPair.Value.ToLower()))
                         {
@@ -889,9 +893,8 @@ namespace MyVoiceConfTest
             noSpeak();
             channelFormSpeakOnOffButton.Enabled = false;
             voiceManager.setChannelData(m_ChannelName, CHANNEL_STATUS_OFF);
-            // The table is seeded in the constructor with the local trivial name in lower case. If
-            // that entry has been removed, for example by a rename of the local row, this indexer
-            // throws KeyNotFoundException.
+            // The table is seeded in the constructor with the local trivial name in lower case, and
+            // that entry is kept: the local row is never renamed or dropped.
             string network_name = networkTrivialNameDictionary[voiceManager.localTrivialName.ToLower()];
             voiceManager.updateChannelAttendee(m_ChannelName, network_name, CHANNEL_STATUS_OFF, voiceManager.myType, CM.getLocalIpAddress(), "ChannelForm.turnOffChannel()");
             foreach (ListViewItem item in channelFormAttendeesListView.Items)
@@ -1122,7 +1125,8 @@ namespace MyVoiceConfTest
         private void m_AttendeesListView_MouseDoubleClick(object sender, MouseEventArgs e)
         {
             ListViewItem myListViewItem = ((ListView)sender).FocusedItem;
-            if (myListViewItem == null)
+            // The local user's own row keeps its name: the channel finds this station's entry under it.
+            if (myListViewItem == null || myListViewItem.Text == m_MainForm.vM.localTrivialName)
             {
                 return;
             }
