@@ -157,16 +157,19 @@ namespace UpdateService
             }
             catch (Exception ex)
             {
-                errors.Add(string.Format("ScriptRunner.Run() #2: {0}", ex.ToString()));
+                lock (errors)
+                    errors.Add(string.Format("ScriptRunner.Run() #2: {0}", ex.ToString()));
             }
 
             lock (errors)
-            if (errors.Count > 0)
             {
-                if (error != null)
-                    errors.Insert(0, error);
-                
-                error = string.Join(Environment.NewLine, errors.ToArray());
+                if (errors.Count > 0)
+                {
+                    if (error != null)
+                        errors.Insert(0, error);
+
+                    error = string.Join(Environment.NewLine, errors.ToArray());
+                }
             }
 
             return string.IsNullOrEmpty(error);
