@@ -115,6 +115,14 @@ public class PipeController : IDisposable
         Pipe.MessageReceived += (server, client, message) => { lock (Received) Received.Add(message); };
     }
 
+    /// <summary>Connects as soon as the station's pipe listens.</summary>
+    public static PipeController WhenListening(string name)
+    {
+        PipeController control = null;
+        Assert.True(Wait.Until(() => { try { control = new PipeController(name); return true; } catch (Exception) { return false; } }, 20000));
+        return control;
+    }
+
     public PipeMessagePacket WaitFor(Func<PipeMessagePacket, bool> match, int milliseconds = 10000)
     {
         PipeMessagePacket found = null;
@@ -202,8 +210,7 @@ public class VoiceConfTests
         Directory.CreateDirectory(folder);
         using (ProgramRun stationC = new ProgramRun(Path.Combine(ProgramRun.Bin, "MyVoiceConfTest.exe") + " LocalName=stationc VoicePort=15302 FilePipeName=vcaC LivePipeName=vcaCLive", folder))
         {
-            PipeController control = null;
-            Assert.True(Wait.Until(() => { try { control = new PipeController("vcaC"); return true; } catch (Exception) { return false; } }, 20000));
+            PipeController control = PipeController.WhenListening("vcaC");
             Thread.Sleep(1500); // the window is shown
             Assert.Equal("Ack", control.Send(new PipeMessagePacket { Id = "Setup", Mode = "SOM" }).Id); // station C becomes a manikin
             Assert.True(Wait.Until(() => VoiceManager.sGet().getAliveManikins().ContainsKey("stationc"), 10000));
@@ -461,9 +468,7 @@ public class VoiceConfTests
         DateTime started = DateTime.Now;
         using (ProgramRun stationD = new ProgramRun(Path.Combine(ProgramRun.Bin, "MyVoiceConfTest.exe") + " LocalName=StationD VoicePort=15303 FilePipeName=vcaD LivePipeName=vcaDLive", folder))
         {
-            PipeController control = null;
-            Assert.True(Wait.Until(() => { try { control = new PipeController("vcaD"); return true; } catch (Exception) { return false; } }, 20000));
-            using (control)
+            using (PipeController control = PipeController.WhenListening("vcaD"))
             {
                 // answered once the window is shown
                 Assert.True(Wait.Until(() => control.Send(new PipeMessagePacket { Id = "Setup", Mode = "IA", Host = "stationb", IP = "127.0.0.1" })?.Id == "Ack", 30000));

@@ -232,17 +232,11 @@ namespace TelviFen
         public void AddDeviceManually(AliveData aliveData)
         {
             DeviceData newDevice = new DeviceData(aliveData);
-            // The check and the add are one step under the list's lock, as in UniqueAdd, so a
-            // discovery report for the same address cannot list it twice.
-            lock (deviceList)
+            // UniqueAdd checks and adds under one lock, so a discovery report for the same address
+            // cannot list it twice.
+            if (!UniqueAdd(newDevice))
             {
-                DeviceData existingData = FindDeviceData(aliveData.IPEndPoint.Address);
-                if (existingData != null)
-                {
-                    return;
-                }
-
-                deviceList.Add(newDevice);
+                return;
             }
 
             connectionManager.AddAsync(newDevice.IPEndPoint.Address, delegate(ConnectionServiceClient connection)

@@ -432,14 +432,17 @@ namespace BaseBoardTest
                     length = (ushort)(inputList[i] << 8);
                     length += inputList[i + 1];
 
-                    // If length is this short it is not a valid packet; if the packet does not fit
-                    // in the bytes we have, its rest comes with the next read
-                    if (5 > length || i + length > inputList.Count)
+                    // If length is this short, it is not a valid packet
+                    if (5 > length)
                     {
-                        if (5 > length)
-                            inputList.Clear();
-                        else
-                            inputList.RemoveRange(0, i);
+                        inputList.Clear();
+                        return;
+                    }
+
+                    // If the packet does not fit in the bytes we have, its rest comes with the next read
+                    if (i + length > inputList.Count)
+                    {
+                        inputList.RemoveRange(0, i);
                         return;
                     }
 
