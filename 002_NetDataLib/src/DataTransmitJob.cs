@@ -631,8 +631,8 @@ namespace NetDataLib {
 
         private class PacketComparer : IComparer<DataPacket> {
             public int Compare(DataPacket x, DataPacket y) {
-                // Null is ordered before any packet. Non-null packets must carry mJobData, or the
-                // comparison throws.
+                // Null is ordered before any packet, and a packet without mJobData before any
+                // packet that carries it.
                 if (x == null) {
                     if (y == null) {
                         return 0;
@@ -644,6 +644,8 @@ namespace NetDataLib {
                     if (y == null)
                         // ...and y is null, x is greater.
                         return 1;
+                    else if (x.mJobData == null || y.mJobData == null)
+                        return (x.mJobData != null).CompareTo(y.mJobData != null);
                     else
                         return x.mJobData.mJobsTotalCounter.CompareTo(y.mJobData.mJobsTotalCounter);
                 }
