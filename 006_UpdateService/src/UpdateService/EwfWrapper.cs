@@ -46,6 +46,10 @@ namespace UpdateService
                     Console.WriteLine(ex.Message);
                     return false;
                 }
+                finally
+                {
+                    m_EwfMgr.Dispose();
+                }
                 return false;
             }
         }
@@ -78,6 +82,10 @@ namespace UpdateService
                 Console.WriteLine(ex.Message);
                 return false;
             }
+            finally
+            {
+                m_EwfMgr.Dispose();
+            }
             return false;
         }
 
@@ -107,6 +115,10 @@ namespace UpdateService
             {
                 Console.WriteLine(ex.Message);
                 return false;
+            }
+            finally
+            {
+                m_EwfMgr.Dispose();
             }
             return false;
         }
@@ -138,6 +150,10 @@ namespace UpdateService
                 Console.WriteLine(ex.Message);
                 return false;
             }
+            finally
+            {
+                m_EwfMgr.Dispose();
+            }
             return false;
         }
 
@@ -167,6 +183,10 @@ namespace UpdateService
             {
                 Console.WriteLine(ex.Message);
                 return false;
+            }
+            finally
+            {
+                m_EwfMgr.Dispose();
             }
             return false;
         }

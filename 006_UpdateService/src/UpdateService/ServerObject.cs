@@ -509,19 +509,6 @@ namespace UpdateService
 
             NetworkConfig.ConfigManager.PlayDings(fail ? 2 : 1);
 
-            try
-            {
-                Program.UpdateRunning = false;
-                killServerApp();
-                BaseboardClient.Instance.Disconnect();
-            }
-            catch (Exception)
-            {
-                fail = true;
-            }
-
-            NetworkConfig.ConfigManager.PlayDings(fail ? 2 : 1);
-
             NetworkConfig.ConfigManager.Restart();
         }
 
