@@ -46,6 +46,7 @@ namespace BaseBoardTest
                 }
 
                 Object value = registryKey.GetValue("RunningOnSOM");
+                registryKey.Close();
 
                 if (value == null)
                 {

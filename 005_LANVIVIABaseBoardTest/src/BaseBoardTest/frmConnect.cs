@@ -60,6 +60,7 @@ namespace BaseBoardTest
                         cboIPaddress.Items.Add(Key.GetValue(s).ToString());
                     }
                 }
+                Key.Close();
             }
         }
 
@@ -114,9 +115,10 @@ namespace BaseBoardTest
                     Key = Registry.CurrentUser;
                     Key = Key.OpenSubKey(userRoot, true);
                     // Create new key
-                    Key.CreateSubKey(keyName);
+                    Key.CreateSubKey(keyName).Close();
                 }
-                Key = Key.OpenSubKey(keyName, true);
+                using (RegistryKey parent = Key)
+                    Key = Key.OpenSubKey(keyName, true);
 
                 // Values are written as "0", "1", … in list order. Stored names beyond the current
                 // list length are left as they were.
@@ -129,6 +131,7 @@ namespace BaseBoardTest
 
                 // LastUsed is written last and restores the edit text on the next start.
                 Key.SetValue("LastUsed", temp, RegistryValueKind.String);
+                Key.Close();
 
                 // Close the dialog, telling Login that the connection is made
                 DialogResult = DialogResult.OK;
