@@ -118,7 +118,7 @@ namespace BaseBoardTest
                     Key.CreateSubKey(keyName).Close();
                 }
                 using (RegistryKey parent = Key)
-                    Key = Key.OpenSubKey(keyName, true);
+                    Key = parent.OpenSubKey(keyName, true);
 
                 // Values are written as "0", "1", … in list order. Stored names beyond the current
                 // list length are left as they were.
