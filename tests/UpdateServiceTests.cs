@@ -375,7 +375,10 @@ public class UpdateServiceStopTests
             Process.Start("mono-service", "-l:" + folder + "/lock -d:" + folder + " --no-daemon " + Path.Combine(UpdateServiceProcess.Bin, "UpdateService.exe"));
             Assert.Equal(Dns.GetHostName(), UpdateServiceTests.Discover(client));
             client.Client.ReceiveTimeout = 10000;
-            Process.Start("kill", "-TERM " + File.ReadAllText(Path.Combine(folder, "lock")).Trim()).WaitForExit();
+            string pid = File.ReadAllText(Path.Combine(folder, "lock")).Trim();
+            // mono-service catches TERM only once OnStart has returned; before that, TERM ends it unheard
+            Assert.True(Wait.Until(() => (Convert.ToUInt64(File.ReadAllLines("/proc/" + pid + "/status").First(l => l.StartsWith("SigCgt:")).Substring(7).Trim(), 16) & 0x4000) != 0));
+            Process.Start("kill", "-TERM " + pid).WaitForExit();
             IPEndPoint from = null;
             Assert.Equal(Dns.GetHostName() + ":REMOVE", Encoding.ASCII.GetString(client.Receive(ref from)));
         }
