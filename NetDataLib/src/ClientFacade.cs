@@ -267,8 +267,7 @@ namespace NetDataLib
                     {
                         try
                         {
-                            Transportation.ITransportation aTransportationLink = (Transportation.ITransportation)itw.Value;
-                            aTransportationLink.CloseConnection();
+                            itw.Value.CloseConnection();
                         }
                         catch (Exception e)
                         {
@@ -408,9 +407,8 @@ namespace NetDataLib
             {
                 foreach (AliveData itw in mAliveDataList)
                 {
-                    // maxTime is in milliseconds, and one millisecond is 10,000 ticks. So 5000 ms
-                    // allows an age of up to 50,000,000 ticks.
-                    if ((System.DateTime.Now.Ticks - itw.mTime) < ((long)(maxTime * 10000)))
+                    // maxTime is in milliseconds.
+                    if ((System.DateTime.Now.Ticks - itw.mTime) < ((long)(maxTime * TimeSpan.TicksPerMillisecond)))
                     {
                         aServerNames.Add(itw.mSender);
                     }
@@ -432,12 +430,10 @@ namespace NetDataLib
             {
                 for (int i = 0; i < mAliveDataList.Count; i++)
                 {
-                    AliveData itw = (AliveData)mAliveDataList[i];
+                    AliveData itw = mAliveDataList[i];
 
                     DateTime currentTime = System.DateTime.Now;
-                    // 5,000,000,000 / 100 = 50,000,000 ticks, which is 5 seconds. This matches
-                    // mServerAliveObsolescence.
-                    if ((currentTime.Ticks - itw.mTime) > ((long)(5000000000 / 100)))
+                    if ((currentTime.Ticks - itw.mTime) > mServerAliveObsolescence * TimeSpan.TicksPerMillisecond)
                     {
                         mAliveDataList.RemoveAt(i);
                         i--;
@@ -1090,7 +1086,7 @@ namespace NetDataLib
             {
                 foreach (AliveData itw in mAliveDataList)
                 {
-                    if ((System.DateTime.Now.Ticks - itw.mTime) < ((long)(maxTime * 10000)))
+                    if ((System.DateTime.Now.Ticks - itw.mTime) < ((long)(maxTime * TimeSpan.TicksPerMillisecond)))
                     {
                         // Keeps one entry per sender. Entries are appended in arrival order, so
                         // the earliest still-fresh entry wins.
@@ -1117,7 +1113,7 @@ namespace NetDataLib
             {
                 foreach (AliveData itw in mAliveDataList)
                 {
-                    if ((System.DateTime.Now.Ticks - itw.mTime) < ((long)(maxTime * 10000)))
+                    if ((System.DateTime.Now.Ticks - itw.mTime) < ((long)(maxTime * TimeSpan.TicksPerMillisecond)))
                     {
                         // A null host matches everything, and so does an empty string. Names are
                         // compared in lower case.
@@ -1143,7 +1139,7 @@ namespace NetDataLib
             {
                 for (int i = 0; i < mAliveDataList.Count; i++)
                 {
-                    AliveData itw = (AliveData)mAliveDataList[i];
+                    AliveData itw = mAliveDataList[i];
                     if (itw.mSender == serverName)
                     {
                         mAliveDataList.RemoveAt(i);
@@ -1169,9 +1165,8 @@ namespace NetDataLib
 
             lock (mAliveDataList)
             {
-                foreach (AliveData itw in mAliveDataList)
+                foreach (AliveData aAliveData in mAliveDataList)
                 {
-                    AliveData aAliveData = (AliveData)itw;
                     if (aAliveData.mSender.ToLower().Contains(aServerNameOrIp.ToLower())) return aAliveData;
                     if (aAliveData.mRPC.Contains(aServerNameOrIp)) return aAliveData;
                 }

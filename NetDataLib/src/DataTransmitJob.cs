@@ -133,7 +133,7 @@ namespace NetDataLib {
 			if (0 == mJobData.mReceiveCounter)
 				return 0; 
 			else
-				return ((double)mJobData.mReceiveCounter * 1000.0) / (StopwatchMilliseconds() - mFirstReceiveTick); 
+				return (mJobData.mReceiveCounter * 1000.0) / (StopwatchMilliseconds() - mFirstReceiveTick); 
 		}
 
 		public double 
@@ -141,7 +141,7 @@ namespace NetDataLib {
 			if (0 == mJobData.mSendCounter)
 				return 0; 
 			else
-				return ((double)mJobData.mSendCounter * 1000.0) / (StopwatchMilliseconds() - mFirstSendTick); 
+				return (mJobData.mSendCounter * 1000.0) / (StopwatchMilliseconds() - mFirstSendTick); 
 		}
 
         public long
