@@ -174,7 +174,7 @@ public class TelviFenTests : IDisposable
     /// <summary>What the device list's bars (MainView.xaml) show of a device: each binding's path read from it.</summary>
     static List<object> Bars(DeviceData device)
     {
-        XDocument view = XDocument.Load(Path.Combine(ProgramRun.Bin, "..", "..", "..", "..", "008_TelviFen", "src", "MainView.xaml"));
+        XDocument view = XDocument.Load(Path.Combine(ProgramRun.Bin, "..", "..", "..", "..", "TelviFen", "src", "MainView.xaml"));
         List<object> shown = new List<object>();
         foreach (XElement bar in view.Descendants().Where(e => e.Name.LocalName == "PerformanceBar"))
         {
