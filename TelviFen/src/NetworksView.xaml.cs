@@ -165,7 +165,7 @@ namespace TelviFen
 			{
 				// The Signal column is found by its HeaderStringFormat, the same string used as
 				// its sort key.
-				if ((string)col.HeaderStringFormat == "SignalStrengthDBM")
+				if (col.HeaderStringFormat == "SignalStrengthDBM")
 				{
 					col.CellTemplate = t;
 					break;

@@ -50,7 +50,7 @@ namespace TelviFen
                 get
                 {
                     int multiplier = ((Type == MeasurementType.Transfer) ? 2 : 1);
-                    return (int)(8 * ((long)multiplier * (long)Bytes / Duration));
+                    return (int)(8 * ((long)multiplier * Bytes / Duration));
                 }
             }
         }
@@ -185,8 +185,8 @@ namespace TelviFen
                 // below never divides by 0.
                 m.Duration = Math.Max(1, (int)((t2 - t1) * 1000 / freq));
 
-                double Mbps = (double)m.kbps / 1000.0;
-                unformattedSpeed = SpeedFormat((double)Mbps, "Mbps");
+                double Mbps = m.kbps / 1000.0;
+                unformattedSpeed = SpeedFormat(Mbps, "Mbps");
 
                 // The speed text was already formatted above. On a mismatch the text still shows a
                 // speed while performance is 0.
@@ -225,12 +225,12 @@ namespace TelviFen
             // -1 means no reply within timeout. The text shows "> timeout msec".
             if (ping == -1)
             {
-                unformattedSpeed = "> " + SpeedFormat((double)timeout, "msec");
+                unformattedSpeed = "> " + SpeedFormat(timeout, "msec");
                 performance = 0;
             }
             else 
             {
-                unformattedSpeed = SpeedFormat((double)ping, "msec");
+                unformattedSpeed = SpeedFormat(ping, "msec");
                 if (m.Bytes > 1)
                 {
                     if (ping == 0)
@@ -244,7 +244,7 @@ namespace TelviFen
                     {
                         // Example: 65536 bytes in 10 ms gives 65536 / 0.01 / 1048576 * 8 * 2 = 100
                         // Mbps.
-                        double speed = (double)m.Bytes / ((double)ping / 1000) / 1048576 * 8 * 2; // 2 is for round trip
+                        double speed = m.Bytes / ((double)ping / 1000) / 1048576 * 8 * 2; // 2 is for round trip
                         unformattedSpeed = SpeedFormat(speed, "Mbps");
                         performance = speed;
                     }
@@ -258,7 +258,7 @@ namespace TelviFen
                     else
                     {
                         // Maps 0 ms to 1.0 and 5 ms to 0.5. Anything of 10 ms or more gives 0.
-                        performance = (10.0 - (double)ping) / 10.0;
+                        performance = (10.0 - ping) / 10.0;
                     }
                 }
             }

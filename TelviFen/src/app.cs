@@ -57,7 +57,7 @@ namespace TelviFen
             {
                 // Non-Exception objects can be thrown and reach this handler, so they are wrapped
                 // in an Exception that carries their text.
-                ShowException(new Exception((string)e.ExceptionObject.ToString()));
+                ShowException(new Exception(e.ExceptionObject.ToString()));
             }
         }
 
