@@ -37,7 +37,7 @@ namespace ManikinUpdateClient
         /// <returns></returns>
         public ushort CalcCRC(byte[] data)
         {
-            m_CRC = (ushort)CRC_INIT;
+            m_CRC = CRC_INIT;
             for (int i = 0; i < data.Length; i++)
                 UpdateCRC(data[i]);
             return m_CRC;
@@ -145,7 +145,7 @@ namespace ManikinUpdateClient
             //Skip until UserProg start address
             do
             {
-                if (4 == getRecTypeFromHexLine(fileData[i]))
+                if (RECTYPE_EXTLINADDR == getRecTypeFromHexLine(fileData[i]))
                 {
                     addr = System.Convert.ToUInt32(getAddrHFromHexLine(fileData[i]) << 16);
                     addH = addr;
@@ -155,7 +155,7 @@ namespace ManikinUpdateClient
                 }
                 else
                 {
-                    addr = (uint)(getAddrFromHexLine(fileData[i]) + addH);
+                    addr = getAddrFromHexLine(fileData[i]) + addH;
                 }
 
                 if ((addr >= BootProgStartAddr) && (addr < UserProgStartAddr))
@@ -176,7 +176,7 @@ namespace ManikinUpdateClient
             m = 4;
             for (j = i; j < (i + 16); j++)
             {
-                if (fileData[j] != null && 4 == getRecTypeFromHexLine(fileData[j]))
+                if (fileData[j] != null && RECTYPE_EXTLINADDR == getRecTypeFromHexLine(fileData[j]))
                 {
                     err = true;
                     break;
@@ -374,7 +374,7 @@ namespace ManikinUpdateClient
                     switch (recType)
                     {
                         case RECTYPE_DATA:
-                            addr = (uint)(getAddrFromHexLine(fileData[j]) + addH);
+                            addr = getAddrFromHexLine(fileData[j]) + addH;
                             break;
                         case RECTYPE_EOF:
                             // A new row starts only after the previous one was stored, so
