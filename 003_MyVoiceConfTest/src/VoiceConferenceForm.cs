@@ -601,7 +601,7 @@ namespace MyVoiceConfTest
         private void PipeMessageHandler(MessagePipe server, MessagePipe.Client client, PipeMessagePacket msg)
         {
             ClientWarningManager.get().reportTrace("VcaPipeMessage::Receive: " + msg.Id + " mode: " + msg.Mode + " host: " + msg.Host + " ip: " + msg.IP);
-            Boolean rrr = false;
+            Boolean wantedChannelFound = false;
 
             switch (msg.Id)
             {
@@ -671,7 +671,7 @@ namespace MyVoiceConfTest
                                 vM.getDeviceConfiguration().EnableAudioRoute = false;
                                 vM.getDeviceConfiguration().IsVirtualManikin = false;
 
-                                rrr = false ;
+                                wantedChannelFound = false ;
 
                                 // Close all manikin channels except new wanted one
                                 foreach (Form childForm in MdiChildren)
@@ -690,7 +690,7 @@ namespace MyVoiceConfTest
                                             // later calls to createChannelWindow admit only this
                                             // manikin.
                                             iaManikinChannelName = chanForm.m_ChannelName; // issue MVC-1089
-                                            rrr = true;
+                                            wantedChannelFound = true;
                                             SendLinkStatus(LinkStatusLink.ManikinChannel, LinkStatusStatus.Online);
                                         }
                                         else
@@ -704,7 +704,7 @@ namespace MyVoiceConfTest
                                 // Leaves the switch right away once the wanted channel was found.
                                 // Otherwise control reaches the case's final break, with the same
                                 // result.
-                                if (rrr)
+                                if (wantedChannelFound)
                                     break;
                             }
                             else
@@ -757,7 +757,7 @@ namespace MyVoiceConfTest
                             // Use ROUTE_Audio_Pan value. Do not use ChannelStatus because the value will be resetted before serving the channels creation
                             if (CM.readRegistry("AudioRoutePan") == null)
                             {
-                                ((DevicePan)vM.getDeviceConfiguration().audioRouteDevicePan).PanString = DevicePan.Pan.RIGHT + "";
+                                vM.getDeviceConfiguration().audioRouteDevicePan.PanString = DevicePan.Pan.RIGHT + "";
                             }
                             // configForm is told about the link-box or simulator connection in
                             // both VS2 and SimMan modes.

@@ -265,7 +265,7 @@ namespace MyVoiceConfTest
                     VoiceConf.VoiceManager voiceManager = VoiceConf.VoiceManager.sGet();
                     if (voiceManager != null)
                     {
-                        int volume = ((int)voiceManager.volumeMeter.GetVolume(m_ChannelName));
+                        int volume = voiceManager.volumeMeter.GetVolume(m_ChannelName);
                         // Readings above the meter's maximum of 100 are capped so that setting
                         // Value does not throw. Any other error in this tick is swallowed so the
                         // meter keeps running.
