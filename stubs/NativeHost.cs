@@ -1,4 +1,4 @@
-// Stand-in for the native simulator host that 001's Module1 glue belongs to: the C++ simulator
+// Stand-in for the native simulator host that Module1's glue belongs to: the C++ simulator
 // application (MFC main window, managers, VSCom link), the C++ standard library, boost, Win32 and the
 // C runtime. The host program is not rebuilt. This file only declares what Module1 uses: each native
 // type as its own opaque type (Module1's overloads differ only by them), the missing functions, whose
