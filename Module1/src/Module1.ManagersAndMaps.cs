@@ -71,7 +71,7 @@ internal partial class Module1
 				// does not leak its 2872 bytes, and dsr stays null so the next call retries.
 				if (!constructed)
 				{
-					delete((void*)memory);
+					delete(memory);
 				}
 			}
 			Module1.dsr = result;
@@ -223,7 +223,7 @@ internal partial class Module1
 			{
 				if (!constructed)
 				{
-					delete((void*)memory);
+					delete(memory);
 				}
 			}
 			Module1.dyt = result;
@@ -439,7 +439,7 @@ internal partial class Module1
 
 	internal unsafe static void jti(std.lf* self, std.je* _Pnode)
 	{
-		delete((void*)_Pnode);
+		delete(_Pnode);
 	}
 
 	internal unsafe static std.hy* jtj(std.je* _Pnode)
@@ -497,7 +497,7 @@ internal partial class Module1
 				node = *(std.je**)node;
 				// Deletes the node just visited. Its child links were read into node first, so no
 				// freed memory is read afterward.
-				delete((void*)_Rootnode);
+				delete(_Rootnode);
 				_Rootnode = node;
 			}
 			while (*(sbyte*)((byte*)node + 13) == 0);
@@ -534,7 +534,7 @@ internal partial class Module1
 
 	internal unsafe static void jua(std.lg* self, std.je* _Ptr, uint _Count)
 	{
-		delete((void*)_Ptr);
+		delete(_Ptr);
 	}
 
 	internal unsafe static sbyte* jub(std.je* _Pnode)
@@ -589,7 +589,7 @@ internal partial class Module1
 
 	internal unsafe static void jun(std.ly* self, std.je* _Ptr, uint count)
 	{
-		delete((void*)_Ptr);
+		delete(_Ptr);
 	}
 
 	internal unsafe static sbyte* juo(std.je* _Pnode)
@@ -711,7 +711,6 @@ internal partial class Module1
 
 	internal unsafe static void jvl(std.lg* self, std.je** _Ptr, std.je** value)
 	{
-		std.je** target = _Ptr;
 		bool constructed = false;
 		try
 		{
@@ -725,7 +724,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				delete((void*)target, (void*)_Ptr);
+				delete(_Ptr, _Ptr);
 			}
 		}
 	}
@@ -776,7 +775,6 @@ internal partial class Module1
 
 	internal unsafe static void jvy(std.ly* _Al, std.je** _Ptr, std.je** value)
 	{
-		std.je** target = _Ptr;
 		bool constructed = false;
 		try
 		{
@@ -790,7 +788,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				delete((void*)target, (void*)_Ptr);
+				delete(_Ptr, _Ptr);
 			}
 		}
 	}
@@ -803,12 +801,12 @@ internal partial class Module1
 
 	internal unsafe static void jwb(std.hb* self, std.je* _Newnode)
 	{
-		delete((void*)_Newnode);
+		delete(_Newnode);
 	}
 
 	internal unsafe static void jwd(std.my* self, std.je* _Pnode)
 	{
-		delete((void*)_Pnode);
+		delete(_Pnode);
 	}
 
 	internal unsafe static std.da* jwe(std.da* self)
@@ -837,7 +835,6 @@ internal partial class Module1
 
 	internal unsafe static void jwm(std.ly* _Al, std.je** _Ptr, std.je** value)
 	{
-		std.je** target = _Ptr;
 		bool constructed = false;
 		try
 		{
@@ -851,7 +848,7 @@ internal partial class Module1
 		{
 			if (!constructed)
 			{
-				delete((void*)target, (void*)_Ptr);
+				delete(_Ptr, _Ptr);
 			}
 		}
 	}
@@ -1086,9 +1083,9 @@ internal partial class Module1
 		// this bit is set.
 		if ((flags & 1u) != 0)
 		{
-			delete((void*)self);
+			delete(self);
 		}
-		return (void*)self;
+		return self;
 	}
 
 	/// <summary>
@@ -1157,7 +1154,7 @@ internal partial class Module1
 	internal unsafe static void kan(VSComManager* self)
 	{
 		VSComManager* connectionHolder = (VSComManager*)((byte*)self + 1116);
-		if ((object)kcg((brk*)connectionHolder) != null)
+		if (kcg((brk*)connectionHolder) != null)
 		{
 			kch((brk*)connectionHolder).CloseConnection();
 		}
@@ -1258,7 +1255,7 @@ internal partial class Module1
 		}
 		// fly must copy the bytes before the HGlobal buffer is freed two lines below.
 		fly(os, chars, length);
-		IntPtr toFree = new IntPtr((void*)chars);
+		IntPtr toFree = new IntPtr(chars);
 		Marshal.FreeHGlobal(toFree);
 	}
 
@@ -1286,7 +1283,7 @@ internal partial class Module1
 			length = 0u;
 		}
 		fjp(os, chars, length);
-		IntPtr toFree = new IntPtr((void*)chars);
+		IntPtr toFree = new IntPtr(chars);
 		Marshal.FreeHGlobal(toFree);
 	}
 

@@ -76,14 +76,9 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static unsafe bool ktu(std.buo *vector, Simbox.ClientCpp.ScenarioInfo *_Ptr)
   {
-    int inside;
     // True only for first <= _Ptr < last, so an address one past the last element counts as
     // outside. The comparisons are unsigned.
-    if (!((nuint)(nint)_Ptr >= (uint)(*(int*)((nint)vector + 4))) && !((uint)(*(int*)vector) > (nuint)(nint)_Ptr))
-      inside = 1;
-    else
-      inside = 0;
-    return (byte)inside != 0;
+    return !((nuint)(nint)_Ptr >= (uint)(*(int*)((nint)vector + 4))) && !((uint)(*(int*)vector) > (nuint)(nint)_Ptr);
   }
 
   /// <summary>
@@ -160,15 +155,11 @@ internal partial class Module1
       grown = 0;
     else
       grown = half + capacity;
-    uint result = grown;
-    uint chosen;
     // The result is at least _Count. A request larger than the 1.5x step is returned as it stands.
     if (grown >= _Count)
-      chosen = result;
+      return grown;
     else
-      chosen = _Count;
-    result = chosen;
-    return result;
+      return _Count;
   }
 
   internal static unsafe std.bur* kuh(std.bur *allocator)
@@ -250,8 +241,7 @@ internal partial class Module1
 
   internal static unsafe std._Nonscalar_ptr_iterator_tag kvk(Simbox.ClientCpp.ScenarioInfo *first, Simbox.ClientCpp.ScenarioInfo *last)
   {
-    std._Nonscalar_ptr_iterator_tag result;
-    return result;
+    return default(std._Nonscalar_ptr_iterator_tag);
   }
 
   internal static unsafe void kuy(Simbox.ClientCpp.ScenarioInfo *_First, Simbox.ClientCpp.ScenarioInfo *_Last, std.bur *_Al, std._Nonscalar_ptr_iterator_tag _Param_3)
@@ -269,10 +259,7 @@ internal partial class Module1
 
   internal static unsafe Simbox.ClientCpp.ScenarioInfo* kvl(Simbox.ClientCpp.ScenarioInfo *_First, Simbox.ClientCpp.ScenarioInfo *_Last, Simbox.ClientCpp.ScenarioInfo *_Dest, std.bur *_Al)
   {
-    std._Nonscalar_ptr_iterator_tag _Param_5;
-    std._Nonscalar_ptr_iterator_tag _Param_3;
-    _Param_3 = _Param_5;
-    return kvu(_First, _Last, _Dest, _Al, 0, _Param_3);
+    return kvu(_First, _Last, _Dest, _Al, 0, default(std._Nonscalar_ptr_iterator_tag));
   }
 
   internal static unsafe void kvo(std.bur *allocator, Simbox.ClientCpp.ScenarioInfo *_Ptr)
@@ -287,10 +274,7 @@ internal partial class Module1
 
   internal static unsafe Simbox.ClientCpp.ScenarioInfo* kvq(Simbox.ClientCpp.ScenarioInfo *_First, Simbox.ClientCpp.ScenarioInfo *_Last, Simbox.ClientCpp.ScenarioInfo *_Dest, std.bur *_Al)
   {
-    std._Nonscalar_ptr_iterator_tag _Param_5;
-    std._Nonscalar_ptr_iterator_tag _Param_3;
-    _Param_3 = _Param_5;
-    return kvu(_First, _Last, _Dest, _Al, 0, _Param_3);
+    return kvu(_First, _Last, _Dest, _Al, 0, default(std._Nonscalar_ptr_iterator_tag));
   }
 
   internal static unsafe Simbox.ClientCpp.ScenarioInfo** kvr(Simbox.ClientCpp.ScenarioInfo **_Dest, Simbox.ClientCpp.ScenarioInfo *_Src)
@@ -600,10 +584,10 @@ internal partial class Module1
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool jyt(boost.filesystem.path *lhs, boost.filesystem.path *rhs) => (byte)(jys(lhs, rhs) == 0 ? 1 : 0) != 0;
+  internal static unsafe bool jyt(boost.filesystem.path *lhs, boost.filesystem.path *rhs) => jys(lhs, rhs) == 0;
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool lew(boost.filesystem.path *lhs, boost.filesystem.path *rhs) => (byte)(jys(lhs, rhs) < 0 ? 1 : 0) != 0;
+  internal static unsafe bool lew(boost.filesystem.path *lhs, boost.filesystem.path *rhs) => jys(lhs, rhs) < 0;
 
   /// <summary>
   /// Default status: type 0 and permissions 65535.
@@ -670,7 +654,7 @@ internal partial class Module1
   /// compare equal.
   /// </summary>
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool lfm(boost.filesystem.directory_iterator *iterator, boost.filesystem.directory_iterator *rhs) => (byte)(*(int*)iterator == *(int*)rhs ? 1 : 0) != 0;
+  internal static unsafe bool lfm(boost.filesystem.directory_iterator *iterator, boost.filesystem.directory_iterator *rhs) => *(int*)iterator == *(int*)rhs;
 
   internal static unsafe uint ipw(std.dq *text, std.dq *_Right, uint _Off)
   {

@@ -32,7 +32,6 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void iya(std.bil* _Al, Scripting.ActionVariable* _Ptr, Scripting.ActionVariable* a)
     {
-        var t3 = _Ptr;
         var flag = false;
         try {
             if (_Ptr != null) {
@@ -42,7 +41,7 @@ internal unsafe partial class Module1
         }
         finally {
             if (!flag) {
-                delete((void*)t3, (void*)_Ptr);
+                delete(_Ptr, _Ptr);
             }
         }
     }
@@ -54,7 +53,6 @@ internal unsafe partial class Module1
 
     internal static void iyc(std.biq* _Al, Scripting.TestVariable* _Ptr, Scripting.TestVariable* a)
     {
-        var t3 = _Ptr;
         var flag = false;
         try {
             if (_Ptr != null) {
@@ -64,7 +62,7 @@ internal unsafe partial class Module1
         }
         finally {
             if (!flag) {
-                delete((void*)t3, (void*)_Ptr);
+                delete(_Ptr, _Ptr);
             }
         }
     }
@@ -75,7 +73,6 @@ internal unsafe partial class Module1
 
     internal static void iye(std.bil* a, Scripting.ActionVariable* _Ptr, Scripting.ActionVariable* _Val)
     {
-        var t3 = _Ptr;
         var flag = false;
         try {
             if (_Ptr != null) {
@@ -85,14 +82,13 @@ internal unsafe partial class Module1
         }
         finally {
             if (!flag) {
-                delete((void*)t3, (void*)_Ptr);
+                delete(_Ptr, _Ptr);
             }
         }
     }
 
     internal static void iyf(std.biq* a, Scripting.TestVariable* _Ptr, Scripting.TestVariable* _Val)
     {
-        var t3 = _Ptr;
         var flag = false;
         try {
             if (_Ptr != null) {
@@ -102,7 +98,7 @@ internal unsafe partial class Module1
         }
         finally {
             if (!flag) {
-                delete((void*)t3, (void*)_Ptr);
+                delete(_Ptr, _Ptr);
             }
         }
     }
@@ -353,26 +349,22 @@ internal unsafe partial class Module1
     /// </summary>
     internal static ggcl.bgu* jag(ggcl.bgu* _First, ggcl.bgu* _Last, ggcl.bgu* _Dest, std.bgw* _Al)
     {
-        std._Nonscalar_ptr_iterator_tag _Nonscalar_ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        return jar(_First, _Last, _Dest, _Al, _Nonscalar_ptr_iterator_tag);
+        return jar(_First, _Last, _Dest, _Al, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     internal static std.bgz* jai(std.bgz* _First, std.bgz* _Last, std.bgz* _Dest, std.bhb* _Al)
     {
-        std._Nonscalar_ptr_iterator_tag _Nonscalar_ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        return jas(_First, _Last, _Dest, _Al, _Nonscalar_ptr_iterator_tag);
+        return jas(_First, _Last, _Dest, _Al, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     internal static ggcl.detail.blc* jak(ggcl.detail.blc* _First, ggcl.detail.blc* _Last, ggcl.detail.blc* _Dest, std.ble* _Al)
     {
-        std._Nonscalar_ptr_iterator_tag _Nonscalar_ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        return jat(_First, _Last, _Dest, _Al, _Nonscalar_ptr_iterator_tag);
+        return jat(_First, _Last, _Dest, _Al, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     internal static Aid.Algorithm* jam(Aid.Algorithm* _First, Aid.Algorithm* _Last, Aid.Algorithm* _Dest, std.bhn* _Al)
     {
-        std._Nonscalar_ptr_iterator_tag _Nonscalar_ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        return jau(_First, _Last, _Dest, _Al, _Nonscalar_ptr_iterator_tag);
+        return jau(_First, _Last, _Dest, _Al, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     internal static ggcl.bgu* jan(std.bev* a)
@@ -397,26 +389,22 @@ internal unsafe partial class Module1
 
     internal static std._Nonscalar_ptr_iterator_tag mqm(ggcl.bgu* A_0, ggcl.bgu* A_1)
     {
-        std._Nonscalar_ptr_iterator_tag _Nonscalar_ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        return _Nonscalar_ptr_iterator_tag;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
     internal static std._Nonscalar_ptr_iterator_tag mqn(std.bgz* A_0, std.bgz* A_1)
     {
-        std._Nonscalar_ptr_iterator_tag _Nonscalar_ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        return _Nonscalar_ptr_iterator_tag;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
     internal static std._Nonscalar_ptr_iterator_tag mqr(ggcl.detail.blc* A_0, ggcl.detail.blc* A_1)
     {
-        std._Nonscalar_ptr_iterator_tag _Nonscalar_ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        return _Nonscalar_ptr_iterator_tag;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
     internal static std._Nonscalar_ptr_iterator_tag mqo(Aid.Algorithm* A_0, Aid.Algorithm* A_1)
     {
-        std._Nonscalar_ptr_iterator_tag _Nonscalar_ptr_iterator_tag = default(std._Nonscalar_ptr_iterator_tag);
-        return _Nonscalar_ptr_iterator_tag;
+        return default(std._Nonscalar_ptr_iterator_tag);
     }
 
     /// <summary>
@@ -424,7 +412,6 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void jaw(std.bhb* a, std.bgz* _Ptr, std.bgz* b)
     {
-        var t6 = _Ptr;
         var flag = false;
         try {
             if (_Ptr != null) {
@@ -434,7 +421,7 @@ internal unsafe partial class Module1
         }
         finally {
             if (!flag) {
-                delete((void*)t6, (void*)_Ptr);
+                delete(_Ptr, _Ptr);
             }
         }
     }
@@ -444,7 +431,6 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void jay(std.bhn* a, Aid.Algorithm* _Ptr, Aid.Algorithm* b)
     {
-        var t4 = _Ptr;
         var flag = false;
         try {
             if (_Ptr != null) {
@@ -454,7 +440,7 @@ internal unsafe partial class Module1
         }
         finally {
             if (!flag) {
-                delete((void*)t4, (void*)_Ptr);
+                delete(_Ptr, _Ptr);
             }
         }
     }
@@ -471,7 +457,6 @@ internal unsafe partial class Module1
 
     internal static void jbc(std.bjo* _Al, std.bgz* _Ptr, std.bgz* a)
     {
-        var t6 = _Ptr;
         var flag = false;
         try {
             if (_Ptr != null) {
@@ -481,7 +466,7 @@ internal unsafe partial class Module1
         }
         finally {
             if (!flag) {
-                delete((void*)t6, (void*)_Ptr);
+                delete(_Ptr, _Ptr);
             }
         }
     }
@@ -498,7 +483,6 @@ internal unsafe partial class Module1
 
     internal static void jbg(std.bjr* _Al, Aid.Algorithm* _Ptr, Aid.Algorithm* a)
     {
-        var t4 = _Ptr;
         var flag = false;
         try {
             if (_Ptr != null) {
@@ -508,14 +492,13 @@ internal unsafe partial class Module1
         }
         finally {
             if (!flag) {
-                delete((void*)t4, (void*)_Ptr);
+                delete(_Ptr, _Ptr);
             }
         }
     }
 
     internal static void jbi(std.bjo* a, std.bgz* _Ptr, std.bgz* _Val)
     {
-        var t6 = _Ptr;
         var flag = false;
         try {
             if (_Ptr != null) {
@@ -525,14 +508,13 @@ internal unsafe partial class Module1
         }
         finally {
             if (!flag) {
-                delete((void*)t6, (void*)_Ptr);
+                delete(_Ptr, _Ptr);
             }
         }
     }
 
     internal static void jbk(std.bjr* a, Aid.Algorithm* _Ptr, Aid.Algorithm* _Val)
     {
-        var t4 = _Ptr;
         var flag = false;
         try {
             if (_Ptr != null) {
@@ -542,7 +524,7 @@ internal unsafe partial class Module1
         }
         finally {
             if (!flag) {
-                delete((void*)t4, (void*)_Ptr);
+                delete(_Ptr, _Ptr);
             }
         }
     }
@@ -661,7 +643,7 @@ internal unsafe partial class Module1
         var ptr = (ManagedXML.NodeHolder*)*(int*)a;
         if (ptr != null) {
             jhr((bob*)((nint)ptr + 4));
-            delete((void*)ptr);
+            delete(ptr);
         }
     }
 
@@ -674,9 +656,9 @@ internal unsafe partial class Module1
     {
         jhr((bob*)((nint)a + 4));
         if ((A_0 & 1u) != 0u) {
-            delete((void*)a);
+            delete(a);
         }
-        return (void*)a;
+        return a;
     }
 
     internal static void jfu(ManagedXML.NodeHolder* a)
@@ -695,7 +677,7 @@ internal unsafe partial class Module1
         var ptr = (ManagedXML.NodeListHolder*)*(int*)a;
         if (ptr != null) {
             jhn((boa*)ptr);
-            delete((void*)ptr);
+            delete(ptr);
         }
     }
 
@@ -707,9 +689,9 @@ internal unsafe partial class Module1
     {
         jhn((boa*)a);
         if ((A_0 & 1u) != 0u) {
-            delete((void*)a);
+            delete(a);
         }
-        return (void*)a;
+        return a;
     }
 
     internal static void jgd(ManagedXML.NodeListHolder* a)
@@ -743,7 +725,7 @@ internal unsafe partial class Module1
             // throws, the raw block is freed here so the allocation does not leak, and the
             // exception keeps propagating.
             if (!flag) {
-                delete((void*)ptr);
+                delete(ptr);
             }
         }
         // The holder's GCHandle starts out empty and only now receives the enumerator, so the
@@ -763,7 +745,7 @@ internal unsafe partial class Module1
         }
         finally {
             if (!flag2) {
-                delete((void*)ptr3);
+                delete(ptr3);
             }
         }
         return result;
@@ -781,7 +763,6 @@ internal unsafe partial class Module1
     /// </summary>
     internal static ManagedXML.XmlDocumentWrapper* jgg(ManagedXML.XmlDocumentWrapper* a)
     {
-        ManagedXML.XmlDocumentWrapper* result;
         var ptr = (ManagedXML.DocumentHolder*)@new(4u);
         var flag = false;
         ManagedXML.DocumentHolder* ptr2;
@@ -799,14 +780,13 @@ internal unsafe partial class Module1
             // Frees the block only when the holder constructor threw; otherwise the holder
             // survives and ownership passes to the wrapper.
             if (!flag) {
-                delete((void*)ptr);
+                delete(ptr);
             }
         }
         // Target is assigned after construction because the handle is allocated empty in jhv.
         jhx((boc*)ptr2, new System.Xml.XmlDocument());
         *(int*)a = (int)ptr2;
-        result = a;
-        return result;
+        return a;
     }
 
     internal static ManagedXML.DocumentHolder* jgh(ManagedXML.DocumentHolder* a)
@@ -820,7 +800,7 @@ internal unsafe partial class Module1
         var ptr = (ManagedXML.DocumentHolder*)*(int*)a;
         if (ptr != null) {
             jhw((boc*)ptr);
-            delete((void*)ptr);
+            delete(ptr);
         }
     }
 
@@ -831,9 +811,9 @@ internal unsafe partial class Module1
     {
         jhw((boc*)a);
         if ((A_0 & 1u) != 0u) {
-            delete((void*)a);
+            delete(a);
         }
-        return (void*)a;
+        return a;
     }
 
     internal static void jgk(ManagedXML.DocumentHolder* a)
@@ -846,7 +826,6 @@ internal unsafe partial class Module1
     /// </summary>
     internal static ManagedXML.ManagedXmlParserWrapper* jgo(ManagedXML.ManagedXmlParserWrapper* a)
     {
-        ManagedXML.ManagedXmlParserWrapper* result;
         var ptr = (ManagedXML.ParserHolder*)@new(4u);
         var flag = false;
         ManagedXML.ParserHolder* ptr2;
@@ -862,13 +841,12 @@ internal unsafe partial class Module1
         }
         finally {
             if (!flag) {
-                delete((void*)ptr);
+                delete(ptr);
             }
         }
         jhh((bny*)ptr2, new ManagedXML.ManagedXMLParser());
         *(int*)a = (int)ptr2;
-        result = a;
-        return result;
+        return a;
     }
 
     internal static ManagedXML.ParserHolder* jgp(ManagedXML.ParserHolder* a)
@@ -882,7 +860,7 @@ internal unsafe partial class Module1
         var ptr = (ManagedXML.ParserHolder*)*(int*)a;
         if (ptr != null) {
             jhg((bny*)ptr);
-            delete((void*)ptr);
+            delete(ptr);
         }
     }
 
@@ -893,9 +871,9 @@ internal unsafe partial class Module1
     {
         jhg((bny*)a);
         if ((A_0 & 1u) != 0u) {
-            delete((void*)a);
+            delete(a);
         }
-        return (void*)a;
+        return a;
     }
 
     internal static void jgs(ManagedXML.ParserHolder* a)
@@ -1111,17 +1089,16 @@ internal unsafe partial class Module1
         var ptr = (ManagedXML.EnumeratorHolder*)*(int*)a;
         if (ptr != null) {
             jhk((bnz*)ptr);
-            delete((void*)ptr);
+            delete(ptr);
         }
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static bool jif(ManagedXML.bnx* a)
     {
-        var tTRUE = true;
         // Advances the wrapped IEnumerator. The result is marshalled as a one-byte bool for native
         // callers.
-        return jio((bnz*)*(int*)a).MoveNext() == tTRUE;
+        return jio((bnz*)*(int*)a).MoveNext();
     }
 
     internal static std.ax* jig(std.ax* a, std.dq* _Cont)
@@ -1142,9 +1119,9 @@ internal unsafe partial class Module1
     {
         jhk((bnz*)a);
         if ((A_0 & 1u) != 0u) {
-            delete((void*)a);
+            delete(a);
         }
-        return (void*)a;
+        return a;
     }
 
     internal static void jin(ManagedXML.EnumeratorHolder* a)
@@ -1171,8 +1148,7 @@ internal unsafe partial class Module1
         // True when cp is a UTF-16 high (leading) surrogate, 0xD800..0xDBFF. Unsigned wraparound
         // makes one compare do both bounds: cp below 0xD800 underflows to a huge value and fails;
         // e.g. 0xD800 gives 0, 0xDBFF gives 1023, 0xDC00 gives 1024 and fails.
-        var result = (byte)((cp - 55296u <= 1023u) ? 1 : 0);
-        return result != 0;
+        return cp - 55296u <= 1023u;
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -1180,8 +1156,7 @@ internal unsafe partial class Module1
     {
         // True when cp is a UTF-16 low (trailing) surrogate, 0xDC00..0xDFFF, by the same
         // wraparound trick; e.g. 0xDFFF gives 1023 and passes, 0xE000 gives 1024 and fails.
-        var result = (byte)((cp - 56320u <= 1023u) ? 1 : 0);
-        return result != 0;
+        return cp - 56320u <= 1023u;
     }
 
     internal static std.ax* jiv(std.ax* a, sbyte* _Val)
