@@ -25,23 +25,23 @@ internal partial class Module1
 	/// These playback wrappers ignore self and always act on the instance from
 	/// PlaybackManagerRef.sGet().
 	/// </summary>
-	internal unsafe static void jli(SaveRestore.PlaybackManager* self)
+	internal unsafe static void PlaybackManager__doLock(SaveRestore.PlaybackManager* self)
 	{
 		SaveRestore.PlaybackManagerRef.sGet().doLock();
 	}
 
-	internal unsafe static void jlj(SaveRestore.PlaybackManager* self)
+	internal unsafe static void PlaybackManager__doUnlock(SaveRestore.PlaybackManager* self)
 	{
 		SaveRestore.PlaybackManagerRef.sGet().doUnlock();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool jlk(SaveRestore.PlaybackManager* self)
+	internal unsafe static bool PlaybackManager__isLocked(SaveRestore.PlaybackManager* self)
 	{
 		return SaveRestore.PlaybackManagerRef.sGet().isLocked();
 	}
 
-	internal unsafe static void jll(SaveRestore.PlaybackManager* self)
+	internal unsafe static void PlaybackManager__waitForUnlock(SaveRestore.PlaybackManager* self)
 	{
 		SaveRestore.PlaybackManagerRef.sGet().waitForUnlock();
 	}
@@ -50,7 +50,7 @@ internal partial class Module1
 	/// Creates the instance on first call and caches it in dsr. There is no lock, so two threads
 	/// calling this first could each allocate one.
 	/// </summary>
-	internal unsafe static SaveRestore.PlaybackManager* jlm()
+	internal unsafe static SaveRestore.PlaybackManager* PlaybackManager__getInstance()
 	{
 		if (Module1.dsr == null)
 		{
@@ -79,23 +79,23 @@ internal partial class Module1
 		return Module1.dsr;
 	}
 
-	internal unsafe static void jln(SaveRestore.PlaybackManager* self)
+	internal unsafe static void PlaybackManager__stopRecording(SaveRestore.PlaybackManager* self)
 	{
 		SaveRestore.PlaybackManagerRef.sGet().stopRecording();
 	}
 
-	internal unsafe static void jlo(SaveRestore.PlaybackManager* self)
+	internal unsafe static void PlaybackManager__startRecording(SaveRestore.PlaybackManager* self)
 	{
 		SaveRestore.PlaybackManagerRef.sGet().startRecording();
 	}
 
-	internal unsafe static void jlp(SaveRestore.PlaybackManager* self)
+	internal unsafe static void PlaybackManager__resumeRecording(SaveRestore.PlaybackManager* self)
 	{
 		SaveRestore.PlaybackManagerRef.sGet().resumeRecording();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool jlt(SaveRestore.PlaybackManager* self)
+	internal unsafe static bool PlaybackManager__isPerformingPlayback(SaveRestore.PlaybackManager* self)
 	{
 		return SaveRestore.PlaybackManagerRef.sGet().isPerformingPlayback();
 	}
@@ -104,7 +104,7 @@ internal partial class Module1
 	/// Recording is enabled only when manikinAsInt is 0 through 4. The uint cast maps a negative
 	/// value to a large number, so -1 also turns recording off.
 	/// </summary>
-	internal unsafe static void jmh(SaveRestore.PlaybackManager* self, int manikinAsInt)
+	internal unsafe static void PlaybackManager__setIsCapableOfRecording(SaveRestore.PlaybackManager* self, int manikinAsInt)
 	{
 		if ((uint)manikinAsInt <= 4u)
 		{
@@ -201,10 +201,10 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same create-once pattern as jlm: 4432 bytes, cached in dyt, and the block is freed if jpp
-	/// throws.
+	/// Same create-once pattern as PlaybackManager__getInstance: 4432 bytes, cached in dyt, and the
+	/// block is freed if jpp throws.
 	/// </summary>
-	internal unsafe static UnitTestManager* jpo()
+	internal unsafe static UnitTestManager* UnitTestManager__getInstance()
 	{
 		if (Module1.dyt == null)
 		{
@@ -979,7 +979,7 @@ internal partial class Module1
 	/// Move: ownership of the handle passes to self and obj is zeroed, so only one holder ever
 	/// releases it.
 	/// </summary>
-	internal unsafe static void jyn(Connection* self, Connection* obj)
+	internal unsafe static void Connection__move(Connection* self, Connection* obj)
 	{
 		*(int*)self = *(int*)obj;
 		*(int*)obj = 0;
@@ -988,7 +988,7 @@ internal partial class Module1
 	/// <summary>
 	/// Releases a nonzero handle through fpd and zeroes it, so a second call does nothing.
 	/// </summary>
-	internal unsafe static void jyo(Connection* self)
+	internal unsafe static void Connection__release(Connection* self)
 	{
 		uint handle = (uint)(*(int*)self);
 		if (handle != 0u)
@@ -998,7 +998,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static Connection* foo(Connection* self)
+	internal unsafe static Connection* Connection__ctor(Connection* self)
 	{
 		*(int*)self = 0;
 		return self;
@@ -1029,19 +1029,19 @@ internal partial class Module1
 	/// Thread entry point. jzk runs the connection loop on the wrapper, then _endthread ends this
 	/// thread.
 	/// </summary>
-	internal unsafe static void jyx(void* pParams)
+	internal unsafe static void ConnectionThreadWrapper__threadProc(void* pParams)
 	{
 		jzk((ConnectionThreadWrapper*)pParams);
 		_endthread();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool jyy(ConnectionThreadWrapper* self)
+	internal unsafe static bool ConnectionThreadWrapper__isRunning(ConnectionThreadWrapper* self)
 	{
 		return *((byte*)self + 4) != 0;
 	}
 
-	internal unsafe static void jyz(ConnectionThreadWrapper* self)
+	internal unsafe static void ConnectionThreadWrapper__stop(ConnectionThreadWrapper* self)
 	{
 		*(sbyte*)((byte*)self + 6) = 1;
 	}
@@ -1065,7 +1065,7 @@ internal partial class Module1
 	/// The stop flag at offset 6 must be set before waiting. Otherwise the worker would never clear
 	/// its running flag at offset 4 and this loop would never exit.
 	/// </summary>
-	internal unsafe static void* jzf(ConnectionThreadWrapper* self, uint flags)
+	internal unsafe static void* ConnectionThreadWrapper__scalarDeletingDestructor(ConnectionThreadWrapper* self, uint flags)
 	{
 		*(sbyte*)((byte*)self + 6) = 1;
 		if (*((byte*)self + 4) != 0)
@@ -1078,7 +1078,7 @@ internal partial class Module1
 			}
 			while (*((byte*)self + 4) != 0);
 		}
-		// Bit 1 of flags frees the wrapper after the thread stops. Deleting before the wait ends
+		// Bit 0 of flags frees the wrapper after the thread stops. Deleting before the wait ends
 		// would free memory the running thread still uses. The returned pointer is dangling when
 		// this bit is set.
 		if ((flags & 1u) != 0)
@@ -1089,9 +1089,10 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same stop-and-wait as jzf, but the wrapper is never freed.
+	/// Same stop-and-wait as ConnectionThreadWrapper__scalarDeletingDestructor, but the wrapper is
+	/// never freed.
 	/// </summary>
-	internal unsafe static void jzj(ConnectionThreadWrapper* self)
+	internal unsafe static void ConnectionThreadWrapper__dtor(ConnectionThreadWrapper* self)
 	{
 		*(sbyte*)((byte*)self + 6) = 1;
 		if (*((byte*)self + 4) != 0)
@@ -1151,7 +1152,7 @@ internal partial class Module1
 	/// <summary>
 	/// Closes the connection held at +1116 only when one is present.
 	/// </summary>
-	internal unsafe static void kan(VSComManager* self)
+	internal unsafe static void VSComManager__closeConnection(VSComManager* self)
 	{
 		VSComManager* connectionHolder = (VSComManager*)((byte*)self + 1116);
 		if (kcg((brk*)connectionHolder) != null)
@@ -1168,12 +1169,12 @@ internal partial class Module1
 	/// The overload with a source writes into the map at +24; the one without writes into the map
 	/// at +52.
 	/// </summary>
-	internal unsafe static void kbm(VSComManager* self, std.ed* unifiedId, std.ed* value, IUnifiedResponseSource* source)
+	internal unsafe static void VSComManager__storeUnifiedValue(VSComManager* self, std.ed* unifiedId, std.ed* value, IUnifiedResponseSource* source)
 	{
 		mqc(gjx((std.eo*)((byte*)self + 24), unifiedId), value);
 	}
 
-	internal unsafe static void kbm(VSComManager* self, std.ed* unifiedId, std.ed* value)
+	internal unsafe static void VSComManager__storeUnifiedValue(VSComManager* self, std.ed* unifiedId, std.ed* value)
 	{
 		mqc(gjx((std.eo*)((byte*)self + 52), unifiedId), value);
 	}
@@ -1234,7 +1235,7 @@ internal partial class Module1
 	/// marshaller's default rules. The length is counted up to the first zero byte, so an empty
 	/// string gives length 0.
 	/// </summary>
-	internal unsafe static void kbw(string s, std.dq* os)
+	internal unsafe static void MarshalString(string s, std.dq* os)
 	{
 		IntPtr buffer = Marshal.StringToHGlobalAnsi(s);
 		sbyte* chars = (sbyte*)buffer.ToPointer();
@@ -1260,10 +1261,10 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Wide-character version of kbw: the UTF-16 copy is measured up to the first NUL, passed to
-	/// fjp, then freed.
+	/// Wide-character version of MarshalString: the UTF-16 copy is measured up to the first NUL,
+	/// passed to fjp, then freed.
 	/// </summary>
-	internal unsafe static void kbw(string s, std.ed* os)
+	internal unsafe static void MarshalString(string s, std.ed* os)
 	{
 		IntPtr buffer = Marshal.StringToHGlobalUni(s);
 		char* chars = (char*)buffer.ToPointer();

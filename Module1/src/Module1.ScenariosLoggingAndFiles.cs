@@ -338,12 +338,12 @@ internal partial class Module1
     cvp = true;
   }
 
-  internal static unsafe void kym(ClientWarningManager *manager, sbyte *aMsg)
+  internal static unsafe void ClientWarningManager__reportError(ClientWarningManager *manager, sbyte *aMsg)
   {
     NetDataLib.ClientWarningManager.@get().reportError(new string(aMsg));
   }
 
-  internal static unsafe void kym(ClientWarningManager *manager, std.dq *aMsg)
+  internal static unsafe void ClientWarningManager__reportError(ClientWarningManager *manager, std.dq *aMsg)
   {
     sbyte* text;
     // A capacity (+20) of 16 or more means the text is on the heap behind the pointer at +0. Below
@@ -355,7 +355,7 @@ internal partial class Module1
     NetDataLib.ClientWarningManager.@get().reportError(new string(text));
   }
 
-  internal static unsafe void kym(ClientWarningManager *manager, std.ed *aMsg)
+  internal static unsafe void ClientWarningManager__reportError(ClientWarningManager *manager, std.ed *aMsg)
   {
     char* text;
     // Wide-string variant: the inline buffer holds 8 wchar_t, so the threshold is 8 rather than
@@ -371,18 +371,18 @@ internal partial class Module1
   /// Stores pPrivateData at +4 before initializing the shared reporter. Every reporter call goes to
   /// the process-wide instance, not to manager.
   /// </summary>
-  internal static unsafe void kyp(ClientWarningManager *manager, [MarshalAs(UnmanagedType.U1)] bool bIsServer, void *pPrivateData)
+  internal static unsafe void ClientWarningManager__initialize(ClientWarningManager *manager, [MarshalAs(UnmanagedType.U1)] bool bIsServer, void *pPrivateData)
   {
     *(int*)((nint)manager + 4) = (int)pPrivateData;
     NetDataLib.ClientWarningManager.@get().initialize(bIsServer);
   }
 
-  internal static unsafe void kyq(ClientWarningManager *manager, sbyte *aMsg)
+  internal static unsafe void ClientWarningManager__reportTrace(ClientWarningManager *manager, sbyte *aMsg)
   {
     NetDataLib.ClientWarningManager.@get().reportTrace(new string(aMsg));
   }
 
-  internal static unsafe void kyq(ClientWarningManager *manager, std.dq *aMsg)
+  internal static unsafe void ClientWarningManager__reportTrace(ClientWarningManager *manager, std.dq *aMsg)
   {
     sbyte* text;
     if (16 <= (uint)(*(int*)((nint)aMsg + 20)))
@@ -392,7 +392,7 @@ internal partial class Module1
     NetDataLib.ClientWarningManager.@get().reportTrace(new string(text));
   }
 
-  internal static unsafe void kyq(ClientWarningManager *manager, std.ed *aMsg)
+  internal static unsafe void ClientWarningManager__reportTrace(ClientWarningManager *manager, std.ed *aMsg)
   {
     char* text;
     if (8 <= (uint)(*(int*)((nint)aMsg + 20)))
@@ -402,12 +402,12 @@ internal partial class Module1
     NetDataLib.ClientWarningManager.@get().reportTrace(new string(text));
   }
 
-  internal static unsafe void kyr(ClientWarningManager *manager, sbyte *aMsg)
+  internal static unsafe void ClientWarningManager__reportException(ClientWarningManager *manager, sbyte *aMsg)
   {
     NetDataLib.ClientWarningManager.@get().reportException(new string(aMsg));
   }
 
-  internal static unsafe void kys(ClientWarningManager *manager, ClientWarningManager.warning_enum aWarningId, std.dq *aMsg)
+  internal static unsafe void ClientWarningManager__reportWarning(ClientWarningManager *manager, ClientWarningManager.warning_enum aWarningId, std.dq *aMsg)
   {
     sbyte* text;
     if (16 <= (uint)(*(int*)((nint)aMsg + 20)))
@@ -417,7 +417,7 @@ internal partial class Module1
     NetDataLib.ClientWarningManager.@get().reportWarning(aWarningId, new string(text));
   }
 
-  internal static unsafe void kys(ClientWarningManager *manager, ClientWarningManager.warning_enum aWarningId, std.ed *msg)
+  internal static unsafe void ClientWarningManager__reportWarning(ClientWarningManager *manager, ClientWarningManager.warning_enum aWarningId, std.ed *msg)
   {
     char* text;
     if (8 <= (uint)(*(int*)((nint)msg + 20)))
@@ -430,32 +430,32 @@ internal partial class Module1
   /// <summary>
   /// aSource is accepted but not passed on. Only aPrio reaches reportWarning.
   /// </summary>
-  internal static unsafe void kys(ClientWarningManager *manager, ClientWarningManager.warning_enum aWarningId, sbyte *aParameters, sbyte *aTargetSite, sbyte *aStackTrace, sbyte *aDestination, ClientWarningManager.source_enum aSource, ClientWarningManager.prio_enum aPrio)
+  internal static unsafe void ClientWarningManager__reportWarning(ClientWarningManager *manager, ClientWarningManager.warning_enum aWarningId, sbyte *aParameters, sbyte *aTargetSite, sbyte *aStackTrace, sbyte *aDestination, ClientWarningManager.source_enum aSource, ClientWarningManager.prio_enum aPrio)
   {
     NetDataLib.ClientWarningManager.@get().reportWarning(aWarningId, new string(aParameters), new string(aTargetSite), new string(aStackTrace), new string(aDestination), aPrio);
   }
 
-  internal static unsafe void kyt(ClientWarningManager *manager, ClientWarningManager.warning_enum aWarningId, sbyte *aParameters, sbyte *aTargetSite, sbyte *aStackTrace, sbyte *aDestination, ClientWarningManager.source_enum aSource, ClientWarningManager.prio_enum aPrio)
+  internal static unsafe void ClientWarningManager__reportThreadedWarning(ClientWarningManager *manager, ClientWarningManager.warning_enum aWarningId, sbyte *aParameters, sbyte *aTargetSite, sbyte *aStackTrace, sbyte *aDestination, ClientWarningManager.source_enum aSource, ClientWarningManager.prio_enum aPrio)
   {
     NetDataLib.ClientWarningManager.@get().reportThreadedWarning(aWarningId, new string(aParameters), new string(aTargetSite), new string(aStackTrace), new string(aDestination), aPrio);
   }
 
-  internal static unsafe void kys(ClientWarningManager *manager, ClientWarningManager.warning_enum aWarningId, sbyte *aParameters, sbyte *aTargetSite, sbyte *aStackTrace, sbyte *aDestination)
+  internal static unsafe void ClientWarningManager__reportWarning(ClientWarningManager *manager, ClientWarningManager.warning_enum aWarningId, sbyte *aParameters, sbyte *aTargetSite, sbyte *aStackTrace, sbyte *aDestination)
   {
     NetDataLib.ClientWarningManager.@get().reportWarning(aWarningId, new string(aParameters), new string(aTargetSite), new string(aStackTrace), new string(aDestination));
   }
 
-  internal static unsafe int kzd(tm *_Tm, long *_Time)
+  internal static unsafe int gmtime_s(tm *_Tm, long *_Time)
   {
     return _gmtime64_s(_Tm, _Time);
   }
 
-  internal static unsafe int kze(tm *_Tm, long *_Time)
+  internal static unsafe int localtime_s(tm *_Tm, long *_Time)
   {
     return _localtime64_s(_Tm, _Time);
   }
 
-  internal static unsafe long kzf(long *_Time)
+  internal static unsafe long time(long *_Time)
   {
     return _time64(_Time);
   }
@@ -491,7 +491,7 @@ internal partial class Module1
   /// For example, value 1000 at a current time of 900 stores 100. A value of 0 leaves any earlier
   /// offset in place.
   /// </summary>
-  internal static unsafe void lby(MasterManager *manager, int value)
+  internal static unsafe void MasterManager__setTimeOffset(MasterManager *manager, int value)
   {
     if (value != 0)
       *(long*)((nint)manager + 6056) = value - _time64(null);

@@ -534,12 +534,12 @@ internal unsafe partial class Module1
         return b;
     }
 
-    internal static CWnd* jbm(sbyte* lpszClassName, sbyte* lpszWindowName)
+    internal static CWnd* CWnd__FindWindow(sbyte* lpszClassName, sbyte* lpszWindowName)
     {
         return lzk(FindWindowA(lpszClassName, lpszWindowName));
     }
 
-    internal static void jbo(CWnd* a)
+    internal static void CWnd__UpdateWindow(CWnd* a)
     {
         // Reads the HWND from offset 32 of the CWnd object.
         UpdateWindow((HWND__*)*(int*)((nint)a + 32));
@@ -555,14 +555,14 @@ internal unsafe partial class Module1
         return mqs(_Str, _SubStr);
     }
 
-    internal static HICON__* jbq(CWinApp* a, sbyte* lpszResourceName)
+    internal static HICON__* CWinApp__LoadCursor(CWinApp* a, sbyte* lpszResourceName)
     {
         // 12 is passed as the resource type to pick the module that holds the named resource
         // before the cursor is loaded from it.
         return LoadCursorA(AfxFindResourceHandle(lpszResourceName, (sbyte*)12), lpszResourceName);
     }
 
-    internal static HICON__* jbr(CWinApp* a, uint nIDResource)
+    internal static HICON__* CWinApp__LoadIcon(CWinApp* a, uint nIDResource)
     {
         // Only the low 16 bits of the ID are kept, because an integer resource ID passed as a name
         // pointer must fit in a WORD.
@@ -604,13 +604,13 @@ internal unsafe partial class Module1
     /// Stores the holder pointer in the wrapper's first word. This does not add a reference, so the
     /// wrapper takes over ownership.
     /// </summary>
-    internal static ManagedXML.XmlNodeWrapper* jfh(ManagedXML.XmlNodeWrapper* a, ManagedXML.Holder* holder)
+    internal static ManagedXML.XmlNodeWrapper* XmlNodeWrapper__ctor(ManagedXML.XmlNodeWrapper* a, ManagedXML.Holder* holder)
     {
         *(int*)a = (int)holder;
         return a;
     }
 
-    internal static ManagedXML.XmlNodeListWrapper* jfi(ManagedXML.XmlNodeListWrapper* a, ManagedXML.NodeListHolder* holder)
+    internal static ManagedXML.XmlNodeListWrapper* XmlNodeListWrapper__ctor(ManagedXML.XmlNodeListWrapper* a, ManagedXML.NodeListHolder* holder)
     {
         *(int*)a = (int)holder;
         return a;
@@ -621,13 +621,13 @@ internal unsafe partial class Module1
         lxg((std.exception*)a);
     }
 
-    internal static object jfn(ManagedXML.NodeHolder* a)
+    internal static object NodeHolder__getNode(ManagedXML.NodeHolder* a)
     {
         // The node handle sits 4 bytes into NodeHolder, after the first word.
         return jht((bob*)((nint)a + 4));
     }
 
-    internal static void jfo(ManagedXML.NodeHolder* a, object obj)
+    internal static void NodeHolder__setNode(ManagedXML.NodeHolder* a, object obj)
     {
         // The object is cast to XmlNode, so any other type throws InvalidCastException here,
         // before the handle is changed.
@@ -638,7 +638,7 @@ internal unsafe partial class Module1
     /// The wrapper owns its holder. The node handle lives 4 bytes into the NodeHolder, so it is
     /// released before the holder memory is deleted; a null holder is skipped.
     /// </summary>
-    internal static void jfs(ManagedXML.XmlNodeWrapper* a)
+    internal static void XmlNodeWrapper__dtor(ManagedXML.XmlNodeWrapper* a)
     {
         var ptr = (ManagedXML.NodeHolder*)*(int*)a;
         if (ptr != null) {
@@ -652,7 +652,7 @@ internal unsafe partial class Module1
     /// 0 of A_0 is set. When that bit is clear, the caller owns the storage, for example an array
     /// element or embedded object.
     /// </summary>
-    internal static void* jft(ManagedXML.NodeHolder* a, uint A_0)
+    internal static void* NodeHolder__scalarDeletingDestructor(ManagedXML.NodeHolder* a, uint A_0)
     {
         jhr((bob*)((nint)a + 4));
         if ((A_0 & 1u) != 0u) {
@@ -661,18 +661,18 @@ internal unsafe partial class Module1
         return a;
     }
 
-    internal static void jfu(ManagedXML.NodeHolder* a)
+    internal static void NodeHolder__dtor(ManagedXML.NodeHolder* a)
     {
         jhr((bob*)((nint)a + 4));
     }
 
-    internal static ManagedXML.NodeListHolder* jfw(ManagedXML.NodeListHolder* a)
+    internal static ManagedXML.NodeListHolder* NodeListHolder__ctor(ManagedXML.NodeListHolder* a)
     {
         jhm((boa*)a);
         return a;
     }
 
-    internal static void jgb(ManagedXML.XmlNodeListWrapper* a)
+    internal static void XmlNodeListWrapper__dtor(ManagedXML.XmlNodeListWrapper* a)
     {
         var ptr = (ManagedXML.NodeListHolder*)*(int*)a;
         if (ptr != null) {
@@ -682,10 +682,10 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Same flag rule as jft: bit 0 of A_0 decides whether the memory itself is deleted after the
-    /// handle is freed.
+    /// Same flag rule as NodeHolder__scalarDeletingDestructor: bit 0 of A_0 decides whether the
+    /// memory itself is deleted after the handle is freed.
     /// </summary>
-    internal static void* jgc(ManagedXML.NodeListHolder* a, uint A_0)
+    internal static void* NodeListHolder__scalarDeletingDestructor(ManagedXML.NodeListHolder* a, uint A_0)
     {
         jhn((boa*)a);
         if ((A_0 & 1u) != 0u) {
@@ -694,7 +694,7 @@ internal unsafe partial class Module1
         return a;
     }
 
-    internal static void jgd(ManagedXML.NodeListHolder* a)
+    internal static void NodeListHolder__dtor(ManagedXML.NodeListHolder* a)
     {
         jhn((boa*)a);
     }
@@ -704,7 +704,7 @@ internal unsafe partial class Module1
     /// returns null, ptr2 stays null and it is still passed on to jhl, so the failure case is not
     /// guarded past the constructor.
     /// </summary>
-    internal static ManagedXML.bnx* jge(ManagedXML.XmlNodeListWrapper* a)
+    internal static ManagedXML.bnx* XmlNodeListWrapper__getEnumerator(ManagedXML.XmlNodeListWrapper* a)
     {
         ManagedXML.bnx* result;
         var ptr = (ManagedXML.EnumeratorHolder*)@new(4u);
@@ -751,7 +751,7 @@ internal unsafe partial class Module1
         return result;
     }
 
-    internal static ManagedXML.EnumeratorHolder* jgf(ManagedXML.EnumeratorHolder* a)
+    internal static ManagedXML.EnumeratorHolder* EnumeratorHolder__ctor(ManagedXML.EnumeratorHolder* a)
     {
         jhj((bnz*)a);
         return a;
@@ -759,9 +759,9 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Allocates a document holder, fills its handle with a new XmlDocument, and stores the holder
-    /// in the wrapper's first word. Teardown in jgi must pair with this.
+    /// in the wrapper's first word. Teardown in XmlDocumentWrapper__dtor must pair with this.
     /// </summary>
-    internal static ManagedXML.XmlDocumentWrapper* jgg(ManagedXML.XmlDocumentWrapper* a)
+    internal static ManagedXML.XmlDocumentWrapper* XmlDocumentWrapper__ctor(ManagedXML.XmlDocumentWrapper* a)
     {
         var ptr = (ManagedXML.DocumentHolder*)@new(4u);
         var flag = false;
@@ -789,13 +789,13 @@ internal unsafe partial class Module1
         return a;
     }
 
-    internal static ManagedXML.DocumentHolder* jgh(ManagedXML.DocumentHolder* a)
+    internal static ManagedXML.DocumentHolder* DocumentHolder__ctor(ManagedXML.DocumentHolder* a)
     {
         jhv((boc*)a);
         return a;
     }
 
-    internal static void jgi(ManagedXML.XmlDocumentWrapper* a)
+    internal static void XmlDocumentWrapper__dtor(ManagedXML.XmlDocumentWrapper* a)
     {
         var ptr = (ManagedXML.DocumentHolder*)*(int*)a;
         if (ptr != null) {
@@ -807,7 +807,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Same flag rule: bit 0 of A_0 requests delete after the document handle is freed.
     /// </summary>
-    internal static void* jgj(ManagedXML.DocumentHolder* a, uint A_0)
+    internal static void* DocumentHolder__scalarDeletingDestructor(ManagedXML.DocumentHolder* a, uint A_0)
     {
         jhw((boc*)a);
         if ((A_0 & 1u) != 0u) {
@@ -816,7 +816,7 @@ internal unsafe partial class Module1
         return a;
     }
 
-    internal static void jgk(ManagedXML.DocumentHolder* a)
+    internal static void DocumentHolder__dtor(ManagedXML.DocumentHolder* a)
     {
         jhw((boc*)a);
     }
@@ -824,7 +824,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Same two-step build as the document wrapper, but it holds a ManagedXMLParser instead.
     /// </summary>
-    internal static ManagedXML.ManagedXmlParserWrapper* jgo(ManagedXML.ManagedXmlParserWrapper* a)
+    internal static ManagedXML.ManagedXmlParserWrapper* ManagedXmlParserWrapper__ctor(ManagedXML.ManagedXmlParserWrapper* a)
     {
         var ptr = (ManagedXML.ParserHolder*)@new(4u);
         var flag = false;
@@ -849,13 +849,13 @@ internal unsafe partial class Module1
         return a;
     }
 
-    internal static ManagedXML.ParserHolder* jgp(ManagedXML.ParserHolder* a)
+    internal static ManagedXML.ParserHolder* ParserHolder__ctor(ManagedXML.ParserHolder* a)
     {
         jhf((bny*)a);
         return a;
     }
 
-    internal static void jgq(ManagedXML.ManagedXmlParserWrapper* a)
+    internal static void ManagedXmlParserWrapper__dtor(ManagedXML.ManagedXmlParserWrapper* a)
     {
         var ptr = (ManagedXML.ParserHolder*)*(int*)a;
         if (ptr != null) {
@@ -867,7 +867,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Same flag rule: bit 0 of A_0 requests delete after the parser handle is freed.
     /// </summary>
-    internal static void* jgr(ManagedXML.ParserHolder* a, uint A_0)
+    internal static void* ParserHolder__scalarDeletingDestructor(ManagedXML.ParserHolder* a, uint A_0)
     {
         jhg((bny*)a);
         if ((A_0 & 1u) != 0u) {
@@ -876,7 +876,7 @@ internal unsafe partial class Module1
         return a;
     }
 
-    internal static void jgs(ManagedXML.ParserHolder* a)
+    internal static void ParserHolder__dtor(ManagedXML.ParserHolder* a)
     {
         jhg((bny*)a);
     }
@@ -1115,7 +1115,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Same flag rule: bit 0 of A_0 requests delete after the enumerator handle is freed.
     /// </summary>
-    internal static void* jim(ManagedXML.EnumeratorHolder* a, uint A_0)
+    internal static void* EnumeratorHolder__scalarDeletingDestructor(ManagedXML.EnumeratorHolder* a, uint A_0)
     {
         jhk((bnz*)a);
         if ((A_0 & 1u) != 0u) {
@@ -1124,7 +1124,7 @@ internal unsafe partial class Module1
         return a;
     }
 
-    internal static void jin(ManagedXML.EnumeratorHolder* a)
+    internal static void EnumeratorHolder__dtor(ManagedXML.EnumeratorHolder* a)
     {
         jhk((bnz*)a);
     }
@@ -1136,14 +1136,14 @@ internal unsafe partial class Module1
         return (System.Collections.IEnumerator)gCHandle.Target;
     }
 
-    internal static ushort jir(uint oc)
+    internal static ushort mask16(uint oc)
     {
         // Keeps only the low 16 bits; for example 0x1F600 becomes 0xF600.
         return (ushort)oc;
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static bool jis(uint cp)
+    internal static bool is_lead_surrogate(uint cp)
     {
         // True when cp is a UTF-16 high (leading) surrogate, 0xD800..0xDBFF. Unsigned wraparound
         // makes one compare do both bounds: cp below 0xD800 underflows to a huge value and fails;
@@ -1152,7 +1152,7 @@ internal unsafe partial class Module1
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-    internal static bool jit(uint cp)
+    internal static bool is_trail_surrogate(uint cp)
     {
         // True when cp is a UTF-16 low (trailing) surrogate, 0xDC00..0xDFFF, by the same
         // wraparound trick; e.g. 0xDFFF gives 1023 and passes, 0xE000 gives 1024 and fails.
