@@ -26,21 +26,21 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Constructs the element in place at _Ptr. If the copy step throws, the flag stays false and
+    /// Constructs the element in place at _Ptr. If the copy step throws, constructed stays false and
     /// the finally block frees the storage at the original address before the exception escapes. A
     /// null _Ptr skips construction without being treated as an error.
     /// </summary>
     internal static void iya(std.bil* _Al, Scripting.ActionVariable* _Ptr, Scripting.ActionVariable* a)
     {
-        var flag = false;
+        var constructed = false;
         try {
             if (_Ptr != null) {
                 iyg(_Ptr, a);
             }
-            flag = true;
+            constructed = true;
         }
         finally {
-            if (!flag) {
+            if (!constructed) {
                 delete(_Ptr, _Ptr);
             }
         }
@@ -53,15 +53,15 @@ internal unsafe partial class Module1
 
     internal static void iyc(std.biq* _Al, Scripting.TestVariable* _Ptr, Scripting.TestVariable* a)
     {
-        var flag = false;
+        var constructed = false;
         try {
             if (_Ptr != null) {
                 iyh(_Ptr, a);
             }
-            flag = true;
+            constructed = true;
         }
         finally {
-            if (!flag) {
+            if (!constructed) {
                 delete(_Ptr, _Ptr);
             }
         }
@@ -73,15 +73,15 @@ internal unsafe partial class Module1
 
     internal static void iye(std.bil* a, Scripting.ActionVariable* _Ptr, Scripting.ActionVariable* _Val)
     {
-        var flag = false;
+        var constructed = false;
         try {
             if (_Ptr != null) {
                 iyg(_Ptr, _Val);
             }
-            flag = true;
+            constructed = true;
         }
         finally {
-            if (!flag) {
+            if (!constructed) {
                 delete(_Ptr, _Ptr);
             }
         }
@@ -89,15 +89,15 @@ internal unsafe partial class Module1
 
     internal static void iyf(std.biq* a, Scripting.TestVariable* _Ptr, Scripting.TestVariable* _Val)
     {
-        var flag = false;
+        var constructed = false;
         try {
             if (_Ptr != null) {
                 iyh(_Ptr, _Val);
             }
-            flag = true;
+            constructed = true;
         }
         finally {
-            if (!flag) {
+            if (!constructed) {
                 delete(_Ptr, _Ptr);
             }
         }
@@ -412,15 +412,15 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void jaw(std.bhb* a, std.bgz* _Ptr, std.bgz* b)
     {
-        var flag = false;
+        var constructed = false;
         try {
             if (_Ptr != null) {
                 iyp(_Ptr, b);
             }
-            flag = true;
+            constructed = true;
         }
         finally {
-            if (!flag) {
+            if (!constructed) {
                 delete(_Ptr, _Ptr);
             }
         }
@@ -431,15 +431,15 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void jay(std.bhn* a, Aid.Algorithm* _Ptr, Aid.Algorithm* b)
     {
-        var flag = false;
+        var constructed = false;
         try {
             if (_Ptr != null) {
                 iyk(_Ptr, b);
             }
-            flag = true;
+            constructed = true;
         }
         finally {
-            if (!flag) {
+            if (!constructed) {
                 delete(_Ptr, _Ptr);
             }
         }
@@ -457,15 +457,15 @@ internal unsafe partial class Module1
 
     internal static void jbc(std.bjo* _Al, std.bgz* _Ptr, std.bgz* a)
     {
-        var flag = false;
+        var constructed = false;
         try {
             if (_Ptr != null) {
                 iyp(_Ptr, a);
             }
-            flag = true;
+            constructed = true;
         }
         finally {
-            if (!flag) {
+            if (!constructed) {
                 delete(_Ptr, _Ptr);
             }
         }
@@ -483,15 +483,15 @@ internal unsafe partial class Module1
 
     internal static void jbg(std.bjr* _Al, Aid.Algorithm* _Ptr, Aid.Algorithm* a)
     {
-        var flag = false;
+        var constructed = false;
         try {
             if (_Ptr != null) {
                 iyk(_Ptr, a);
             }
-            flag = true;
+            constructed = true;
         }
         finally {
-            if (!flag) {
+            if (!constructed) {
                 delete(_Ptr, _Ptr);
             }
         }
@@ -499,15 +499,15 @@ internal unsafe partial class Module1
 
     internal static void jbi(std.bjo* a, std.bgz* _Ptr, std.bgz* _Val)
     {
-        var flag = false;
+        var constructed = false;
         try {
             if (_Ptr != null) {
                 iyp(_Ptr, _Val);
             }
-            flag = true;
+            constructed = true;
         }
         finally {
-            if (!flag) {
+            if (!constructed) {
                 delete(_Ptr, _Ptr);
             }
         }
@@ -515,15 +515,15 @@ internal unsafe partial class Module1
 
     internal static void jbk(std.bjr* a, Aid.Algorithm* _Ptr, Aid.Algorithm* _Val)
     {
-        var flag = false;
+        var constructed = false;
         try {
             if (_Ptr != null) {
                 iyk(_Ptr, _Val);
             }
-            flag = true;
+            constructed = true;
         }
         finally {
-            if (!flag) {
+            if (!constructed) {
                 delete(_Ptr, _Ptr);
             }
         }
@@ -566,9 +566,9 @@ internal unsafe partial class Module1
     {
         // Only the low 16 bits of the ID are kept, because an integer resource ID passed as a name
         // pointer must fit in a WORD.
-        var wORD = (ushort)nIDResource;
+        var resourceId = (ushort)nIDResource;
         // 14 is passed as the resource type when looking up which module holds the icon.
-        return LoadIconW(AfxFindResourceHandle((sbyte*)wORD, (sbyte*)14), (sbyte*)wORD);
+        return LoadIconW(AfxFindResourceHandle((sbyte*)resourceId, (sbyte*)14), (sbyte*)resourceId);
     }
 
     internal static ATL.IAtlStringMgr* jbt()
@@ -640,22 +640,22 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void XmlNodeWrapper__dtor(ManagedXML.XmlNodeWrapper* a)
     {
-        var ptr = (ManagedXML.NodeHolder*)*(int*)a;
-        if (ptr != null) {
-            jhr((bob*)((nint)ptr + 4));
-            delete(ptr);
+        var holder = (ManagedXML.NodeHolder*)*(int*)a;
+        if (holder != null) {
+            jhr((bob*)((nint)holder + 4));
+            delete(holder);
         }
     }
 
     /// <summary>
     /// Destructor helper: it always releases the node handle, and it frees the memory only when bit
-    /// 0 of A_0 is set. When that bit is clear, the caller owns the storage, for example an array
+    /// 0 of flags is set. When that bit is clear, the caller owns the storage, for example an array
     /// element or embedded object.
     /// </summary>
-    internal static void* NodeHolder__scalarDeletingDestructor(ManagedXML.NodeHolder* a, uint A_0)
+    internal static void* NodeHolder__scalarDeletingDestructor(ManagedXML.NodeHolder* a, uint flags)
     {
         jhr((bob*)((nint)a + 4));
-        if ((A_0 & 1u) != 0u) {
+        if ((flags & 1u) != 0u) {
             delete(a);
         }
         return a;
@@ -674,21 +674,21 @@ internal unsafe partial class Module1
 
     internal static void XmlNodeListWrapper__dtor(ManagedXML.XmlNodeListWrapper* a)
     {
-        var ptr = (ManagedXML.NodeListHolder*)*(int*)a;
-        if (ptr != null) {
-            jhn((boa*)ptr);
-            delete(ptr);
+        var holder = (ManagedXML.NodeListHolder*)*(int*)a;
+        if (holder != null) {
+            jhn((boa*)holder);
+            delete(holder);
         }
     }
 
     /// <summary>
-    /// Same flag rule as NodeHolder__scalarDeletingDestructor: bit 0 of A_0 decides whether the
+    /// Same flag rule as NodeHolder__scalarDeletingDestructor: bit 0 of flags decides whether the
     /// memory itself is deleted after the handle is freed.
     /// </summary>
-    internal static void* NodeListHolder__scalarDeletingDestructor(ManagedXML.NodeListHolder* a, uint A_0)
+    internal static void* NodeListHolder__scalarDeletingDestructor(ManagedXML.NodeListHolder* a, uint flags)
     {
         jhn((boa*)a);
-        if ((A_0 & 1u) != 0u) {
+        if ((flags & 1u) != 0u) {
             delete(a);
         }
         return a;
@@ -701,51 +701,51 @@ internal unsafe partial class Module1
 
     /// <summary>
     /// Builds an enumerator over the wrapped node list in two heap steps. If the holder allocation
-    /// returns null, ptr2 stays null and it is still passed on to jhl, so the failure case is not
+    /// returns null, holder stays null and is still passed on to jhl, so the failure case is not
     /// guarded past the constructor.
     /// </summary>
     internal static ManagedXML.bnx* XmlNodeListWrapper__getEnumerator(ManagedXML.XmlNodeListWrapper* a)
     {
         ManagedXML.bnx* result;
-        var ptr = (ManagedXML.EnumeratorHolder*)@new(4u);
-        var flag = false;
-        ManagedXML.EnumeratorHolder* ptr2;
+        var memory = (ManagedXML.EnumeratorHolder*)@new(4u);
+        var constructed = false;
+        ManagedXML.EnumeratorHolder* holder;
         try {
-            if (ptr != null) {
-                jhj((bnz*)ptr);
-                ptr2 = ptr;
+            if (memory != null) {
+                jhj((bnz*)memory);
+                holder = memory;
             }
             else {
-                ptr2 = null;
+                holder = null;
             }
-            flag = true;
+            constructed = true;
         }
         finally {
-            // The flag is set only after the holder constructor returns; if that constructor
+            // constructed is set only after the holder constructor returns; if that constructor
             // throws, the raw block is freed here so the allocation does not leak, and the
             // exception keeps propagating.
-            if (!flag) {
-                delete(ptr);
+            if (!constructed) {
+                delete(memory);
             }
         }
         // The holder's GCHandle starts out empty and only now receives the enumerator, so the
         // enumerator stays reachable for as long as the native holder lives.
-        jhl((bnz*)ptr2, jhp((boa*)*(int*)a).GetEnumerator());
-        var ptr3 = (ManagedXML.bnx*)@new(4u);
-        var flag2 = false;
+        jhl((bnz*)holder, jhp((boa*)*(int*)a).GetEnumerator());
+        var wrapperMemory = (ManagedXML.bnx*)@new(4u);
+        var wrapperConstructed = false;
         try {
-            if (ptr3 != null) {
-                *(int*)ptr3 = (int)ptr2;
-                result = ptr3;
+            if (wrapperMemory != null) {
+                *(int*)wrapperMemory = (int)holder;
+                result = wrapperMemory;
             }
             else {
                 result = null;
             }
-            flag2 = true;
+            wrapperConstructed = true;
         }
         finally {
-            if (!flag2) {
-                delete(ptr3);
+            if (!wrapperConstructed) {
+                delete(wrapperMemory);
             }
         }
         return result;
@@ -763,29 +763,29 @@ internal unsafe partial class Module1
     /// </summary>
     internal static ManagedXML.XmlDocumentWrapper* XmlDocumentWrapper__ctor(ManagedXML.XmlDocumentWrapper* a)
     {
-        var ptr = (ManagedXML.DocumentHolder*)@new(4u);
-        var flag = false;
-        ManagedXML.DocumentHolder* ptr2;
+        var memory = (ManagedXML.DocumentHolder*)@new(4u);
+        var constructed = false;
+        ManagedXML.DocumentHolder* holder;
         try {
-            if (ptr != null) {
-                jhv((boc*)ptr);
-                ptr2 = ptr;
+            if (memory != null) {
+                jhv((boc*)memory);
+                holder = memory;
             }
             else {
-                ptr2 = null;
+                holder = null;
             }
-            flag = true;
+            constructed = true;
         }
         finally {
             // Frees the block only when the holder constructor threw; otherwise the holder
             // survives and ownership passes to the wrapper.
-            if (!flag) {
-                delete(ptr);
+            if (!constructed) {
+                delete(memory);
             }
         }
         // Target is assigned after construction because the handle is allocated empty in jhv.
-        jhx((boc*)ptr2, new System.Xml.XmlDocument());
-        *(int*)a = (int)ptr2;
+        jhx((boc*)holder, new System.Xml.XmlDocument());
+        *(int*)a = (int)holder;
         return a;
     }
 
@@ -797,20 +797,20 @@ internal unsafe partial class Module1
 
     internal static void XmlDocumentWrapper__dtor(ManagedXML.XmlDocumentWrapper* a)
     {
-        var ptr = (ManagedXML.DocumentHolder*)*(int*)a;
-        if (ptr != null) {
-            jhw((boc*)ptr);
-            delete(ptr);
+        var holder = (ManagedXML.DocumentHolder*)*(int*)a;
+        if (holder != null) {
+            jhw((boc*)holder);
+            delete(holder);
         }
     }
 
     /// <summary>
-    /// Same flag rule: bit 0 of A_0 requests delete after the document handle is freed.
+    /// Same flag rule: bit 0 of flags requests delete after the document handle is freed.
     /// </summary>
-    internal static void* DocumentHolder__scalarDeletingDestructor(ManagedXML.DocumentHolder* a, uint A_0)
+    internal static void* DocumentHolder__scalarDeletingDestructor(ManagedXML.DocumentHolder* a, uint flags)
     {
         jhw((boc*)a);
-        if ((A_0 & 1u) != 0u) {
+        if ((flags & 1u) != 0u) {
             delete(a);
         }
         return a;
@@ -826,26 +826,26 @@ internal unsafe partial class Module1
     /// </summary>
     internal static ManagedXML.ManagedXmlParserWrapper* ManagedXmlParserWrapper__ctor(ManagedXML.ManagedXmlParserWrapper* a)
     {
-        var ptr = (ManagedXML.ParserHolder*)@new(4u);
-        var flag = false;
-        ManagedXML.ParserHolder* ptr2;
+        var memory = (ManagedXML.ParserHolder*)@new(4u);
+        var constructed = false;
+        ManagedXML.ParserHolder* holder;
         try {
-            if (ptr != null) {
-                jhf((bny*)ptr);
-                ptr2 = ptr;
+            if (memory != null) {
+                jhf((bny*)memory);
+                holder = memory;
             }
             else {
-                ptr2 = null;
+                holder = null;
             }
-            flag = true;
+            constructed = true;
         }
         finally {
-            if (!flag) {
-                delete(ptr);
+            if (!constructed) {
+                delete(memory);
             }
         }
-        jhh((bny*)ptr2, new ManagedXML.ManagedXMLParser());
-        *(int*)a = (int)ptr2;
+        jhh((bny*)holder, new ManagedXML.ManagedXMLParser());
+        *(int*)a = (int)holder;
         return a;
     }
 
@@ -857,20 +857,20 @@ internal unsafe partial class Module1
 
     internal static void ManagedXmlParserWrapper__dtor(ManagedXML.ManagedXmlParserWrapper* a)
     {
-        var ptr = (ManagedXML.ParserHolder*)*(int*)a;
-        if (ptr != null) {
-            jhg((bny*)ptr);
-            delete(ptr);
+        var holder = (ManagedXML.ParserHolder*)*(int*)a;
+        if (holder != null) {
+            jhg((bny*)holder);
+            delete(holder);
         }
     }
 
     /// <summary>
-    /// Same flag rule: bit 0 of A_0 requests delete after the parser handle is freed.
+    /// Same flag rule: bit 0 of flags requests delete after the parser handle is freed.
     /// </summary>
-    internal static void* ParserHolder__scalarDeletingDestructor(ManagedXML.ParserHolder* a, uint A_0)
+    internal static void* ParserHolder__scalarDeletingDestructor(ManagedXML.ParserHolder* a, uint flags)
     {
         jhg((bny*)a);
-        if ((A_0 & 1u) != 0u) {
+        if ((flags & 1u) != 0u) {
             delete(a);
         }
         return a;
@@ -905,8 +905,8 @@ internal unsafe partial class Module1
         // The handle is allocated with no target, so the GC keeps nothing alive until jhh sets the
         // target. The handle value is stored in the first native word as a 32-bit int, which
         // assumes a 32-bit process.
-        var intPtr = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
-        *(int*)a = (int)intPtr.ToPointer();
+        var handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
+        *(int*)a = (int)handle.ToPointer();
         return a;
     }
 
@@ -914,11 +914,11 @@ internal unsafe partial class Module1
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static void jhg(bny* a)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
         // Free must run exactly once per handle. Zeroing the field afterwards lets later holder
         // checks see it as empty, but calling this twice on the same field would try to rebuild
         // and free handle 0.
-        gCHandle.Free();
+        handle.Free();
         *(int*)a = 0;
     }
 
@@ -926,26 +926,26 @@ internal unsafe partial class Module1
     [System.Security.SecurityCriticalAttribute()]
     internal static bny* jhh(bny* a, ManagedXML.ManagedXMLParser t)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
         // Replacing Target keeps the same handle, so no extra free is needed when the object is
         // swapped.
-        gCHandle.Target = t;
+        handle.Target = t;
         return a;
     }
 
     [System.Security.SecuritySafeCriticalAttribute()]
     internal static ManagedXML.ManagedXMLParser jhi(bny* a)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        return (ManagedXML.ManagedXMLParser)gCHandle.Target;
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        return (ManagedXML.ManagedXMLParser)handle.Target;
     }
 
     [System.Security.SecuritySafeCriticalAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static bnz* jhj(bnz* a)
     {
-        var intPtr = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
-        *(int*)a = (int)intPtr.ToPointer();
+        var handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
+        *(int*)a = (int)handle.ToPointer();
         return a;
     }
 
@@ -953,8 +953,8 @@ internal unsafe partial class Module1
     [System.Security.SecurityCriticalAttribute()]
     internal static void jhk(bnz* a)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        gCHandle.Free();
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        handle.Free();
         *(int*)a = 0;
     }
 
@@ -962,8 +962,8 @@ internal unsafe partial class Module1
     [System.Security.SecurityCriticalAttribute()]
     internal static bnz* jhl(bnz* a, System.Collections.IEnumerator t)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        gCHandle.Target = t;
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        handle.Target = t;
         return a;
     }
 
@@ -971,8 +971,8 @@ internal unsafe partial class Module1
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static boa* jhm(boa* a)
     {
-        var intPtr = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
-        *(int*)a = (int)intPtr.ToPointer();
+        var handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
+        *(int*)a = (int)handle.ToPointer();
         return a;
     }
 
@@ -980,8 +980,8 @@ internal unsafe partial class Module1
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static void jhn(boa* a)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        gCHandle.Free();
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        handle.Free();
         *(int*)a = 0;
     }
 
@@ -989,24 +989,24 @@ internal unsafe partial class Module1
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static boa* jho(boa* a, System.Xml.XmlNodeList t)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        gCHandle.Target = t;
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        handle.Target = t;
         return a;
     }
 
     [System.Security.SecuritySafeCriticalAttribute()]
     internal static System.Xml.XmlNodeList jhp(boa* a)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        return (System.Xml.XmlNodeList)gCHandle.Target;
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        return (System.Xml.XmlNodeList)handle.Target;
     }
 
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.Security.SecuritySafeCriticalAttribute()]
     internal static bob* jhq(bob* a)
     {
-        var intPtr = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
-        *(int*)a = (int)intPtr.ToPointer();
+        var handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
+        *(int*)a = (int)handle.ToPointer();
         return a;
     }
 
@@ -1014,8 +1014,8 @@ internal unsafe partial class Module1
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static void jhr(bob* a)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        gCHandle.Free();
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        handle.Free();
         *(int*)a = 0;
     }
 
@@ -1023,31 +1023,31 @@ internal unsafe partial class Module1
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static bob* jhs(bob* a, System.Xml.XmlNode t)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        gCHandle.Target = t;
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        handle.Target = t;
         return a;
     }
 
     [System.Security.SecuritySafeCriticalAttribute()]
     internal static System.Xml.XmlNode jht(bob* a)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        return (System.Xml.XmlNode)gCHandle.Target;
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        return (System.Xml.XmlNode)handle.Target;
     }
 
     [System.Security.SecuritySafeCriticalAttribute()]
     internal static System.Xml.XmlNode jhu(bob* a)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        return (System.Xml.XmlNode)gCHandle.Target;
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        return (System.Xml.XmlNode)handle.Target;
     }
 
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.Security.SecuritySafeCriticalAttribute()]
     internal static boc* jhv(boc* a)
     {
-        var intPtr = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
-        *(int*)a = (int)intPtr.ToPointer();
+        var handle = (System.IntPtr)System.Runtime.InteropServices.GCHandle.Alloc(null);
+        *(int*)a = (int)handle.ToPointer();
         return a;
     }
 
@@ -1055,8 +1055,8 @@ internal unsafe partial class Module1
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static void jhw(boc* a)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        gCHandle.Free();
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        handle.Free();
         *(int*)a = 0;
     }
 
@@ -1064,16 +1064,16 @@ internal unsafe partial class Module1
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     internal static boc* jhx(boc* a, System.Xml.XmlDocument t)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        gCHandle.Target = t;
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        handle.Target = t;
         return a;
     }
 
     [System.Security.SecuritySafeCriticalAttribute()]
     internal static System.Xml.XmlDocument jhy(boc* a)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        return (System.Xml.XmlDocument)gCHandle.Target;
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        return (System.Xml.XmlDocument)handle.Target;
     }
 
     internal static std.ax* jhz(std.ax* a)
@@ -1086,10 +1086,10 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void jid(ManagedXML.bnx* a)
     {
-        var ptr = (ManagedXML.EnumeratorHolder*)*(int*)a;
-        if (ptr != null) {
-            jhk((bnz*)ptr);
-            delete(ptr);
+        var holder = (ManagedXML.EnumeratorHolder*)*(int*)a;
+        if (holder != null) {
+            jhk((bnz*)holder);
+            delete(holder);
         }
     }
 
@@ -1113,12 +1113,12 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Same flag rule: bit 0 of A_0 requests delete after the enumerator handle is freed.
+    /// Same flag rule: bit 0 of flags requests delete after the enumerator handle is freed.
     /// </summary>
-    internal static void* EnumeratorHolder__scalarDeletingDestructor(ManagedXML.EnumeratorHolder* a, uint A_0)
+    internal static void* EnumeratorHolder__scalarDeletingDestructor(ManagedXML.EnumeratorHolder* a, uint flags)
     {
         jhk((bnz*)a);
-        if ((A_0 & 1u) != 0u) {
+        if ((flags & 1u) != 0u) {
             delete(a);
         }
         return a;
@@ -1132,8 +1132,8 @@ internal unsafe partial class Module1
     [System.Security.SecuritySafeCriticalAttribute()]
     internal static System.Collections.IEnumerator jio(bnz* a)
     {
-        System.Runtime.InteropServices.GCHandle gCHandle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
-        return (System.Collections.IEnumerator)gCHandle.Target;
+        System.Runtime.InteropServices.GCHandle handle = (System.Runtime.InteropServices.GCHandle)new System.IntPtr(*(int*)a);
+        return (System.Collections.IEnumerator)handle.Target;
     }
 
     internal static ushort mask16(uint oc)
