@@ -295,9 +295,9 @@ namespace NetDataLib
 				Thread.Sleep(failCount < 2 ? 10 : 100);
 			}
 
-			string text2 = "ClientWarningWriter. Failed writing to file (Function call number=" + thisWriteNumber + ")";
-			DebugOutput(text2);
-			throw new Exception(text2);
+			string failure = "ClientWarningWriter. Failed writing to file (Function call number=" + thisWriteNumber + ")";
+			DebugOutput(failure);
+			throw new Exception(failure);
 		}
 
 		/// <summary>
