@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
+using Zalrevel.SimManSettings.Classes.Communication.Host;
 
 namespace LANVIVIA_BaseBoard_Test
 {
@@ -35,19 +36,19 @@ namespace LANVIVIA_BaseBoard_Test
                 data2Send[0] = 0x00;//Byte1
                 data2Send[1] = 80; //Byte2
                 // Each value goes in the second byte, with the first byte 0.
-                FrmMain.Instance.CommHandler.SendData(8, 1, data2Send);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_PAT_VITAL_DATA, (byte)T_PAT_VITAL_DATA.M_SET_HEART_RATE, data2Send);
 
                 data2Send[0] = 0x00;//Byte1
                 data2Send[1] = 120; //Byte2
-                FrmMain.Instance.CommHandler.SendData(8, 3, data2Send);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_PAT_VITAL_DATA, (byte)T_PAT_VITAL_DATA.M_SET_SYSTOLIC_BP, data2Send);
 
                 data2Send[0] = 0x00;//Byte1
                 data2Send[1] = 80; //Byte2
-                FrmMain.Instance.CommHandler.SendData(8, 4, data2Send);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_PAT_VITAL_DATA, (byte)T_PAT_VITAL_DATA.M_SET_DIASTOLIC_BP, data2Send);
 
                 data2Send = new byte[1];
                 data2Send[0] = 5;
-                FrmMain.Instance.CommHandler.SendData(3, 42, data2Send);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, (byte)T_SOUND_SUB_SIG.M_SETBPARM_VOL, data2Send);
 
                 // BP is read once right after OK and is not polled, so the reading is whatever was
                 // last reported when OK is clicked.
@@ -69,11 +70,11 @@ namespace LANVIVIA_BaseBoard_Test
                 data2Send = new byte[2];
                 data2Send[0] = 0x00;//Byte1
                 data2Send[1] = 160; //Byte2
-                FrmMain.Instance.CommHandler.SendData(8, 3, data2Send);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_PAT_VITAL_DATA, (byte)T_PAT_VITAL_DATA.M_SET_SYSTOLIC_BP, data2Send);
 
                 data2Send[0] = 0x00;//Byte1
                 data2Send[1] = 120; //Byte2
-                FrmMain.Instance.CommHandler.SendData(8, 4, data2Send);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_PAT_VITAL_DATA, (byte)T_PAT_VITAL_DATA.M_SET_DIASTOLIC_BP, data2Send);
 
 
                 MessageBox.Show("Rise pressure at BP cuff input from zero until BP sound is first heard. Then click OK", "BP test - Diastolic pressure", MessageBoxButtons.OK);

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Threading;
 using LANVIVIA_BaseBoard_Test;
+using Zalrevel.SimManSettings.Classes.Communication.Host;
 
 namespace LANVIVIA_BaseBoard_Test
 {
@@ -44,8 +45,8 @@ namespace LANVIVIA_BaseBoard_Test
             if (!cont)
             {
                 byte[] data = new byte[1];
-                FrmMain.Instance.CommHandler.SendData(0x0D, 0x05, data);
-                FrmMain.Instance.CommHandler.SendData(0x0D, 0x02, data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x05, data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x02, data);
             }
         }
 
@@ -61,9 +62,9 @@ namespace LANVIVIA_BaseBoard_Test
 
             // The right side uses commands 0x06 and 0x04; the left side uses 0x03 and 0x01 for the
             // same steps.
-            FrmMain.Instance.CommHandler.SendData(0x0D, 0x06, data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x06, data);
             Thread.Sleep(50);
-            FrmMain.Instance.CommHandler.SendData(0x0D, 0x04, data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x04, data);
             Thread.Sleep(1000);
             
             res = MessageBox.Show("Right convulsion shall now have half strength." + Environment.NewLine +
@@ -87,9 +88,9 @@ namespace LANVIVIA_BaseBoard_Test
             byte[] data = new byte[1];
             data[0] = 255;
 
-            FrmMain.Instance.CommHandler.SendData(0x0D, 0x06, data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x06, data);
             Thread.Sleep(50);
-            FrmMain.Instance.CommHandler.SendData(0x0D, 0x04, data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x04, data);
             Thread.Sleep(1000);
 
             res = MessageBox.Show("Right convulsion shall now have full strength." + Environment.NewLine +
@@ -116,10 +117,10 @@ namespace LANVIVIA_BaseBoard_Test
             byte[] data = new byte[1];
             data[0] = 255;
 
-            FrmMain.Instance.CommHandler.SendData(0x0D, 0x06, data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x06, data);
             Thread.Sleep(50);
             // Command 0x05 stands in for 0x04 here; it is the off step for the right side.
-            FrmMain.Instance.CommHandler.SendData(0x0D, 0x05, data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x05, data);
             Thread.Sleep(1000);
 
             res = MessageBox.Show("Right convulsion shall now be off." + Environment.NewLine +
@@ -141,9 +142,9 @@ namespace LANVIVIA_BaseBoard_Test
             byte[] data = new byte[1];
             data[0] = 127;
 
-            FrmMain.Instance.CommHandler.SendData(0x0D, 0x03, data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x03, data);
             Thread.Sleep(50);
-            FrmMain.Instance.CommHandler.SendData(0x0D, 0x01, data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x01, data);
             Thread.Sleep(1000);
 
             res = MessageBox.Show("Left convulsion shall now have half strength." + Environment.NewLine +
@@ -165,9 +166,9 @@ namespace LANVIVIA_BaseBoard_Test
             byte[] data = new byte[1];
             data[0] = 255;
 
-            FrmMain.Instance.CommHandler.SendData(0x0D, 0x03, data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x03, data);
             Thread.Sleep(50);
-            FrmMain.Instance.CommHandler.SendData(0x0D, 0x01, data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x01, data);
             Thread.Sleep(1000);
 
             res = MessageBox.Show("Left convulsion shall now have full strength." + Environment.NewLine +
@@ -194,9 +195,9 @@ namespace LANVIVIA_BaseBoard_Test
             byte[] data = new byte[1];
             data[0] = 255;
 
-            FrmMain.Instance.CommHandler.SendData(0x0D, 0x03, data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x03, data);
             Thread.Sleep(50);
-            FrmMain.Instance.CommHandler.SendData(0x0D, 0x02, data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ARM, 0x02, data);
             Thread.Sleep(1000);
 
             res = MessageBox.Show("Left convulsion shall now be off."     + Environment.NewLine + 

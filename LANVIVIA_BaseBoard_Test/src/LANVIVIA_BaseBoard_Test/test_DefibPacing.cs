@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Windows.Forms;
+using Zalrevel.SimManSettings.Classes.Communication.Host;
 
 namespace LANVIVIA_BaseBoard_Test
 {
@@ -113,7 +114,7 @@ namespace LANVIVIA_BaseBoard_Test
                 byte[] dataToSend = new byte[2];
                 dataToSend[0] = Convert.ToByte(0);
                 dataToSend[1] = Convert.ToByte(60);
-                FrmMain.Instance.CommHandler.SendData(0x0004, 0x0004, dataToSend);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_ECG, (byte)T_ECG.M_PACING_THRESHOLD, dataToSend);
 
 
                 res = MessageBox.Show("Click OK and give 50mA pacing, 80BPM", "Defib/Pacing test", MessageBoxButtons.OK);

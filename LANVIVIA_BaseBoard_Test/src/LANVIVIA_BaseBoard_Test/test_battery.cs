@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Windows.Forms;
+using Zalrevel.SimManSettings.Classes.Communication.Host;
 
 namespace LANVIVIA_BaseBoard_Test
 {
@@ -101,10 +102,10 @@ namespace LANVIVIA_BaseBoard_Test
                 // Command 18/15 is sent with 0 and then 1. The 1 s pause lets the board respond
                 // before polling starts.
                 dataBuffer[0] = 0;
-                FrmMain.Instance.CommHandler.SendData(18, 15, dataBuffer);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_POWER, (byte)T_POWER.M_BATTERY_REQ_CURRENT, dataBuffer);
 
                 dataBuffer[0] = 1;
-                FrmMain.Instance.CommHandler.SendData(18, 15, dataBuffer);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_POWER, (byte)T_POWER.M_BATTERY_REQ_CURRENT, dataBuffer);
 
                 Thread.Sleep(1000);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using LANVIVIA_BaseBoard_Test;
+using Zalrevel.SimManSettings.Classes.Communication.Host;
 
 namespace LANVIVIA_BaseBoard_Test
 {
@@ -21,7 +22,7 @@ namespace LANVIVIA_BaseBoard_Test
             data_o[1] = (byte)(FrmMain.EYELID_Displacement.CLOSED);
             // Starts from both eyelids closed, so the first check shows the opposite of the open
             // resting position the test leaves behind.
-            FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
 
             res = MessageBox.Show("Both eyelids shall be closed." + Environment.NewLine + Environment.NewLine +
                                   "Did test pass ?",
@@ -44,7 +45,7 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.BOTH);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.HALF);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
 
                 res = MessageBox.Show("Both eyelids shall be partially open." + Environment.NewLine + Environment.NewLine +
                                       "Did test pass ?",
@@ -66,7 +67,7 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.BOTH);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.OPEN);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
 
                 res = MessageBox.Show("Both eyelids shall be fully open." + Environment.NewLine + Environment.NewLine +
                                       "Did test pass ?",
@@ -90,11 +91,11 @@ namespace LANVIVIA_BaseBoard_Test
                 // the shared payload is rewritten for each.
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.LEFT);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.HALF);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
 
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.RIGHT);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.OPEN);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
 
                 res = MessageBox.Show("Left eyelid shall be partially open." + Environment.NewLine +
                                       "Right eyelid shall be fully open" + Environment.NewLine + Environment.NewLine +
@@ -118,7 +119,7 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.BOTH);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.HALF);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
 
                 res = MessageBox.Show("Both eyelids shall be partially open." + Environment.NewLine + Environment.NewLine +
                                       "Did test pass ?",
@@ -142,11 +143,11 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.LEFT);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.CLOSED);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
 
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.RIGHT);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.HALF);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
 
                 res = MessageBox.Show("Left eyelid shall be closed." + Environment.NewLine +
                                       "Right eyelid shall be partially open" + Environment.NewLine + Environment.NewLine +
@@ -168,7 +169,7 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.BOTH);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.CLOSED);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
 
                 res = MessageBox.Show("Both eyelids shall be closed." + Environment.NewLine + Environment.NewLine +
                                       "Did test pass ?",
@@ -189,7 +190,7 @@ namespace LANVIVIA_BaseBoard_Test
             // position.
             data_o[0] = (byte)(FrmMain.EYELID_Eye.BOTH);
             data_o[1] = (byte)(FrmMain.EYELID_Displacement.OPEN);
-            FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
         }
 
         public DialogResult TestResult

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Windows.Forms;
 using LANVIVIA_BaseBoard_Test;
+using Zalrevel.SimManSettings.Classes.Communication.Host;
 
 namespace LANVIVIA_BaseBoard_Test
 {
@@ -30,13 +31,13 @@ namespace LANVIVIA_BaseBoard_Test
             // position.
             data_o[0] = (byte)(FrmMain.EYELID_Eye.BOTH);
             data_o[1] = (byte)(FrmMain.EYELID_Displacement.OPEN);
-            FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
             Thread.Sleep(1000);
             // Five blink commands spaced 1 s apart, about 5 s in all, which matches the five
             // blinks named in the prompt.
             for (int i = 0; i < 5; i++)
             {
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
                 Thread.Sleep(1000);
             }
 
@@ -70,7 +71,7 @@ namespace LANVIVIA_BaseBoard_Test
                 Thread.Sleep(1000);
                 for (int i = 0; i < 5; i++)
                 {
-                    FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
+                    FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
                     Thread.Sleep(1000);
                 }
                 res = MessageBox.Show("Did test pass ?",
@@ -100,7 +101,7 @@ namespace LANVIVIA_BaseBoard_Test
                 Thread.Sleep(1000);
                 for (int i = 0; i < 5; i++)
                 {
-                    FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
+                    FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
                     Thread.Sleep(1000);
                 }
                 res = MessageBox.Show("Did test pass ?",
@@ -129,17 +130,17 @@ namespace LANVIVIA_BaseBoard_Test
                 // blink command is sent, so each eye blinks from its own position.
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.LEFT);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.HALF);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.RIGHT);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.OPEN);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
                 // Byte 1 keeps the value of the last eyelid command, OPEN, while the eye byte
                 // switches to BOTH for the blinks.
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.BOTH);
                 Thread.Sleep(1000);
                 for (int i = 0; i < 5; i++)
                 {
-                    FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
+                    FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
                     Thread.Sleep(1000);
                 }
                 res = MessageBox.Show("Did test pass ?",
@@ -166,17 +167,17 @@ namespace LANVIVIA_BaseBoard_Test
                                 "Eyelid blink test - Normal blink left, half blink right", MessageBoxButtons.OK);
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.LEFT);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.OPEN);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.RIGHT);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.HALF);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
                 // Byte 1 keeps HALF from the right eyelid command just above when the blinks are
                 // sent.
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.BOTH);
                 Thread.Sleep(1000);
                 for (int i = 0; i < 5; i++)
                 {
-                    FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
+                    FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
                     Thread.Sleep(1000);
                 }
                 res = MessageBox.Show("Did test pass ?",
@@ -205,17 +206,17 @@ namespace LANVIVIA_BaseBoard_Test
                 // the closed eye to stay closed through the BOTH blinks.
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.LEFT);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.HALF);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.RIGHT);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.CLOSED);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
                 // Byte 1 still holds CLOSED from the right eyelid command when the blinks are
                 // sent.
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.BOTH);
                 Thread.Sleep(1000);
                 for (int i = 0; i < 5; i++)
                 {
-                    FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
+                    FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
                     Thread.Sleep(1000);
                 }
                 res = MessageBox.Show("Did test pass ?",
@@ -242,16 +243,16 @@ namespace LANVIVIA_BaseBoard_Test
                                 "Eyelid blink test - Half blink right, left closed", MessageBoxButtons.OK);
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.LEFT);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.CLOSED);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.RIGHT);
                 data_o[1] = (byte)(FrmMain.EYELID_Displacement.HALF);
-                FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
                 // Byte 1 still holds HALF from the right eyelid command when the blinks are sent.
                 data_o[0] = (byte)(FrmMain.EYELID_Eye.BOTH);
                 Thread.Sleep(1000);
                 for (int i = 0; i < 5; i++)
                 {
-                    FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
+                    FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_BLINK, data_o);
                     Thread.Sleep(1000);
                 }
                 res = MessageBox.Show("Did test pass ?",
@@ -276,7 +277,7 @@ namespace LANVIVIA_BaseBoard_Test
             data_o[0] = (byte)(FrmMain.EYELID_Eye.BOTH);
             // Writes a raw 0 instead of the OPEN member; the comment says it opens the eyelids.
             data_o[1] = 0;      // Open eyelids
-            FrmMain.Instance.CommHandler.SendData(0x05, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_EYE, (byte)FrmMain.EYELID_ISC.REQ_SET_EYELID, data_o);
 
         }
 

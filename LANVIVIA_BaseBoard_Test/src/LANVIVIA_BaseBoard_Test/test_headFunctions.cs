@@ -4,6 +4,7 @@ using System.Windows.Forms.Design;
 using ZalrevelSimulatorAPI;
 using Common;
 using System.Threading;
+using Zalrevel.SimManSettings.Classes.Communication.Host;
 
 namespace LANVIVIA_BaseBoard_Test
 {
@@ -64,7 +65,7 @@ namespace LANVIVIA_BaseBoard_Test
 
             b[0] = 50;
 
-            FrmMain.Instance.CommHandler.SendData(0x0f, 0x05, b);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_MOUTH, (byte)T_MOUTH_TYPES.M_SET_BLUELIP_STRENGTH, b);
             // Gives the manikin a second to apply the new intensity before the operator is asked
             // to judge it.
             Thread.Sleep(1000);
@@ -88,7 +89,7 @@ namespace LANVIVIA_BaseBoard_Test
 
             b[0] = 100;
 
-            FrmMain.Instance.CommHandler.SendData(0x0f, 0x05, b);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_MOUTH, (byte)T_MOUTH_TYPES.M_SET_BLUELIP_STRENGTH, b);
             Thread.Sleep(1000);
             res = MessageBox.Show("Cyanosis shall now have full intensity." + System.Environment.NewLine + Environment.NewLine +
                 "Did test pass ?", "Head test - Cyanosis full intensity", MessageBoxButtons.YesNoCancel);
@@ -110,7 +111,7 @@ namespace LANVIVIA_BaseBoard_Test
 
             b[0] = 0;
 
-            FrmMain.Instance.CommHandler.SendData(0x0f, 0x05, b);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_MOUTH, (byte)T_MOUTH_TYPES.M_SET_BLUELIP_STRENGTH, b);
             Thread.Sleep(1000);
             res = MessageBox.Show("Cyanosis shall now have zero intensity." + System.Environment.NewLine + Environment.NewLine +
                 "Did test pass ?", "Head test - Cyanosis zero intensity", MessageBoxButtons.YesNoCancel);

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using ZalrevelSimulatorAPI;
 using Common;
+using Zalrevel.SimManSettings.Classes.Communication.Host;
 
 namespace LANVIVIA_BaseBoard_Test
 {
@@ -107,7 +108,7 @@ namespace LANVIVIA_BaseBoard_Test
 
                 // Command bytes 0x83, 0x0a set the strength of one pulse point. The same pair is
                 // used for every level.
-                FrmMain.Instance.CommHandler.SendData(0x83, 0x0a, b);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_PULSE, (byte)T_PULSE.M_MANUAL_PULSESTR_SETTING, b);
                 MessageBox.Show("Check strength on " + getPulsename(idx) + System.Environment.NewLine + "The pulse strength shall be full" + System.Environment.NewLine + Environment.NewLine +
                             "Click OK to start test", "Pulse test - " + getPulsename(idx), MessageBoxButtons.OK);
                 res = MessageBox.Show("Did test pass ?", "Pulse test - " + getPulsename(idx), MessageBoxButtons.YesNoCancel);
@@ -135,7 +136,7 @@ namespace LANVIVIA_BaseBoard_Test
                 b[0] = getPulseSig(idx);
                 b[1] = 1;
 
-                FrmMain.Instance.CommHandler.SendData(0x83, 0x0a, b);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_PULSE, (byte)T_PULSE.M_MANUAL_PULSESTR_SETTING, b);
                 MessageBox.Show("Check strength on " + getPulsename(idx) + System.Environment.NewLine + "The pulse strength shall be weak" + System.Environment.NewLine + Environment.NewLine +
                             "Click OK to start test", "Pulse test - " + getPulsename(idx), MessageBoxButtons.OK);
                 res = MessageBox.Show("Did test pass ?", "Pulse test - " + getPulsename(idx), MessageBoxButtons.YesNoCancel);
@@ -166,7 +167,7 @@ namespace LANVIVIA_BaseBoard_Test
                 b[0] = getPulseSig(idx);
                 b[1] = 0;
 
-                FrmMain.Instance.CommHandler.SendData(0x83, 0x0a, b);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_PULSE, (byte)T_PULSE.M_MANUAL_PULSESTR_SETTING, b);
                 MessageBox.Show("Check strength on " + getPulsename(idx) + System.Environment.NewLine + "The pulse strength shall be absent" + System.Environment.NewLine + Environment.NewLine +
                             "Click OK to start test", "Pulse test - " + getPulsename(idx), MessageBoxButtons.OK);
                 res = MessageBox.Show("Did test pass ?", "Pulse test - " + getPulsename(idx), MessageBoxButtons.YesNoCancel);
@@ -208,7 +209,7 @@ namespace LANVIVIA_BaseBoard_Test
             // Sent even if cont is false, so the point is never left absent.
             b[1] = 2;
 
-            FrmMain.Instance.CommHandler.SendData(0x83, 0x0a, b);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_PULSE, (byte)T_PULSE.M_MANUAL_PULSESTR_SETTING, b);
 
             if (cont)
             {

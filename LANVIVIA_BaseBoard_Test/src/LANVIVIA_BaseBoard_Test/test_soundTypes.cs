@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using Zalrevel.SimManSettings.Classes.Communication.Host;
 
 namespace LANVIVIA_BaseBoard_Test
 {
@@ -82,7 +83,7 @@ namespace LANVIVIA_BaseBoard_Test
             // message is sent with three bytes in TestBowelSound.
             for (byte i = 0; i <= 12; i++)
             {
-                FrmMain.Instance.CommHandler.SendData(3, getSoundSig(i), send);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getSoundSig(i), send);
                 // Paces the writes 50 ms apart. Thirteen writes in each loop take about 0.65 s.
                 System.Threading.Thread.Sleep(50);
             }
@@ -90,20 +91,20 @@ namespace LANVIVIA_BaseBoard_Test
             send[0] = 5;
             for (byte i = 0; i <= 12; i++)
             {
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(i), send);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(i), send);
                 System.Threading.Thread.Sleep(50);
             }
             // init bowel volume
             send = new byte[1];
             send[0] = 5;
             // Bowel volume goes to getVolSig(13) = 33.
-            FrmMain.Instance.CommHandler.SendData(3, getVolSig(13), send);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(13), send);
             // init vocal & bp volume
             send[0] = 0;
             // getSoundSig has no entry for 14 or 15, so only the volumes of vocal (38) and BP arm
             // (42) are set, both to 0.
-            FrmMain.Instance.CommHandler.SendData(3, getVolSig(14), send);
-            FrmMain.Instance.CommHandler.SendData(3, getVolSig(15), send);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(14), send);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(15), send);
         }
         /// <summary>
         /// Selects soundIdx on the speaker, then asks for the verdict. The sound is sent before
@@ -113,7 +114,7 @@ namespace LANVIVIA_BaseBoard_Test
         {
             byte[] data = new byte[1];
             data[0] = soundIdx;
-            FrmMain.Instance.CommHandler.SendData(3, getSoundSig(spIdx), data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getSoundSig(spIdx), data);
             if (cont)
             {
                 // Yes leaves the result unchanged. No fails the test but continues, and Cancel
@@ -143,7 +144,7 @@ namespace LANVIVIA_BaseBoard_Test
         {
             byte[] data = new byte[1];
             data[0] = soundIdx;
-            FrmMain.Instance.CommHandler.SendData(3, getSoundSig(spIdx), data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getSoundSig(spIdx), data);
             if (cont)
             {
                 res = MessageBox.Show("Check sound on " + getSpeakerName(spIdx) + " speaker" +
@@ -172,7 +173,7 @@ namespace LANVIVIA_BaseBoard_Test
             data[0] = soundIdx;
             data[1] = 1; // single sound
             data[2] = 10; // repeat every 10 sec
-            FrmMain.Instance.CommHandler.SendData(3, getSoundSig(spIdx), data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getSoundSig(spIdx), data);
             if (cont)
             {
                 // The prompt text promises a 10 s repeat, so it has to change together with

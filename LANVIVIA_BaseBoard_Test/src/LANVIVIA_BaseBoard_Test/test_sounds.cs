@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Zalrevel.SimManSettings.Classes.Communication.Host;
 
 namespace LANVIVIA_BaseBoard_Test
 {
@@ -85,7 +86,7 @@ namespace LANVIVIA_BaseBoard_Test
             // below, and 14 and 15 have no sound signal in getSoundSig.
             for (byte i = 0; i < 13; i++)
             {
-                FrmMain.Instance.CommHandler.SendData(3, getSoundSig(i), b);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getSoundSig(i), b);
                 // Spaces consecutive sends 50 ms apart. The single sends further down have no such
                 // delay.
                 System.Threading.Thread.Sleep(50);
@@ -95,22 +96,22 @@ namespace LANVIVIA_BaseBoard_Test
             b[0] = 0;
             for (byte i = 0; i < 13; i++)
             {
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(i), b);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(i), b);
                 System.Threading.Thread.Sleep(50);
             }
 
             // Sound value 4 is the same first byte that TestBowelSound sends for "Normal bowel 20
             // year old".
             b[0] = 4;
-            FrmMain.Instance.CommHandler.SendData(3, getSoundSig(13), b);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getSoundSig(13), b);
 
             // Indexes 13 to 15 are outside the 0-to-12 mute loop, so they are muted one at a time
             // here.
             b[0] = 0;
-            FrmMain.Instance.CommHandler.SendData(3, getVolSig(13), b);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(13), b);
             b[0] = 0;
-            FrmMain.Instance.CommHandler.SendData(3, getVolSig(14), b);
-            FrmMain.Instance.CommHandler.SendData(3, getVolSig(15), b);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(14), b);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(15), b);
         }
 
         /// <summary>
@@ -126,7 +127,7 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 // The prompt texts tie volume 5 to "half", 9 to "full" and 0 to "zero".
                 data[0] = 5;
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
 
                 // Yes passes the step. No records a fail but continues. Cancel records a fail and
                 // stops all remaining steps.
@@ -150,7 +151,7 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 // Sound value 6 corresponds to the prompt's "Austin flint murmur".
                 data[0] = 6;
-                FrmMain.Instance.CommHandler.SendData(3, getSoundSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getSoundSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Check sound and sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The sound shall be Austin flint murmur and volume shall be half" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -172,10 +173,10 @@ namespace LANVIVIA_BaseBoard_Test
                 data[0] = 9;
                 // Volume is raised before the sound is switched back to 0, which the prompt calls
                 // Normal Heart.
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
                 
                 data[0] = 0;
-                FrmMain.Instance.CommHandler.SendData(3, getSoundSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getSoundSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Check sound and sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The sound shall be Normal Heart and volume shall be full" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -195,7 +196,7 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 // equal to 0%
                 data[0] = 0;
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Check sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The volume shall be zero" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -227,10 +228,10 @@ namespace LANVIVIA_BaseBoard_Test
 
                 // Normal bowel 20 year old
                 data = new byte[] { 4, 1, 10 };
-                FrmMain.Instance.CommHandler.SendData(3, getSoundSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getSoundSig(idx), data);
 
                 data = new byte[] { 5 };
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Check sound and sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The sound shall be Normal Bowel 20 Year Old and volume shall be half" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -253,7 +254,7 @@ namespace LANVIVIA_BaseBoard_Test
                 // Diarrhea
                 //
                 data = new byte[] { 7, 1, 10 };
-                FrmMain.Instance.CommHandler.SendData(3, getSoundSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getSoundSig(idx), data);
                 
                 res = System.Windows.Forms.MessageBox.Show("Check sound and sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The sound shall be Diarrhea and volume shall be half" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -275,11 +276,11 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 // equal to 100%
                 data = new byte[] { 9 };
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
 
                 // Normal bowel 20 year old
                 data = new byte[] { 4, 1, 10 };
-                FrmMain.Instance.CommHandler.SendData(3, getSoundSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getSoundSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Check sound and sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The sound shall be Normal Bowel 20 Year Old and volume shall be full" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -299,7 +300,7 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 // equal to 0%
                 data = new byte[] { 0 };
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Check sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The volume shall be zero" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -328,7 +329,7 @@ namespace LANVIVIA_BaseBoard_Test
             if (cont)
             {
                 data[0] = 5;
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Apply 100mmHg on BP cuff input. Check sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The volume shall be half" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -347,7 +348,7 @@ namespace LANVIVIA_BaseBoard_Test
             if (cont)
             {
                 data[0] = 9;
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Apply 100mmHg on BP cuff input. Check sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The volume shall be full" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -367,7 +368,7 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 // equal to 0
                 data[0] = 0;
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Apply 100mmHg on BP cuff input. Check sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
                     + "The volume shall be zero" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -396,7 +397,7 @@ namespace LANVIVIA_BaseBoard_Test
             if (cont)
             {
                 data[0] = 5;
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Check sound and sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The sound shall be Normal breath and volume shall be half" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -416,7 +417,7 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 // Only the sound changes here. The volume stays at the 5 set in the previous step.
                 data[0] = 1;
-                FrmMain.Instance.CommHandler.SendData(3, getSoundSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getSoundSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Check sound and sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The sound shall be Coarse crackles and volume shall be half" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -436,9 +437,9 @@ namespace LANVIVIA_BaseBoard_Test
             {
                 //Max volume sounds
                 data[0] = 9;
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
                 data[0] = 0;
-                FrmMain.Instance.CommHandler.SendData(3, getSoundSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getSoundSig(idx), data);
                               
                 res = System.Windows.Forms.MessageBox.Show("Check sound and sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The sound shall be Normal breath and volume shall be full" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -457,7 +458,7 @@ namespace LANVIVIA_BaseBoard_Test
             if (cont)
             {
                 data[0] = 0;
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Check sound volume on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The volume shall be zero" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx), System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -492,7 +493,7 @@ namespace LANVIVIA_BaseBoard_Test
                 // Speaker volume goes to half for the rate checks. The later steps in this method
                 // change only the rate.
                 data[0] = 5;
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Check sound on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The sound shall be Normal breath" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx) + "Breath rate 24", System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -549,7 +550,7 @@ namespace LANVIVIA_BaseBoard_Test
 
             // The speaker is muted again, so that it is silent for the checks that follow.
             data[0] = 0;
-            FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
         }
 
 
@@ -567,7 +568,7 @@ namespace LANVIVIA_BaseBoard_Test
             if (cont)
             {
                 data[0] = 5;
-                FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+                FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
 
                 res = System.Windows.Forms.MessageBox.Show("Check sound on " + getSpeakerName(idx) + " speaker" + Environment.NewLine
         + "The sound shall be Normal heart" + Environment.NewLine + Environment.NewLine + "Did test pass ?", "Sound test - " + getSpeakerName(idx) + "Heartrate 89", System.Windows.Forms.MessageBoxButtons.YesNoCancel);
@@ -664,7 +665,7 @@ namespace LANVIVIA_BaseBoard_Test
 
             // The speaker is muted again, so that it is silent for the bowel check.
             data[0] = 0;
-            FrmMain.Instance.CommHandler.SendData(3, getVolSig(idx), data);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_SOUND, getVolSig(idx), data);
         }
 
         /// <summary>

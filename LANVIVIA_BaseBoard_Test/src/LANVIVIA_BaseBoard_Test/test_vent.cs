@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Windows.Forms;
+using Zalrevel.SimManSettings.Classes.Communication.Host;
 
 namespace LANVIVIA_BaseBoard_Test
 {
@@ -119,16 +120,16 @@ namespace LANVIVIA_BaseBoard_Test
             dataBuffer[1] = restrictionLevel;
             // Each setting is sent twice, with first byte 0x00 and then 0x01, giving both the same
             // level.
-            FrmMain.Instance.CommHandler.SendData(16, 1, dataBuffer);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_VALVE, (byte)T_VALVE.M_SET_AIRWAY_RESTRICTION, dataBuffer);
             dataBuffer[0] = 0x01;
             dataBuffer[1] = restrictionLevel;
-            FrmMain.Instance.CommHandler.SendData(16, 1, dataBuffer);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_VALVE, (byte)T_VALVE.M_SET_AIRWAY_RESTRICTION, dataBuffer);
             dataBuffer[0] = 0x00;
             dataBuffer[1] = complianceLevel;
-            FrmMain.Instance.CommHandler.SendData(16, 4, dataBuffer);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_VALVE, (byte)T_VALVE.M_SET_COMPLIANCE_STATUS, dataBuffer);
             dataBuffer[0] = 0x01;
             dataBuffer[1] = complianceLevel;
-            FrmMain.Instance.CommHandler.SendData(16, 4, dataBuffer);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_VALVE, (byte)T_VALVE.M_SET_COMPLIANCE_STATUS, dataBuffer);
 
 
             MessageBox.Show("Click OK and then perform a full ventilation", "Ventilation test - " + testTXT, MessageBoxButtons.OK);
@@ -273,16 +274,16 @@ namespace LANVIVIA_BaseBoard_Test
             //Set restriction
             dataBuffer[0] = 0x00;
             dataBuffer[1] = restrictionLevel;
-            FrmMain.Instance.CommHandler.SendData(16, 1, dataBuffer);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_VALVE, (byte)T_VALVE.M_SET_AIRWAY_RESTRICTION, dataBuffer);
             dataBuffer[0] = 0x01;
             dataBuffer[1] = restrictionLevel;
-            FrmMain.Instance.CommHandler.SendData(16, 1, dataBuffer);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_VALVE, (byte)T_VALVE.M_SET_AIRWAY_RESTRICTION, dataBuffer);
             dataBuffer[0] = 0x00;
             dataBuffer[1] = complianceLevel;
-            FrmMain.Instance.CommHandler.SendData(16, 4, dataBuffer);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_VALVE, (byte)T_VALVE.M_SET_COMPLIANCE_STATUS, dataBuffer);
             dataBuffer[0] = 0x01;
             dataBuffer[1] = complianceLevel;
-            FrmMain.Instance.CommHandler.SendData(16, 4, dataBuffer);
+            FrmMain.Instance.CommHandler.SendData((byte)T_SIGNAL.C_VALVE, (byte)T_VALVE.M_SET_COMPLIANCE_STATUS, dataBuffer);
 
             MessageBox.Show("The compliance shall now be " + testTXT2 + System.Environment.NewLine + 
                 "Click OK and then perform a full ventilation", "Ventilation test - " + testTXT, MessageBoxButtons.OK);
