@@ -410,7 +410,7 @@ public class BaseBoardTests
         byte[] wide = Enumerable.Range(0, 32).Select(b => (byte)b).ToArray();
         Assert.Empty(new iHexConv(HexFile(Record(0, 4, 0, 0), Record(0x4000, 0, wide), Record(0, 1))).makePIC24Hrows());
         rows = new iHexConv(HexFile(Record(0, 4, 0x08, 0x00), Record(0, 0, wide), Record(0, 1))).makeSTM32rows(256);
-        Assert.Equal(new byte[] { 0x08, 0x00, 0x00, 0x00 }.Concat(wide), (byte[])rows.Cast<byte[]>().Single());
+        Assert.Equal(new byte[] { 0x08, 0x00, 0x00, 0x00 }.Concat(wide), rows.Cast<byte[]>().Single());
     }
 
     Button MainButton(string text) => rig.Main.Controls.OfType<FlowLayoutPanel>().First().Controls.OfType<Button>().First(b => b.Text == text);
